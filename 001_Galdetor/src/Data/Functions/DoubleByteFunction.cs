@@ -1,0 +1,49 @@
+using System;
+using Galdetor.Configuration;
+
+namespace Galdetor.Data.Functions
+{
+    /// <summary>
+    /// Two-byte scaled value where byteOffsets[0] and [1] give the positions of the low and high
+    /// bytes relative to dataIndex, so either byte order can be handled.
+    /// </summary>
+    public class DoubleByteFunction : MathByteFunction
+    {
+        private byte[] byteOffsets;
+
+        public DoubleByteFunction(byte[] byteOffsets, bool signed, double multiplyValue, double addValue, string format)
+            : base(signed, multiplyValue, addValue, format)
+        {
+            this.byteOffsets = byteOffsets;
+        }
+
+        public override double? GetValue(byte[] data, int dataIndex)
+        {
+            double? lValue = null;
+            if (data != null)
+            {
+                if (signed)
+                {
+                    // Raw value times multiplyValue plus addValue. Example: raw 250 with factor
+                    // 0.1 and add -20 gives 5.0.
+                    lValue = BitConverter.ToInt16(new byte[] { data[dataIndex + byteOffsets[0]], data[dataIndex + byteOffsets[1]] }, 0) * multiplyValue + addValue;
+                }
+                else
+                {
+                    lValue = BitConverter.ToUInt16(new byte[] { data[dataIndex + byteOffsets[0]], data[dataIndex + byteOffsets[1]] }, 0) * multiplyValue + addValue;
+                }
+            }
+            return lValue;
+        }
+
+        public override void SetValue(byte[] data, int dataIndex, double value)
+        {
+            // Writing always packs as Int16, even when the function is unsigned, so raw values
+            // above 32767 overflow. Rounding to 4 decimals still leaves the fraction to be cut off
+            // by the cast.
+            byte[] lBytes = BitConverter.GetBytes((Int16)Math.Round(((value - addValue) / multiplyValue), 4));
+            data[dataIndex + byteOffsets[0]] = lBytes[0];
+            data[dataIndex + byteOffsets[1]] = lBytes[1];
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+
+namespace Galdetor.Data
+{
+  /// <summary>
+  /// Defines the boiler identifier and specific functionality for the Ralvinia protocol.
+  /// </summary>
+  class RalviniaBoilerIdentifier : BoilerIdentifier
+  {
+    /// <summary>
+    /// Ralvinia always uses a block size of 6, set by BoilerIdentifierBuilder.
+    /// </summary>
+    public RalviniaBoilerIdentifier(Model.DataModel identificationDataModel, BoilerType boilerType, Int32 blockSize)
+      : base(identificationDataModel, boilerType, blockSize)
+    { }
+
+    /// <summary>
+    /// This method initializes the boiler identifier, add required boiler devices.
+    /// </summary>
+    protected override void Initialize()
+    {
+      // add default boiler devices
+      connectedDevices.Add(DeviceIdentifier.PSU);
+    }
+  }
+}
