@@ -614,7 +614,7 @@ namespace TrendingChart
         /// Sets the max capacity of the data series
         /// </summary>
         /// <param name="capacity"></param>
-        public void SetMaxCapacity(int? capacity)
+        public void SetMaxCapacity(int? capacity = null)
         {
             // A capacity applies only while sampling; otherwise every series becomes unbounded.
             if (sampling)

@@ -32,7 +32,7 @@ namespace Galdetor.Communication
 			List<string> ports = new List<string>(SerialPort.GetPortNames());
 			ports.Add("OCI700/LPB");
 			// The CAN and GTW-06 entries appear only at advanced level or higher.
-			if (userLevel >= UserLevel.ADVANCED)
+			if (userLevel >= UserLevel.EXPERT)
 			{
 				ports.Add("RENDALIX CAN");
 				ports.Add(GTW06);
@@ -54,14 +54,14 @@ namespace Galdetor.Communication
 					portNames.Add("OCI700/LPB");
 					portNames.Add(GTW05);
 					portNames.Add(GTW05V1);
-					if (userLevel >= UserLevel.ADVANCED)
+					if (userLevel >= UserLevel.EXPERT)
 					{
 						portNames.Add(GTW06);
 						portNames.Add("RENDALIX CAN");
 					}
 					break;
 				case FILTER_ETHERNET:
-					if (userLevel >= UserLevel.ADVANCED)
+					if (userLevel >= UserLevel.EXPERT)
 					{
 						portNames.Add(GTW06);
 					}
@@ -73,7 +73,7 @@ namespace Galdetor.Communication
 				case FILTER_USB_SERIAL:
 					portNames.AddRange(SerialPort.GetPortNames());
 					portNames.Add("OCI700/LPB");
-					if (userLevel >= UserLevel.ADVANCED)
+					if (userLevel >= UserLevel.EXPERT)
 					{
 						portNames.Add("RENDALIX CAN");
 					}
@@ -87,7 +87,7 @@ namespace Galdetor.Communication
 		{
 			List<string> filters = new List<string>();
 			filters.Add(FILTER_ALL);
-			if (userLevel >= UserLevel.ADVANCED)
+			if (userLevel >= UserLevel.EXPERT)
 			{
 				filters.Add(FILTER_ETHERNET);
 			}

@@ -46,6 +46,10 @@ namespace Galdetor.Communication
 			}
 			catch
 			{
+				// Passed on: BoilerController.OpenImpl reports a port that cannot be opened as
+				// FAILED, and CommunicationUtils.IsPortBusy tells a busy port
+				// (UnauthorizedAccessException) from a free one.
+				throw;
 			}
 		}
 		

@@ -191,9 +191,11 @@ namespace Galdetor.Configuration
                 }
                 else
                 {
-                    // The file name is read here without the SCU_C suffix that
+                    // The file name gets the same SCU_C suffix that
                     // SetUserConfigurationModel adds when saving.
                     string userConfigFileName = boilerIdentifier.GetBoilerConfigurationFileName();
+                    if (boilerIdentifier.ConnectedDevices.Contains(DeviceIdentifier.SCU_C))
+                        userConfigFileName = string.Format("{0}_{1}", userConfigFileName, boilerIdentifier.CreateConfigurationNamePrefix(DeviceIdentifier.SCU_C));
                     UserConfigurationFile userConfigFile = this.fileManager.LoadUserConfigurationFile(userConfigFileName + ".xml", boilerIdentifier);
                     this.userConfigurationModels.Add(this.CreateUserConfigurationModel(ModelIdentifier.SAMPLEVIEW, userConfigFile));
                 }
@@ -345,8 +347,8 @@ namespace Galdetor.Configuration
             // The configuration version is stored so the saved views can be matched to the
             // configuration they were made for.
             userConfigurationFile.DeviceConfigurationVersion = boilerIdentifier.ConfigurationVersion;
-            userConfigurationFile.CurrentSampleView = newUserConfigurationModel.GetSampleViewConfigurationItems(SampleViewType.CURRENT);
-            userConfigurationFile.DefaultSampleView = newUserConfigurationModel.GetSampleViewConfigurationItems(SampleViewType.DEFAULT);
+            userConfigurationFile.CurrentSampleView = newUserConfigurationModel.GetSampleViewConfigurationItems(SampleViewType.CURRENT_SAMPLEVIEW);
+            userConfigurationFile.DefaultSampleView = newUserConfigurationModel.GetSampleViewConfigurationItems(SampleViewType.DEFAULT_SAMPLEVIEW);
 
             this.fileManager.SaveUserConfigurationFile(userConfigurationFile, userConfigFileName);
         }
@@ -369,18 +371,18 @@ namespace Galdetor.Configuration
                     visibleItems.AddRange(sampleModel.ConfigurationItems);
                 }
                 SampleViewConfigurationItems sampleViewConfig = this.configurationFactory.CreateSampleViewConfigurationItems(visibleItems);
-                // Cloned so later edits to the SETTINGS list do not change the list the factory
+                // Cloned so later edits to the SAMPLEVIEW list do not change the list the factory
                 // returned.
                 sampleViewConfig = (SampleViewConfigurationItems)sampleViewConfig.Clone();
-                model.SetSampleViewConfiguration(SampleViewType.SETTINGS, sampleViewConfig);
+                model.SetSampleViewConfiguration(SampleViewType.SAMPLEVIEW, sampleViewConfig);
 
                 //Create the default sampleview configuration
                 sampleViewConfig = userConfigurationFile.DefaultSampleView;
                 if (null == sampleViewConfig)
                 {
                     // With no saved default view, the default is built from a clone of the
-                    // settings list, so changing visibility does not affect SETTINGS.
-                    sampleViewConfig = (SampleViewConfigurationItems)model.GetSampleViewConfigurationItems(SampleViewType.SETTINGS).Clone();
+                    // settings list, so changing visibility does not affect SAMPLEVIEW.
+                    sampleViewConfig = (SampleViewConfigurationItems)model.GetSampleViewConfigurationItems(SampleViewType.SAMPLEVIEW).Clone();
                     foreach (SampleType sampleType in Enum.GetValues(typeof(SampleType)))
                     {
                         // Shows the first items of each sample type in configuration order, up to
@@ -399,16 +401,16 @@ namespace Galdetor.Configuration
                         }
                     }
                 }
-                model.SetSampleViewConfiguration(SampleViewType.DEFAULT, sampleViewConfig);
+                model.SetSampleViewConfiguration(SampleViewType.DEFAULT_SAMPLEVIEW, sampleViewConfig);
 
                 //Create the sampleview configuration
                 sampleViewConfig = userConfigurationFile.CurrentSampleView;
                 if (null == sampleViewConfig)
                 {
                     // With no saved current view, it starts as a copy of the default view.
-                    sampleViewConfig = (SampleViewConfigurationItems)model.GetSampleViewConfigurationItems(SampleViewType.DEFAULT).Clone();
+                    sampleViewConfig = (SampleViewConfigurationItems)model.GetSampleViewConfigurationItems(SampleViewType.DEFAULT_SAMPLEVIEW).Clone();
                 }
-                model.SetSampleViewConfiguration(SampleViewType.CURRENT, sampleViewConfig);
+                model.SetSampleViewConfiguration(SampleViewType.CURRENT_SAMPLEVIEW, sampleViewConfig);
             }
 
             return model;

@@ -314,12 +314,12 @@ namespace Galdetor.Configuration
 		{
 			switch (attributeType)
 			{
-				case AttributeType.TEXT:
+				case AttributeType.TextType:
 					return attributeText;
-				case AttributeType.NUMBER:
+				case AttributeType.NumberType:
 					return languageDictionary.GetText(attributeNumber);
 				case AttributeType.UNDEFINED:
-				case AttributeType.NONE:
+				case AttributeType.NullType:
 					return null;
 			}
 			return null;

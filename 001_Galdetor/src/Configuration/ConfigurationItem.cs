@@ -35,7 +35,7 @@ namespace Galdetor.Configuration
 		/// <summary>
 		/// Items default to operator level until the factory sets the level from the file.
 		/// </summary>
-		private UserLevel userLevel = UserLevel.OPERATOR;
+		private UserLevel userLevel = UserLevel.GUEST;
 		private DeviceIdentifier deviceIdentifier;
 		#endregion	
 		

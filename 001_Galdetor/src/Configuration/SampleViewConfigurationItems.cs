@@ -24,8 +24,8 @@ namespace Galdetor.Configuration
             switch (sampleType)
             {
                 case SampleType.TEMPERATURE: return 11;
-                case SampleType.PRESSURE: return 7;
-                case SampleType.GENERAL: return 9;
+                case SampleType.PERCENTAGE: return 7;
+                case SampleType.BOOLEAN: return 9;
                 default: throw new ArgumentException("Value not supported: " + sampleType + ".");
             }
         }

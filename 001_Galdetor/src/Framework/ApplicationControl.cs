@@ -527,7 +527,7 @@ namespace Galdetor.Framework
                         // After a sample fails, the next sample asks for the boiler identifier to
                         // be checked again. Once a sample returns data the check is dropped.
                         GetBoilerDataAsync(ModelIdentifier.SAMPLE, !previousSampleRequestSuccesful,
-                            UserAction.AUTOMATIC);
+                            UserAction.GET_DATA_AUTOMATIC);
                     }
                     break;
                 case Property.CONNECTION_STATE:

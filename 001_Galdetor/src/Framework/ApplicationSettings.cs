@@ -16,11 +16,11 @@ namespace Galdetor.Framework
 		private static Dictionary<string, UserLevel> userLevelDictionary =
 			new Dictionary<string, UserLevel>
 		{
-			{ "{EC637B5F-874B-4b28-9F71-4ED659EAAB52}", UserLevel.Monteur },
-			{ "{C8CF577E-AAAA-47a6-95B8-0C9FB3181A5E}", UserLevel.ServiceSupervisor },
-			{ "{56B90A80-E0E8-B420-C989-1547E98B120B}", UserLevel.Service },
-			{ "{D064279C-FCD4-40d6-B283-F1B73B01636E}", UserLevel.Expert },
-		    { "{E9797B36-284E-4436-9DFB-763F7C01D5B4}", UserLevel.User }
+			{ "{EC637B5F-874B-4b28-9F71-4ED659EAAB52}", UserLevel.GUEST },
+			{ "{C8CF577E-AAAA-47a6-95B8-0C9FB3181A5E}", UserLevel.SUPERVISOR },
+			{ "{56B90A80-E0E8-B420-C989-1547E98B120B}", UserLevel.SERVICE },
+			{ "{D064279C-FCD4-40d6-B283-F1B73B01636E}", UserLevel.EXPERT },
+		    { "{E9797B36-284E-4436-9DFB-763F7C01D5B4}", UserLevel.GUEST }
 		};
 
 		[UserScopedSetting()]
@@ -106,14 +106,14 @@ namespace Galdetor.Framework
 		}
 		
 		/// <summary>
-		/// An empty or unknown ApplicationId reads back as Monteur, so the default id of "" yields
-		/// Monteur.
+		/// An empty or unknown ApplicationId reads back as GUEST, so the default id of "" yields
+		/// GUEST.
 		/// </summary>
 		public UserLevel UserLevel
 		{
 			get 
 			{
-				var userLevel = UserLevel.Monteur;
+				var userLevel = UserLevel.GUEST;
 				
 				if(userLevelDictionary.ContainsKey(ApplicationId))
 				{
@@ -139,7 +139,7 @@ namespace Galdetor.Framework
 		}
 		
 		/// <summary>
-		/// Defaults to an empty string, which matches no key and so gives the Monteur level.
+		/// Defaults to an empty string, which matches no key and so gives the GUEST level.
 		/// </summary>
 		[UserScopedSetting()]
         [DefaultSettingValue("")]
@@ -188,7 +188,7 @@ namespace Galdetor.Framework
 		/// The default text must parse as a LanguageName enum member.
 		/// </summary>
 		[UserScopedSetting()]
-        [DefaultSettingValue("ENGLISH")]
+        [DefaultSettingValue("EN")]
 		public LanguageName LanguageName
 		{
 			get { return ((LanguageName)(this["LanguageName"])); }

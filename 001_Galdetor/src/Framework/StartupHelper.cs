@@ -70,7 +70,7 @@ namespace Galdetor.Framework
 			if(arguments.Length == 1 && !arguments[0].StartsWith("-"))
 			{
 				string filePath = arguments[0];
-				commandOptions.Add(StartupCommand.OpenSampleDataFile, filePath);
+				commandOptions.Add(StartupCommand.OpenFile, filePath);
 			}
 			else
 			{
@@ -82,7 +82,7 @@ namespace Galdetor.Framework
 				{
 					if(argument == "-h" || argument == "--help")
 					{
-						commandOptions.Add(StartupCommand.ShowHelpContent, helpText);
+						commandOptions.Add(StartupCommand.Help, helpText);
 					}
 					else if(argument == "-f" || argument == "--file")
 					{
@@ -91,17 +91,17 @@ namespace Galdetor.Framework
 						string filePath = arguments[i + 1];
 						// Dictionary.Add throws ArgumentException if the same option appears
 						// twice, for example both "-f" and "--file".
-						commandOptions.Add(StartupCommand.StartRecordingViewWithSampleDataToFile, filePath);
+						commandOptions.Add(StartupCommand.LogToFile, filePath);
 					}
 					else if(argument == "-b" || argument == "--bin")
 					{
 						string filePath = arguments[i + 1];
-						commandOptions.Add(StartupCommand.StartRecordingViewWithSampleDataToBinFile, filePath);
+						commandOptions.Add(StartupCommand.LogToBin, filePath);
 					}
 					else if(argument == "-p" || argument == "--port")
 					{
 						string portName = arguments[i + 1];
-						commandOptions.Add(StartupCommand.StartRecordingViewWithSpecifiedSerialPort, portName);
+						commandOptions.Add(StartupCommand.Port, portName);
 					}
 					
 					i++;

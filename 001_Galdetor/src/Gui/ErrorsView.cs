@@ -165,7 +165,7 @@ namespace Galdetor.Gui
       if (modelIdentifier.Equals(ModelIdentifier.APPLICATION))
       {
         ApplicationModel appModel = (ApplicationModel)modelCache.GetModel(modelIdentifier);
-        this.DeviceSelection.UpdateSelection(appModel.CurrentDevice);
+        DeviceSelection.UpdateSelection(appModel.CurrentDevice);
       }
     }
   }

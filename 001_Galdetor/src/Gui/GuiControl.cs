@@ -105,7 +105,8 @@ namespace Galdetor.Gui
             // The view is drawn to a bitmap at its current size, and that image is what gets
             // printed.
             Bitmap bitmap = new Bitmap(view.Width, view.Height);
-            view.DrawToBitmap(bitmap, new Rectangle(0, 0, view.Width, view.Height));
+            // Mono's DrawToBitmap leaves the child controls out, so the window is copied from the screen.
+            Graphics.FromImage(bitmap).CopyFromScreen(view.Location, Point.Empty, view.Size);
             Graphics g = Graphics.FromImage(bitmap);
             PrintDocument document = builder.CreateImageDocument(bitmap);
 
@@ -156,7 +157,7 @@ namespace Galdetor.Gui
                         }
                         catch (System.IO.IOException e)
                         {
-                            viewManager.ShowMessage(UserMessage.ERROR_WRITING_TO_FILE, e.Message);
+                            viewManager.ShowMessage(UserMessage.SAVE_FAILED, e.Message);
                         }
                     }
                     cursorManager.WaitForItemFinished(modelIdentifier.DataType);
@@ -184,32 +185,40 @@ namespace Galdetor.Gui
                         // is then still sent below.
                         if (modelCache.BoilerIdentifier.BoilerType.ProtocolNumber == ProtocolNumber.N4)
                         {
-                            if (dataType == DataType.ERRORS || dataType == DataType.FAILURES)
+                            if (dataType == DataType.ERROR || dataType == DataType.FAILURE)
                             {
                                 string textDeleteErrorsFailuresConfirmation = languageDictionary.GetText(DICTIONARY_TAG.TEXT_RESET_ERRORS_AND_FAILURES);
-                                this.ViewManager.ShowMessage(UserMessage.DELETE_ERRORS_FAILURES_CONFIRMATION, textDeleteErrorsFailuresConfirmation);
+                                this.ViewManager.ShowMessage(UserMessage.INFORMATION, textDeleteErrorsFailuresConfirmation);
                                 this.cursorManager.WaitForItemFinished(modelIdentifier.DataType);
                             }
                         }
 
                         switch (dataType)
                         {
-                            case DataType.SETTINGS:
+                            case DataType.PARAMETER:
                             case DataType.MAXIMUM_SETTINGS:
-                            case DataType.ERRORS:
-                            case DataType.FAILURES:
+                            case DataType.ERROR:
+                            case DataType.FAILURE:
                             case DataType.INSTALLER:
                             case DataType.IO_SETTINGS:
                             case DataType.CASCADE:
                             case DataType.BOILERSTACK:
                             case DataType.CURVE:
                             case DataType.COM_SETTINGS:
+                            // The kinds of this program's own models that its views write.
+                            case DataType.COUNTER:
+                            case DataType.EEPROM:
+                            case DataType.DF_DU:
+                            case DataType.BOILER_CONFIG_NR:
+                            case DataType.SERVICE_CODE:
+                            case DataType.AUTO_DETECT:
+                            case DataType.RESET_DEVICE:
                                 // The status view is aborted before writing settings, so
                                 // ShowDataView will not open a view while it reports aborted.
                                 statusViewController.AbortStatusView();
                                 if (!applicationControl.SetBoilerData(modelIdentifier))
                                 {
-                                    this.viewManager.ShowMessage(UserMessage.NOT_POSSIBLE_TO_LOAD, null, modelIdentifier);
+                                    this.viewManager.ShowMessage(UserMessage.COMMUNICATION_FAILED, null, modelIdentifier);
                                     cursorManager.WaitForItemFinished(modelIdentifier.DataType);
                                 }                                
                                 break;
@@ -224,7 +233,7 @@ namespace Galdetor.Gui
                     catch
                     {
                         cursorManager.WaitForItemFinished(modelIdentifier.DataType);
-                        viewManager.ShowMessage(UserMessage.NOT_POSSIBLE_TO_LOAD, null, modelIdentifier);
+                        viewManager.ShowMessage(UserMessage.COMMUNICATION_FAILED, null, modelIdentifier);
                     }
                     break;
 
@@ -242,7 +251,7 @@ namespace Galdetor.Gui
             if (!sampleFileLoaded)
             {
                 bool quickRead = true;
-                isWaiting = applicationControl.GetBoilerDataAsync(modelIdentifier, quickRead, UserAction.VIEW);
+                isWaiting = applicationControl.GetBoilerDataAsync(modelIdentifier, quickRead, UserAction.SHOW_DATA);
             }
             if (!isWaiting)
             {
@@ -261,7 +270,7 @@ namespace Galdetor.Gui
                 if (!modelCache.BoilerIdentifier.HasConfiguration)
                 {
                     string message = string.Format("{0} '{1}'", languageDictionary.GetText(DICTIONARY_TAG.TEXT_CONFIG_FILE_NOT_FOUND), modelCache.BoilerIdentifier.GetBoilerConfigurationFileName());
-                    viewManager.ShowMessage(UserMessage.CONFIG_ERROR, message);
+                    viewManager.ShowMessage(UserMessage.CONFIGURATION_FAILURE, message);
                 }
 
                 Form form = ShowDataView(modelIdentifier);
@@ -373,12 +382,12 @@ namespace Galdetor.Gui
                 }
                 if (confirmed)
                 {
-                    applicationControl.ForceDiscoverBoiler(this, UserAction.VIEW);
+                    applicationControl.ForceDiscoverBoiler(this, UserAction.SHOW_DATA);
                 }
             }
             else
             {
-                applicationControl.DiscoverBoiler(this, UserAction.VIEW);
+                applicationControl.DiscoverBoiler(this, UserAction.SHOW_DATA);
             }
         }
 
@@ -406,7 +415,7 @@ namespace Galdetor.Gui
                                 languageDictionary.GetText(DICTIONARY_TAG.TEXT_SAVE_BUT_NO_DISPLAY) + "\n\n" +
                                 currentBoilerIdentifier.BoilerType.Description;
                         }
-                        viewManager.ShowMessage(UserMessage.FOUND_CONFIGURATION, boilerName);
+                        viewManager.ShowMessage(UserMessage.BOILER_FOUND, boilerName);
                         break;
                     case BoilerEvent.USER_DECLINED:
                         applicationControl.DisposeBoilerController();
@@ -421,7 +430,7 @@ namespace Galdetor.Gui
                         }
                         else
                         {
-                            viewManager.ShowMessage(UserMessage.NO_CONNECTION);
+                            viewManager.ShowMessage(UserMessage.NO_BOILER_FOUND);
                         }
                         break;
                     case BoilerEvent.NO_IDENTIFICATION:
@@ -432,18 +441,18 @@ namespace Galdetor.Gui
                         }
                         else
                         {
-                            viewManager.ShowMessage(UserMessage.NO_CONNECTION);
+                            viewManager.ShowMessage(UserMessage.NO_BOILER_FOUND);
                         }
                         break;
                 }
             }
             catch (ConfigurationException e)
             {
-                viewManager.ShowMessage(UserMessage.CONFIG_ERROR, e.Message);
+                viewManager.ShowMessage(UserMessage.CONFIGURATION_FAILURE, e.Message);
             }
             catch
             {
-                viewManager.ShowMessage(UserMessage.NOT_POSSIBLE_TO_LOAD);
+                viewManager.ShowMessage(UserMessage.COMMUNICATION_FAILED);
             }
             // The discovery wait item is ended even after an exception, because both catch blocks
             // fall through to this line.
@@ -584,7 +593,7 @@ namespace Galdetor.Gui
             }
             catch
             {
-                viewManager.ShowMessage(UserMessage.NOT_POSSIBLE_TO_LOAD);
+                viewManager.ShowMessage(UserMessage.COMMUNICATION_FAILED);
                 result = false;
             }
             cursorManager.WaitForItemFinished(DataType.SAMPLING);
@@ -769,7 +778,7 @@ namespace Galdetor.Gui
                         }
                         else
                         {
-                            viewManager.ShowMessage(UserMessage.INVALID_DATA, null, modelIdentifier);
+                            viewManager.ShowMessage(UserMessage.INVALID_FILE, null, modelIdentifier);
                             result = false;
                         }
                     }
@@ -778,11 +787,11 @@ namespace Galdetor.Gui
                 {
                     if (e is ConfigurationException)
                     {
-                        viewManager.ShowMessage(UserMessage.CONFIG_ERROR, e.Message, modelIdentifier);
+                        viewManager.ShowMessage(UserMessage.CONFIGURATION_FAILURE, e.Message, modelIdentifier);
                     }
                     else
                     {
-                        viewManager.ShowMessage(UserMessage.INVALID_DATA, null, modelIdentifier);
+                        viewManager.ShowMessage(UserMessage.INVALID_FILE, null, modelIdentifier);
                     }
                     result = false;
                 }
@@ -874,7 +883,7 @@ namespace Galdetor.Gui
                 // handle it as "no boiler" and do not load data.
                 if (e is ConfigurationException)
                 {
-                    viewManager.ShowMessage(UserMessage.CONFIG_ERROR, e.Message);
+                    viewManager.ShowMessage(UserMessage.CONFIGURATION_FAILURE, e.Message);
                     cursorManager.Reset();
                     boilerEvent = BoilerEvent.NONE;
                 }
@@ -889,7 +898,7 @@ namespace Galdetor.Gui
                 // This message reads boilerIdentifier.BoilerName, so the identifier has to be
                 // non-null whenever the result is false.
                 string message = "(" + languageDictionary.GetText(DICTIONARY_TAG.TEXT_UNKNOWN_CONFIG_FOR) + " " + boilerIdentifier.BoilerName + ")";
-                viewManager.ShowMessage(UserMessage.CONFIG_ERROR, message);
+                viewManager.ShowMessage(UserMessage.CONFIGURATION_FAILURE, message);
             }
             return boilerEvent;
         }
@@ -935,25 +944,25 @@ namespace Galdetor.Gui
         private void applicationControl_BoilerError(object sender, BoilerEventArgs boilerEventArgs)
         {
             // Errors from SAVE actions are not shown here; only the wait cursor is ended.
-            if (!boilerEventArgs.UserAction.Equals(UserAction.SAVE))
+            if (!boilerEventArgs.UserAction.Equals(UserAction.SAVE_DATA))
             {
                 Exception e = boilerEventArgs.Result as Exception;
                 if (e is BoilerInLockoutException)
                 {
-                    viewManager.ShowMessage(UserMessage.LOCKOUT_ERROR, languageDictionary.GetText(DICTIONARY_TAG.TEXT_BOILER_IN_LOCKOUT), boilerEventArgs.ModelIdentifier);
+                    viewManager.ShowMessage(UserMessage.BOILER_IN_LOCKOUT, languageDictionary.GetText(DICTIONARY_TAG.TEXT_BOILER_IN_LOCKOUT), boilerEventArgs.ModelIdentifier);
                 }
                 else if (e is ConfigurationException)
                 {
-                    viewManager.ShowMessage(UserMessage.CONFIG_ERROR, e.Message);
+                    viewManager.ShowMessage(UserMessage.CONFIGURATION_FAILURE, e.Message);
                 }
                 else if (e is CommandNotAcknowledgedException)
                 {
-                    viewManager.ShowMessage(UserMessage.NOT_ACKNOWLEDGED);
+                    viewManager.ShowMessage(UserMessage.BOILER_RESPONSE_NAK);
                 }
                 else if (e is WifiException)
                 {
                     string customMessage = (e as WifiException).Message;
-                    viewManager.ShowMessage(UserMessage.WIFI_ERROR, customMessage, boilerEventArgs.ModelIdentifier);
+                    viewManager.ShowMessage(UserMessage.WIFI_CONNECTION_LOST, customMessage, boilerEventArgs.ModelIdentifier);
                 }
                 else
                 {
@@ -966,7 +975,7 @@ namespace Galdetor.Gui
                         {
                             customMessage = e.Message;
                         }
-                        viewManager.ShowMessage(UserMessage.NOT_POSSIBLE_TO_LOAD, customMessage, boilerEventArgs.ModelIdentifier);
+                        viewManager.ShowMessage(UserMessage.COMMUNICATION_FAILED, customMessage, boilerEventArgs.ModelIdentifier);
                     }
                 }
             }
@@ -984,12 +993,12 @@ namespace Galdetor.Gui
 
         private void applicationControl_BoilerDataReceived(object sender, BoilerEventArgs boilerEventArgs)
         {
-            if (boilerEventArgs.UserAction.Equals(UserAction.VIEW))
+            if (boilerEventArgs.UserAction.Equals(UserAction.SHOW_DATA))
             {
                 ShowDataView(boilerEventArgs.ModelIdentifier);
                 cursorManager.WaitForItemFinished(boilerEventArgs.ModelIdentifier.DataType);
             }
-            else if (boilerEventArgs.UserAction.Equals(UserAction.BUTTON))
+            else if (boilerEventArgs.UserAction.Equals(UserAction.SET_DATA))
             {
                 // These identifiers trigger an action on the boiler rather than a data view, so
                 // for them only the wait cursor is ended.
@@ -1052,7 +1061,7 @@ namespace Galdetor.Gui
                     ApplicationModel applicationModel = (ApplicationModel)modelCache.GetModel(ModelIdentifier.APPLICATION);
                     // The daily update check runs when no startup command was given or the command
                     // is OPEN, and only if either stored check date is before today.
-                    if (!startup.HasCommands() || startup.HasCommand(StartupCommand.OPEN))
+                    if (!startup.HasCommands() || startup.HasCommand(StartupCommand.OpenFile))
                     {
                         if (applicationModel.DateLastUpdateCheck.Date < System.DateTime.Today
                             || applicationModel.DateLastUpdateCheckApplicationFiles.Date < System.DateTime.Today)
@@ -1061,9 +1070,9 @@ namespace Galdetor.Gui
                         }
                     }
 
-                    if (startup.HasCommand(StartupCommand.OPEN))
+                    if (startup.HasCommand(StartupCommand.OpenFile))
                     {
-                        string fileName = startup.GetCommandValue(StartupCommand.OPEN) as string;
+                        string fileName = startup.GetCommandValue(StartupCommand.OpenFile) as string;
                         FileType fileType = FileType.GetFileType(fileName);
                         if (fileType != null)
                         {
@@ -1072,10 +1081,10 @@ namespace Galdetor.Gui
                         }
                         else
                         {
-                            viewManager.ShowMessage(UserMessage.INVALID_DATA, null, null);
+                            viewManager.ShowMessage(UserMessage.INVALID_FILE, null, null);
                         }
                     }
-                    else if (startup.HasCommand(StartupCommand.COMPRESSED) || startup.HasCommand(StartupCommand.EXTENDED))
+                    else if (startup.HasCommand(StartupCommand.LogToFile) || startup.HasCommand(StartupCommand.LogToBin))
                     {
                         IBoilerIdentifier boilerIdentifier = applicationControl.DetermineBoilerIdentifierSynchrone();
                         if (boilerIdentifier == null)
@@ -1091,16 +1100,16 @@ namespace Galdetor.Gui
 
                         if (boilerIdentifier != null)
                         {
-                            string fileName = startup.GetCommandValue(StartupCommand.COMPRESSED) as string;
+                            string fileName = startup.GetCommandValue(StartupCommand.LogToFile) as string;
                             string extension = FileType.CompressedSampleFileType.Extension;
                             bool extended = false;
 
                             // A boiler without configuration is always sampled in the extended
                             // binary format, even when only the compressed command was given; in
                             // that case the file name comes from the extended command value.
-                            if (!boilerIdentifier.HasConfiguration || startup.HasCommand(StartupCommand.EXTENDED))
+                            if (!boilerIdentifier.HasConfiguration || startup.HasCommand(StartupCommand.LogToBin))
                             {
-                                fileName = startup.GetCommandValue(StartupCommand.EXTENDED) as string;
+                                fileName = startup.GetCommandValue(StartupCommand.LogToBin) as string ?? fileName;
                                 extension = FileType.BinSampleFileType.Extension;
                                 extended = true;
                             }

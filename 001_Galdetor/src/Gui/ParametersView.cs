@@ -176,7 +176,7 @@ namespace Galdetor.Gui
 
             // The loop assumes the UserLevel values from User to Administrator are consecutive;
             // tabs are matched by the enum name, so renaming a level hides its tab.
-            for (userLevelForTab = UserLevel.User; userLevelForTab <= UserLevel.Administrator; userLevelForTab++)
+            for (userLevelForTab = UserLevel.GUEST; userLevelForTab <= UserLevel.SUPERVISOR; userLevelForTab++)
             {
                 TabPage tabPage = GetTabPage(userLevelForTab.ToString());
                 // A tab is shown only if its level is no higher than the signed-in level; for
@@ -259,13 +259,13 @@ namespace Galdetor.Gui
                 if (this.userLevel != userLevelTemp)
                 {
                     this.userLevel = userLevelTemp;
-                    // The tabs are not rebuilt here; a later SetTabPages call is needed to show
-                    // the tabs for the new level.
+                    // The tabs are built again through the view manager, for the new level.
                     for (int i = this.tabControl.TabPages.Count - 1; i > -1; i--)
                     {
                         this.tabControl.TabPages[i].Dispose();
                     }
                     this.tabControl.TabPages.Clear();
+                    this.guiControl.ViewManager.GetDataView(ModelIdentifier.PARAMETER, applicationModel.CurrentDevice);
                 }
 
                 if (!this.Disposing && !this.Focused)

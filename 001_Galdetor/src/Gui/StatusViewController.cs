@@ -184,7 +184,7 @@ namespace Galdetor.Gui
 			this.applicationModel = (ApplicationModel)this.modelCache.GetModel(ModelIdentifier.APPLICATION);
 			// The window is only for users at L5_AND_7_Engineer or above, and only while
 			// discovering or connected on a gateway port.
-			if (this.applicationModel != null && this.applicationModel.UserLevel >= UserLevel.L5_AND_7_Engineer)
+			if (this.applicationModel != null && this.applicationModel.UserLevel >= UserLevel.EXPERT)
 			{
 				if (this.applicationModel != null)
 				{

@@ -64,17 +64,17 @@ namespace Galdetor.Gui
                 // read-only or editable.
                 uint appUserLevel = (uint)((modelCache.GetModel(ModelIdentifier.APPLICATION) as ApplicationModel).UserLevel);
 
-                RowTabPage brukerPage = new RowTabPage(UserLevel.BRUKER.ToString(), languageDictionary.GetText(UserLevel.BRUKER));
+                RowTabPage brukerPage = new RowTabPage(UserLevel.GUEST.ToString(), languageDictionary.GetText(UserLevel.GUEST));
                 RowTabPage servicePage = new RowTabPage(UserLevel.SERVICE.ToString(), languageDictionary.GetText(UserLevel.SERVICE));
-                RowTabPage fabrikkPage= new RowTabPage(UserLevel.FABRIKK.ToString(), languageDictionary.GetText(UserLevel.FABRIKK));
-                RowTabPage betjPage = new RowTabPage(UserLevel.BETJ.ToString(), languageDictionary.GetText(UserLevel.BETJ));
-                RowTabPage utvPage= new RowTabPage(UserLevel.UTV.ToString(), languageDictionary.GetText(UserLevel.UTV));
+                RowTabPage fabrikkPage= new RowTabPage(UserLevel.FACTORY.ToString(), languageDictionary.GetText(UserLevel.FACTORY));
+                RowTabPage betjPage = new RowTabPage(UserLevel.EXPERT.ToString(), languageDictionary.GetText(UserLevel.EXPERT));
+                RowTabPage utvPage= new RowTabPage(UserLevel.SUPERVISOR.ToString(), languageDictionary.GetText(UserLevel.SUPERVISOR));
 
-                pages.Add(UserLevel.BRUKER, brukerPage);
+                pages.Add(UserLevel.GUEST, brukerPage);
                 pages.Add(UserLevel.SERVICE, servicePage);
-                pages.Add(UserLevel.FABRIKK, fabrikkPage);
-                pages.Add(UserLevel.BETJ, betjPage);
-                pages.Add(UserLevel.UTV, utvPage);
+                pages.Add(UserLevel.FACTORY, fabrikkPage);
+                pages.Add(UserLevel.EXPERT, betjPage);
+                pages.Add(UserLevel.SUPERVISOR, utvPage);
                 
 
                 for (int i = 0; i < dataCollectionModel.ItemCount; i++)
@@ -318,31 +318,31 @@ namespace Galdetor.Gui
             tmpMessage = null;
             switch (userMessage)
             {
-                case UserMessage.ERROR_COMMUNICATION:
+                case UserMessage.COMMUNICATION_FAILED:
                     tmpMessage = languageDictionary.GetText(DICTIONARY_TAG.TEXT_COMMUNICATION_ERROR);
                     caption = languageDictionary.GetText(DICTIONARY_TAG.TEXT_COMMUNICATION_ERROR);
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
-                case UserMessage.ERROR_COMMAND_NOT_ACKNOWLEDGED:
+                case UserMessage.BOILER_RESPONSE_NAK:
                     tmpMessage = languageDictionary.GetText(DICTIONARY_TAG.TEXT_COMMAND_NOT_ACKNOWLEDGED);
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
-                case UserMessage.ERROR_TITLE:
+                case UserMessage.FAILURE:
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
-                case UserMessage.ERROR_CONFIG:
+                case UserMessage.CONFIGURATION_FAILURE:
                     caption += ": " + languageDictionary.GetText(DICTIONARY_TAG.TEXT_CONFIG_FAILURE);
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
-                case UserMessage.INFO_NO_BOILER_CONNECTED:
+                case UserMessage.NO_BOILER_FOUND:
                     tmpMessage = languageDictionary.GetText(DICTIONARY_TAG.TEXT_NO_BOILER_CONNECTED);
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
-                case UserMessage.INFO_BOILER_FOUND:
+                case UserMessage.BOILER_FOUND:
                     tmpMessage = languageDictionary.GetText(DICTIONARY_TAG.TEXT_FOUND);
                     msgboxIcon = MessageBoxIcon.Information;
                     break;
-                case UserMessage.INFO_DEVICE_IN_USE:
+                case UserMessage.PORT_BUSY:
                     // The caller's text, such as a device name, becomes the body and the "in use"
                     // phrase is the suffix. "Boiler" then reads "Boiler : in use".
                     tmpMessage = extendMessage;
@@ -357,7 +357,7 @@ namespace Galdetor.Gui
                     tmpMessage = string.Empty;
                     msgboxIcon = MessageBoxIcon.Information;
                     break;
-                case UserMessage.INFO_INVALID_FILE:
+                case UserMessage.INVALID_FILE:
                     tmpMessage = languageDictionary.GetText(DICTIONARY_TAG.TEXT_INVALID_FILE);
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
@@ -369,7 +369,7 @@ namespace Galdetor.Gui
                     tmpMessage = string.Empty;
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
-                case UserMessage.ERROR_SAVE:
+                case UserMessage.SAVE_FAILED:
                     tmpMessage = languageDictionary.GetText(DICTIONARY_TAG.TEXT_SAVE_FAILED) + "\n";
                     msgboxIcon = MessageBoxIcon.Warning;
                     break;
@@ -719,7 +719,7 @@ namespace Galdetor.Gui
                     try
                     {
                         ModelIdentifier modelIdentif = ModelIdentifier.GetModelIdentifier(viewIdentifier.DataType);
-                        if (modelIdentif != ModelIdentifier.SAMPLE)
+                        if (modelIdentif != ModelIdentifier.SAMPLE && viewIdentifier is ModelViewIdentifier)
                             GetDataView(modelIdentif, applicationModel.CurrentDevice);
                     }
                     catch {} // Ignore invalid view identifiers

@@ -24,19 +24,19 @@ namespace Galdetor.IO
         {
             switch (dataType)
             {
-                case DataType.Sample:
+                case DataType.SAMPLE:
                     return canopenRootElement.SampleElement.ListOfSDOelements;
-                case DataType.Parameter:
+                case DataType.PARAMETER:
                     return canopenRootElement.ParameterElement.ListOfSDOelements;
-                case DataType.Identification:
+                case DataType.IDENTIFICATION:
                     return canopenRootElement.IdentificationElement.ListOfSDOelements;
-                case DataType.ErrorLog:
+                case DataType.ERROR:
                 // Error and failure logs share one SDO list.
-                case DataType.FailureLog:
+                case DataType.FAILURE:
                     return canopenRootElement.ErrorElement.ListOfSDOelements;
-                case DataType.Counter:
+                case DataType.COUNTER:
                     return canopenRootElement.CounterElement.ListOfSDOelements;
-                case DataType.BoilerConfigNr:
+                case DataType.BOILER_CONFIG_NR:
                     return canopenRootElement.BoilerConfigNrElement.ListOfSDOelements;
             }
 

@@ -2,6 +2,7 @@ using System;
 using Galdetor.Communication.Zalsarel;
 using System.Collections.Generic;
 using Galdetor.Data;
+using Galdetor.Framework;
 using Galdetor.Model;
 using System.IO;
 

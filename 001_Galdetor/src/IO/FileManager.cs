@@ -444,6 +444,10 @@ namespace Galdetor.IO
 					catch (UnauthorizedAccessException)
 					{
 					}
+					catch (PlatformNotSupportedException)
+					{
+						// Mono has no file ACLs (GetAccessControl throws this); the copy is the user's own file there.
+					}
 
 					//Mark file not readonly
 					try

@@ -19,23 +19,23 @@ namespace Galdetor.IO
         }
 
         /// <summary>
-        /// Returns null for data types that have no section here, such as BoilerConfigNr.
+        /// Returns null for data types that have no section here, such as BOILER_CONFIG_NR.
         /// </summary>
         public List<RalviniaCommandElement> GetElements(DataType dataType)
         {
             switch (dataType)
             {
-                case DataType.Sample:
+                case DataType.SAMPLE:
                     return ralviniaConfigurationRootElement.SampleElement.RalviniaCommandElements;
-                case DataType.Parameter:
+                case DataType.PARAMETER:
                     return ralviniaConfigurationRootElement.ParameterElement.RalviniaCommandElements;
-                case DataType.Identification:
+                case DataType.IDENTIFICATION:
                     return ralviniaConfigurationRootElement.IdentificationElement.RalviniaCommandElements;
-                case DataType.ErrorLog:
+                case DataType.ERROR:
                     return ralviniaConfigurationRootElement.ErrorElement.RalviniaCommandElements;
-                case DataType.FailureLog:
+                case DataType.FAILURE:
                     return ralviniaConfigurationRootElement.FailureElement.RalviniaCommandElements;
-                case DataType.Counter:
+                case DataType.COUNTER:
                     return ralviniaConfigurationRootElement.CounterElement.RalviniaCommandElements;
             }
 

@@ -43,22 +43,22 @@ namespace Galdetor.Model
         }
 
         /// <summary>
-        /// DEFAULT goes to sampleViewConfigurationItems and SAVED goes to
+        /// SAMPLEVIEW goes to sampleViewConfigurationItems and DEFAULT_SAMPLEVIEW goes to
         /// defaultSampleViewConfigurationItems. The getter below uses the same mapping. Any other
         /// view type is ignored.
         /// </summary>
         public void SetSampleViewConfiguration(SampleViewType sampleViewType,
             SampleViewConfigurationItems newSampleViewConfigurationItems)
         {
-            if (sampleViewType == SampleViewType.DEFAULT)
+            if (sampleViewType == SampleViewType.SAMPLEVIEW)
             {
                 this.sampleViewConfigurationItems = newSampleViewConfigurationItems;
             }
-            else if (sampleViewType == SampleViewType.CURRENT)
+            else if (sampleViewType == SampleViewType.CURRENT_SAMPLEVIEW)
             {
                 currentSampleViewConfigurationItems = newSampleViewConfigurationItems;
             }
-            else if (sampleViewType == SampleViewType.SAVED)
+            else if (sampleViewType == SampleViewType.DEFAULT_SAMPLEVIEW)
             {
                 defaultSampleViewConfigurationItems = newSampleViewConfigurationItems;
             }
@@ -89,16 +89,16 @@ namespace Galdetor.Model
         }
 
         /// <summary>
-        /// SAVED and CURRENT have their own cases. DEFAULT and any other value fall through to
+        /// DEFAULT_SAMPLEVIEW and CURRENT_SAMPLEVIEW have their own cases. SAMPLEVIEW and any other value fall through to
         /// sampleViewConfigurationItems.
         /// </summary>
         public SampleViewConfigurationItems GetSampleViewConfigurationItems(SampleViewType sampleViewType)
         {
             switch (sampleViewType)
             {
-                case SampleViewType.SAVED:
+                case SampleViewType.DEFAULT_SAMPLEVIEW:
                     return defaultSampleViewConfigurationItems;
-                case SampleViewType.CURRENT:
+                case SampleViewType.CURRENT_SAMPLEVIEW:
                     return currentSampleViewConfigurationItems;
             }
 

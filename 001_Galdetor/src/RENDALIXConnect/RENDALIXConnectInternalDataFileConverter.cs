@@ -8,7 +8,6 @@ namespace Galdetor.RENDALIXConnect
     using System.Xml.Serialization;
 
     using Galdetor.Data;
-    using Galdetor.Data.FileFilters;
     using Galdetor.IO;
     using Galdetor.Xml.Elements;
 
@@ -167,7 +166,7 @@ namespace Galdetor.RENDALIXConnect
                     {
                         DataArrayElement dataArrayElement = inputDataModels[inputDataModelIndex].DataArray[inputIndex];
 
-                        DateTime dataDate = DateTimeHelper.ParseDateString(dataArrayElement.Id);
+                        DateTime dataDate = DateTimeHelper.ParseDateTimeString(dataArrayElement.Id);
                         // A sample at or before the timeline point is moved onto that point and
                         // consumed; the input element is changed, not copied.
                         if (date == dataDate || date > dataDate)

@@ -53,7 +53,7 @@ namespace Galdetor.Xml
             {
                 case LanguageName.NL:
                     return "Rendalix_Obd_Translations_NL.xml";
-                case LanguageName.GB:
+                case LanguageName.EN:
                     return "Rendalix_Obd_Translations_GB.xml";
                 case LanguageName.FR:
                     return "Rendalix_Obd_Translations_FR.xml";
@@ -65,13 +65,13 @@ namespace Galdetor.Xml
                     return "Rendalix_Obd_Translations_ES.xml";
                 case LanguageName.HU:
                     return "Rendalix_Obd_Translations_HU.xml";
-                case LanguageName.CZ:
+                case LanguageName.CS:
                     return "Rendalix_Obd_Translations_CZ.xml";
                 case LanguageName.PL:
                     return "Rendalix_Obd_Translations_PL.xml";
                 case LanguageName.TR:
                     return "Rendalix_Obd_Translations_TR.xml";
-                case LanguageName.SP:
+                case LanguageName.SR:
                     return "Rendalix_Obd_Translations_SP.xml";
                 case LanguageName.RU:
                     return "Rendalix_Obd_Translations_RU.xml";

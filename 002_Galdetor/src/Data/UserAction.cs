@@ -33,6 +33,41 @@ namespace Galdetor.Data
 		/// <summary>
 		/// Sending data to the printer.
 		/// </summary>
-		PRINT_DATA
+		PRINT_DATA,
+
+		/// <summary>
+		/// Started by a button of a view.
+		/// </summary>
+		BUTTON,
+
+		/// <summary>
+		/// Connecting to a found boiler.
+		/// </summary>
+		CONNECT,
+
+		/// <summary>
+		/// Without telling the user.
+		/// </summary>
+		SILENT,
+
+		/// <summary>
+		/// Waited for; the answer is shown to the user.
+		/// </summary>
+		SYNCHRON_POPUP,
+
+		/// <summary>
+		/// Waited for; the answer is not shown.
+		/// </summary>
+		SYNCHRON_SILENT,
+
+		/// <summary>
+		/// Asked by the user.
+		/// </summary>
+		USER,
+
+		/// <summary>
+		/// Asked by the user, who confirms the result.
+		/// </summary>
+		USER_WITH_CONFIRM
 	}
 }

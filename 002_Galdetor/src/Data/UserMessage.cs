@@ -18,6 +18,18 @@ namespace Galdetor.Data
 		INFORMATION,
 		FAILURE,
 		SAVE_FAILED,
-		WIFI_CONNECTION_LOST
+		WIFI_CONNECTION_LOST,
+		/// <summary>
+		/// The members below have meanings of their own that the ones above lack; each is a case
+		/// of ViewManager.ShowMessage, so each needs its own value.
+		/// </summary>
+		PARAMETER_NO_DATA = 14,
+		IDENTIFICATION_NO_DATA,
+		INFO_INVALID_BOILER_DATA,
+		/// <summary>
+		/// Saving failed, told with the caller's text alone (SAVE_FAILED adds the standard text).
+		/// </summary>
+		ERROR_SAVING,
+		IMPORT_EXISTS
 	}
 }

@@ -1,3 +1,5 @@
+using Galdetor.Data;
+
 namespace Galdetor.Communication.Avanta
 {
     using DataUtils;

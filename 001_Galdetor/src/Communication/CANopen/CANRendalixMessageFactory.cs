@@ -1,5 +1,4 @@
 using System;
-using Galdetor.Communication.TCP;
 using Galdetor.Communication.Zalsarel;
 using Galdetor.Data;
 

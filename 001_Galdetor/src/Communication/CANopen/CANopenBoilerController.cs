@@ -27,7 +27,7 @@ namespace Galdetor.Communication.CANopen
             : base(null, boilerIdentifierBuilder)
         {
 			// Starts at USER level until SetUserLevelImpl asks for another.
-			desiredUserLevel = UserLevel.USER;
+			desiredUserLevel = UserLevel.GUEST;
         }
 		
 		#region Base class implementations
@@ -124,7 +124,7 @@ namespace Galdetor.Communication.CANopen
 				ApplicationExpert.Instance.Logger.Debug(string.Format("Failed to get userlevel on the current channel for device with nodeId {0}!", nodeId));
 				// A failed read is treated as USER level. The caller can then see a mismatch and
 				// try to log in again.
-				return UserLevel.USER;
+				return UserLevel.GUEST;
 			}
             return CANopenProtocol.GetUserLevel(userLevelRaw[0]);
 		} 
@@ -281,7 +281,7 @@ namespace Galdetor.Communication.CANopen
 			AssertDatapointsConfigurationLoaded(deviceIdentifier.Address);
 
 			DataType dataType = modelIdentifier.DataType;
-			if(dataType == DataType.ERROR || dataType == DataType.ALARM)
+			if(dataType == DataType.ERROR || dataType == DataType.FAILURE)
 			{
 				model = GetErrorOrFailureModel(modelIdentifier, deviceIdentifier);
 			}
@@ -504,20 +504,20 @@ namespace Galdetor.Communication.CANopen
        		
        		switch (modelType)
             {
-                case DataType.PARAMETERS:
+                case DataType.PARAMETER:
                     SetParameterModel(dataModel, nodeId);
                     break;
-                case DataType.COUNTERS:
+                case DataType.COUNTER:
                     ResetCounters(dataModel, nodeId);
                     break;
                 case DataType.ERROR:
-                case DataType.ALARM:
+                case DataType.FAILURE:
                 	ResetErrorsAndFailures(nodeId);
                     break;
-                case DataType.CONFIGURATION:
+                case DataType.BOILER_CONFIG_NR:
                     SetBoilerConfigurationNumbers(dataModel, nodeId);
                     break;
-                case DataType.DEVICEFUNCTION:	
+                case DataType.RESET_DEVICE:	
         	    	ResetDevice(nodeId);
                 	break;
                 default :
@@ -527,7 +527,7 @@ namespace Galdetor.Communication.CANopen
         
         private void SetParameterModel(DataModel parameterModel, byte nodeId)
         {
-            List<CANopenFunction> canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.PARAMETERS, canopenConfigurationFiles[nodeId], nodeId);
+            List<CANopenFunction> canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.PARAMETER, canopenConfigurationFiles[nodeId], nodeId);
             // Only row 0 of the model is written.
             SetParameterData(canopenFunctions, parameterModel.GetData(0));
         }
@@ -621,8 +621,8 @@ namespace Galdetor.Communication.CANopen
         /// </param>
         private void ResetCounters(DataModel counterModel, byte nodeId)
         {
-            List<CANopenFunction> canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.COUNTERS, canopenConfigurationFiles[nodeId], nodeId);
-            int dataLength = canopenFunctionFactory.GetDataLength(DataType.COUNTERS, canopenConfigurationFiles[nodeId]);
+            List<CANopenFunction> canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.COUNTER, canopenConfigurationFiles[nodeId], nodeId);
+            int dataLength = canopenFunctionFactory.GetDataLength(DataType.COUNTER, canopenConfigurationFiles[nodeId]);
             // Current values are read first so that only counters set to 0 in the request are
             // cleared. Others are written back unchanged. If the read fails, nothing is written.
             byte[] currentData = GetModelData(canopenFunctions, dataLength);
@@ -646,7 +646,7 @@ namespace Galdetor.Communication.CANopen
 
 			// A new function list is built for the write rather than reusing the one from the
 			// read.
-			canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.COUNTERS, canopenConfigurationFiles[nodeId], nodeId);
+			canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.COUNTER, canopenConfigurationFiles[nodeId], nodeId);
             SetModelData(canopenFunctions, currentData);
         }
         

@@ -547,11 +547,11 @@ namespace Galdetor.Communication.CANopen
         /// </summary>
         private static readonly KeyValuePair<UserLevel, UInt32>[] userLevelMapping =
                              {
-                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.END_USER, 1),
-                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.SERVICE_TECHNICIAN, 2),
-                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.MANUFACTORY, 3),
-                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.MANUFACTORY_SALES, 4),
-                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.DEVELOPER, 5)
+                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.GUEST, 1),
+                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.SERVICE, 2),
+                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.EXPERT, 3),
+                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.FACTORY, 4),
+                                 new KeyValuePair<UserLevel, UInt32>(UserLevel.SUPERVISOR, 5)
                              };
 
         /// <summary>
@@ -596,7 +596,7 @@ namespace Galdetor.Communication.CANopen
             // An unmapped device level, such as 0 or anything above 5, silently becomes END_USER,
             // the lowest tool level. Callers cannot tell a real level 1 from a failed lookup
             // except through the debug log.
-            return UserLevel.END_USER;
+            return UserLevel.GUEST;
         }
 
         /// <summary>

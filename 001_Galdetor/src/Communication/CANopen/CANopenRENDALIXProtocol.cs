@@ -293,7 +293,7 @@ namespace Galdetor.Communication.CANopen
 			
 			// get the function factories by the configureationfiles
 			// this is an array so lenght is for all data in the array
-			List<CANopenFunction> canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.ALARM, canopenConfigurationFile, nodeId);
+			List<CANopenFunction> canopenFunctions = canopenFunctionFactory.CreateFunctions(DataType.FAILURE, canopenConfigurationFile, nodeId);
 			// get data of 1 error
 			foreach (CANopenFunction canopenFunction in canopenFunctions)
 			{

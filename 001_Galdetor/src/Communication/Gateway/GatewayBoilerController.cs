@@ -7,7 +7,6 @@ using System.Web.Script.Serialization;
 using Galdetor.Communication.Gateway.Wifi;
 using Galdetor.Data;
 using Galdetor.Framework;
-using Galdetor.Globalization;
 using Galdetor.Model;
 
 namespace Galdetor.Communication.Gateway
@@ -363,7 +362,10 @@ namespace Galdetor.Communication.Gateway
 
 				switch (dataModel.ModelIdentifier.DataType)
 				{
-					case DataType.Parameter:
+					case DataType.PARAMETER:
+					case DataType.COUNTER:
+					case DataType.DF_DU:
+					case DataType.BOILER_CONFIG_NR:
 					case DataType.DateTime:
 					case DataType.BoilerConfiguration:
 					case DataType.BoilerSettings:
@@ -380,6 +382,10 @@ namespace Galdetor.Communication.Gateway
 						}
 						break;
 
+					case DataType.ERROR:
+					case DataType.FAILURE:
+					case DataType.SERVICE_CODE:
+					case DataType.RESET_DEVICE:
 					case DataType.Command:
 					case DataType.ControlTemperature:
 					case DataType.ResetCounters:

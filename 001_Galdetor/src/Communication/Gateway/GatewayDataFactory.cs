@@ -192,10 +192,10 @@ namespace Galdetor.Communication.Gateway
                         mfrIdentifier = Convert.ToInt32(jsonDataModel[MANUFACTURERNUMBER]);
                     }
 
-                    // dU and dF are passed in the order the parameter list expects them as dF and
-                    // dU, so each value lands in the other one's slot in the identification
+                    // dF and dU are passed in the order the parameter list expects them, so each
+                    // value lands in its own slot in the identification
                     // packet.
-                    byte[] identData = this.CreateDiscoveryData(protocolNumber, bC, pN, Convert.ToByte(addressKey), sN, dU, dF, userLevel, name);
+                    byte[] identData = this.CreateDiscoveryData(protocolNumber, bC, pN, Convert.ToByte(addressKey), sN, dF, dU, userLevel, name);
                     // Devices are visited in dictionary order, so a slave listed before the master
                     // finds dataModel still null. The NullReferenceException that follows is
                     // caught below and treated as "no master found".

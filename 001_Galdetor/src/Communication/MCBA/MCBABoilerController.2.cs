@@ -1,7 +1,5 @@
-using Galdetor.Config;
 using Galdetor.Data;
 using Galdetor.Framework;
-using Galdetor.Framework.Localization;
 using Galdetor.Model;
 using System;
 
@@ -68,7 +66,7 @@ namespace Galdetor.Communication.MCBA
                     dataModel = GetErrorModel(modelIdentifier, deviceIdentifier);
                     break;
 
-                case DataType.FAILURES:
+                case DataType.FAILURE:
                     dataModel = GetFailureModel(modelIdentifier, deviceIdentifier);
                     break;
 
@@ -531,7 +529,7 @@ namespace Galdetor.Communication.MCBA
                     this.SetParameterModel(dataModel);
                     break;
 
-                case DataType.FAILURES:
+                case DataType.FAILURE:
                     this.SetFailureModel();
                     break;
 

@@ -166,7 +166,7 @@ namespace Galdetor.Communication.Ralvinia
 
             // Only parameter models are written. Any other data type returns without sending
             // anything.
-            if (modelDataType == DataType.PARAMETERS)
+            if (modelDataType == DataType.PARAMETER)
             {
                 SetParameterModel(dataModel);
             }
@@ -174,8 +174,8 @@ namespace Galdetor.Communication.Ralvinia
 
         private void SetParameterModel(DataModel parameterModel)
         {
-            List<RalviniaMessage> questionMessages = ralviniaMessageFactory.CreateWriteQuestionMessages(parameterModel.GetData(0), DataType.PARAMETERS, ralviniaConfigurationFile);
-            int responseDataSize = ralviniaMessageFactory.GetLength(DataType.PARAMETERS, ralviniaConfigurationFile);
+            List<RalviniaMessage> questionMessages = ralviniaMessageFactory.CreateWriteQuestionMessages(parameterModel.GetData(0), DataType.PARAMETER, ralviniaConfigurationFile);
+            int responseDataSize = ralviniaMessageFactory.GetLength(DataType.PARAMETER, ralviniaConfigurationFile);
 
             // A missing answer to any write question throws CommunicationException with an empty
             // message.
@@ -227,9 +227,9 @@ namespace Galdetor.Communication.Ralvinia
         private Message SendAndReceiveMessage(RalviniaMessage questionMessage)
         {
             int answerMinLength;
-            // The expected frame length is the answer payload plus 2 bytes for RDF, or plus 4 for
-            // other types. An RDF answer of 6 data bytes waits for 8.
-            if (questionMessage.AnswerMessageType == RalviniaProtocol.MessageType.RDF)
+            // The expected frame length is the answer payload plus 2 bytes for OT, or plus 4 for
+            // other types. An OT answer of 6 data bytes waits for 8.
+            if (questionMessage.AnswerMessageType == RalviniaProtocol.MessageType.OT)
                 answerMinLength = 2;
             else
                 answerMinLength = 4;

@@ -97,7 +97,7 @@ namespace Galdetor.Communication.Ralvinia
                 RalviniaMessage message = CreateQuestionMessage(RalviniaProtocol.MESSAGEID.WRITE_DATA, element);
                 for (int j = 0; j < 2; j++)
                 {
-                    message.Content[3] = data[typeOfCommand];
+                    message.Content[2 + j] = data[typeOfCommand];
                     typeOfCommand++;
                 }
                 // The content changed after CreateQuestionMessage, so parity and CRC are set
@@ -111,7 +111,7 @@ namespace Galdetor.Communication.Ralvinia
         }
 
         /// <summary>
-        /// Repeats every configured element once per stored entry: 7 entries for FAILURE and 3 for
+        /// Repeats every configured element once per stored entry: 3 entries for FAILURE and 7 for
         /// any other data type. The list goes entry by entry, with all elements of entry 0 first.
         /// </summary>
         public List<RalviniaMessage> CreateErrorOrFailureQuestionMessages(Data.DataType dataType, IO.RalviniaConfigurationFile ralviniaConfigurationFile)
@@ -126,14 +126,14 @@ namespace Galdetor.Communication.Ralvinia
             if (dataType == Data.DataType.FAILURE)
             {
                 nextAddressStep = RalviniaProtocol.FAILURE_ADDRESS_STEP;
-                numberOfLockings = RalviniaProtocol.NUMBER_OF_BLOCKINGS;
+                numberOfLockings = RalviniaProtocol.NUMBER_OF_LOCKINGS;
                 nextAddressStepIndex = RalviniaProtocol.FAILURE_ADDRESS_INDEX;
                 singleDataSize = RalviniaProtocol.SINGLE_FAILURE_DATA_SIZE;
             }
             else
             {
                 nextAddressStep = RalviniaProtocol.ERROR_ADDRESS_STEP;
-                numberOfLockings = RalviniaProtocol.NUMBER_OF_LOCKINGS;
+                numberOfLockings = RalviniaProtocol.NUMBER_OF_BLOCKINGS;
                 nextAddressStepIndex = RalviniaProtocol.ERROR_ADDRESS_INDEX;
                 singleDataSize = RalviniaProtocol.SINGLE_ERROR_DATA_SIZE;
             }
@@ -267,6 +267,21 @@ namespace Galdetor.Communication.Ralvinia
                 message.Content[0] ^= 0x80;
         }
 
+        /// <summary>
+        /// True if bytes 0 to 3 hold an even number of set bits, as SetRalviniaMessageParity leaves
+        /// them; this is the only check an OT frame carries.
+        /// </summary>
+        private bool HasEvenParity(Message message)
+        {
+            int result = 0;
+            for (int index = 0; index < 4; index++)
+            {
+                for (int bits = message.Content[index]; bits != 0; bits &= bits - 1)
+                    result++;
+            }
+            return result % 2 == 0;
+        }
+
         public void SetRalviniaMessageCrc(RalviniaMessage message)
         {
             // The CRC covers every byte except the two trailing CRC bytes. On a little-endian host
@@ -286,10 +301,12 @@ namespace Galdetor.Communication.Ralvinia
         public bool CheckRalviniaMessageCrc(Message message, RalviniaProtocol.MessageType messageType)
         {
             ushort crc;
-            // OT answers carry no CRC and always fail this check. The DATALOG CRC covers the 44
+            // OT answers carry no CRC; their parity is checked instead. The DATALOG CRC covers the 44
             // data bytes from index 2 and skips bytes 0 and 1.
             switch (messageType)
             {
+                case RalviniaProtocol.MessageType.OT:
+                    return HasEvenParity(message);
                 case RalviniaProtocol.MessageType.OTLIKE:
                     crc = CalcOTlikeCRC(message.Content, message.Length - 2);
                     break;

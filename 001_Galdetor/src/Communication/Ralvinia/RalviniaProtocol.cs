@@ -40,8 +40,8 @@ namespace Galdetor.Communication.Ralvinia
         /// </summary>
         public const int MINIMAL_DATA_SIZE = OT_SIZE_OF_OVERHEAD;
         /// <summary>
-        /// Stored entries read for FAILURE. NUMBER_OF_LOCKINGS is the count for every other data
-        /// type.
+        /// Stored entries read for ERROR (blockings). NUMBER_OF_LOCKINGS is the count for FAILURE
+        /// (lockings).
         /// </summary>
         public const int NUMBER_OF_BLOCKINGS = 7;
         public const int NUMBER_OF_LOCKINGS = 3;
@@ -50,13 +50,13 @@ namespace Galdetor.Communication.Ralvinia
         public const int ERROR_ADDRESS_INDEX = 2;
         public const int FAILURE_ADDRESS_INDEX = 2;
         /// <summary>
-        /// Address offset added per entry at byte index 2. With 3 error entries the offsets are 0,
+        /// Address offset added per entry at byte index 2. With 3 failure entries the offsets are 0,
         /// 10 and 20.
         /// </summary>
         public const int ERROR_ADDRESS_STEP = 10;
         public const int FAILURE_ADDRESS_STEP = 10;
         /// <summary>
-        /// Answer bytes per entry, so 3 error entries start at 0, 18 and 36.
+        /// Answer bytes per entry, so 3 failure entries start at 0, 18 and 36.
         /// </summary>
         public const int SINGLE_ERROR_DATA_SIZE = 18;
         public const int SINGLE_FAILURE_DATA_SIZE = 18;
@@ -218,7 +218,7 @@ namespace Galdetor.Communication.Ralvinia
                     //Verify if the check-sum is ok.
                     if (ralviniaMessageFactory.CheckRalviniaMessage(
                         ralviniaMessage,
-                        RalviniaProtocol.MessageType.OTLIKE))
+                        messageType))
                         break;
                     else
                         ralviniaMessage = null;
@@ -270,7 +270,7 @@ namespace Galdetor.Communication.Ralvinia
         {
         }
 
-        public override void Send(Galdetor.Data.DisposableSerialPort serialPort)
+        public override void Send(DisposableSerialPort serialPort)
         {
             // Content is written as it is, so parity and CRC must already be set.
             serialPort.WriteTimeout = timeout;

@@ -10,7 +10,6 @@ using Galdetor.Service;
 using Galdetor.Xml.Elements;
 using Galdetor.Configuration;
 using Galdetor.IO;
-using Galdetor.Utility;
 
 namespace Galdetor.Communication.SiemensBSB
 {
@@ -921,7 +920,7 @@ namespace Galdetor.Communication.SiemensBSB
 
             // Only the OEM user level may reset. For any other level the call does nothing without
             // notice.
-            if (ApplicationExpert.Instance.UserLevel == UserLevel.OEM)
+            if (ApplicationExpert.Instance.UserLevel == UserLevel.FACTORY)
             {
                 Message errorResetMessage = siemensBSBMessageFactory.CreateResetErrorsAndFailuresMessage();
                 try

@@ -27,7 +27,7 @@ namespace Galdetor.Communication.Zalsarel
 			if (destinationDevice != null)
 			{
 				// Devices other than the PCU get 1000 ms per block, the PCU 300 ms.
-				if (!destinationDevice.DeviceType.Equals(DeviceIdentifier.PCU)) timeout = 1000;
+				if (!destinationDevice.Equals(DeviceIdentifier.PCU)) timeout = 1000;
 			}
 			for (index = 0; index < blockCount; index++)
 			{

@@ -24,9 +24,7 @@ namespace Galdetor.Data.Functions
             {
                 // Make the copy of the data in the correct Endian order.
                 byte[] lData = new byte[4];
-                // On reading, byteOffsets gives the destination index in lData. On writing, it
-                // gives the destination offset in data. The two match only when the mapping is its
-                // own inverse.
+                // byteOffsets gives the index in lData of each data byte, on reading and on writing.
                 lData[byteOffsets[0]] = data[dataIndex + 0];
                 lData[byteOffsets[1]] = data[dataIndex + 1];
                 lData[byteOffsets[2]] = data[dataIndex + 2];
@@ -48,18 +46,17 @@ namespace Galdetor.Data.Functions
             byte[] lByteValues = null;
             if (signed)
             {
-                // No scaling is applied on write: multiplyValue and addValue are ignored, and the
-                // fraction is cut off.
-                lByteValues = BitConverter.GetBytes((Int32)value);
+                // The value is scaled back to the raw value; the fraction is cut off.
+                lByteValues = BitConverter.GetBytes((Int32)((value - addValue) / multiplyValue));
             }
             else
             {
-                lByteValues = BitConverter.GetBytes((UInt32)value);
+                lByteValues = BitConverter.GetBytes((UInt32)((value - addValue) / multiplyValue));
             }
-            data[dataIndex + byteOffsets[0]] = lByteValues[0];
-            data[dataIndex + byteOffsets[1]] = lByteValues[1];
-            data[dataIndex + byteOffsets[2]] = lByteValues[2];
-            data[dataIndex + byteOffsets[3]] = lByteValues[3];
+            data[dataIndex + 0] = lByteValues[byteOffsets[0]];
+            data[dataIndex + 1] = lByteValues[byteOffsets[1]];
+            data[dataIndex + 2] = lByteValues[byteOffsets[2]];
+            data[dataIndex + 3] = lByteValues[byteOffsets[3]];
         }
     }
 }

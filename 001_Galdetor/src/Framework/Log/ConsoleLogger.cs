@@ -16,8 +16,7 @@ namespace Galdetor.Framework.Log {
 
 		protected override void Log(LogLevel logLevel, Object message, Exception exception) {
 			DateTime now = DateTime.Now;
-			// The formatted string is discarded, so nothing reaches any output.
-			string.Format("{0}: {1}: {2}:{3} {4}", logLevel, sourceName, now.ToLongTimeString(), now.Millisecond, message);
+			Console.WriteLine("{0}: {1}: {2}:{3} {4}", logLevel, sourceName, now.ToLongTimeString(), now.Millisecond, message);
 		}
 	}
 }

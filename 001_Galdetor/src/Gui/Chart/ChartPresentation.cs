@@ -205,7 +205,7 @@ namespace Galdetor.Gui.Chart
                 double? value = 0.0;               
                 switch (this.chartType)
                 {                    
-                    case ChartType.TEMPERATURE:
+                    case ChartType.Temperature:
                         value = this.sampleCollectionItem.GetValueDouble(timeValue);
                         if (value != null)
                         {
@@ -216,7 +216,7 @@ namespace Galdetor.Gui.Chart
                             chartForm.AddTemperaturePoint(this.seriesKey, timeObject, Double.NaN);
                         }
                         break;
-                    case ChartType.PERCENTAGE:
+                    case ChartType.Percentage:
                         // Without data limits every point is plotted as NaN; with limits, a
                         // missing value adds no point at all. With a range of 200, a value of 50
                         // plots as 25 percent.
@@ -235,7 +235,7 @@ namespace Galdetor.Gui.Chart
                             chartForm.AddPercentagePoint(this.seriesKey, timeObject, Double.NaN);
                         }
                         break;                   
-                    case ChartType.BOOLEAN:
+                    case ChartType.Boolean:
                         value = this.sampleCollectionItem.GetValueDouble(timeValue);
                         if (value != null)
                         {
@@ -272,7 +272,7 @@ namespace Galdetor.Gui.Chart
 
         protected void Hide()
         {
-            if (this.chartType != TrendingChart.ChartType.BOOLEAN)
+            if (this.chartType != TrendingChart.ChartType.Boolean)
             {
                 // Boolean series are never disabled here, only their legend is hidden.
                 this.chartForm.DisableSeries(this.chartType, this.seriesKey, this.ValueIndex);

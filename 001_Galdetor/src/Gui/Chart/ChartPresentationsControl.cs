@@ -8,7 +8,6 @@ using Galdetor.Configuration;
 using Galdetor.Data;
 using TrendingChart;
 using Galdetor.Framework;
-using Galdetor.Gui.Entity;
 
 namespace Galdetor.Gui.Chart
 {
@@ -198,14 +197,14 @@ namespace Galdetor.Gui.Chart
                                 GaldetorMainView mainView = GuiControl.TopLevelForm as GaldetorMainView;
                                 switch (sampleType)
                                 {                                    
-                                    case SampleType.Temperature:
-                                        allSamplePresentations.Add(new ChartPresentation(mainView.ChartControl, TrendingChart.ChartType.TEMPERATURE, dataCollectionItem));
+                                    case SampleType.TEMPERATURE:
+                                        allSamplePresentations.Add(new ChartPresentation(mainView.ChartControl, TrendingChart.ChartType.Temperature, dataCollectionItem));
                                         break;
-                                    case SampleType.Percentage:
-                                        allSamplePresentations.Add(new ChartPresentation(mainView.ChartControl, TrendingChart.ChartType.PERCENTAGE, dataCollectionItem));
+                                    case SampleType.PERCENTAGE:
+                                        allSamplePresentations.Add(new ChartPresentation(mainView.ChartControl, TrendingChart.ChartType.Percentage, dataCollectionItem));
                                         break;
-                                    case SampleType.Boolean:
-                                        allSamplePresentations.Add(new ChartPresentation(mainView.ChartControl, TrendingChart.ChartType.BOOLEAN, dataCollectionItem));
+                                    case SampleType.BOOLEAN:
+                                        allSamplePresentations.Add(new ChartPresentation(mainView.ChartControl, TrendingChart.ChartType.Boolean, dataCollectionItem));
                                         break;
                                 }
                             }
@@ -226,7 +225,7 @@ namespace Galdetor.Gui.Chart
             {
                 // Each visible presentation's legend goes into the flow panel for its chart type;
                 // the dictionary must hold a panel for every type in use or this throws.
-                this.valueTypeLegendPanels[samplePresentation.ChartType].Controls.Add(samplePresentation.LegendControl);
+                this.valueTypeLegendPanels[(SampleType)samplePresentation.ChartType].Controls.Add(samplePresentation.LegendControl);
             }
             // Handlers are attached after the legends are added so the new child controls are
             // included in the walk.
@@ -268,7 +267,7 @@ namespace Galdetor.Gui.Chart
             // loop, before its items are given new indexes.
             foreach (SampleType sampleType in Enum.GetValues(typeof(SampleType)))
             {
-                if (sampleType == SampleType.Boolean)
+                if (sampleType == SampleType.BOOLEAN)
                 {
                     mainView.ChartControl.ResetBooleanPositions();
                 }
@@ -277,7 +276,7 @@ namespace Galdetor.Gui.Chart
                 List<ChartPresentation> sampleTypeVisibleSamplePresentations = new List<ChartPresentation>();
 
                 foreach (SampleViewConfigurationItem sampleViewConfigurationItem 
-                    in userConfigurationModel.GetSampleViewConfigurationItems(SampleViewType.ChartAndLegend, sampleType))
+                    in userConfigurationModel.GetSampleViewConfigurationItems(SampleViewType.CURRENT_SAMPLEVIEW, sampleType))
                 {
                     ChartPresentation samplePresentation = GetSamplePresentation(sampleViewConfigurationItem);
                     if (samplePresentation != null)
@@ -312,7 +311,7 @@ namespace Galdetor.Gui.Chart
         {
             // Boolean series are told apart by their index, which also sets their colour; other
             // types take a colour from the table.
-            if (presentation.ChartType == TrendingChart.ChartType.BOOLEAN)
+            if (presentation.ChartType == TrendingChart.ChartType.Boolean)
             {
                 presentation.ValueIndex = presentationIndex;
             }
@@ -334,7 +333,7 @@ namespace Galdetor.Gui.Chart
                 // The index counts only presentations of the same chart type, so it is the
                 // position within that type, matching how the view configuration numbers its
                 // items.
-                if (samplePresentation.ChartType == sampleViewConfigurationItem.SampleType)
+                if ((SampleType)samplePresentation.ChartType == sampleViewConfigurationItem.SampleType)
                 {
                     if (index == sampleViewConfigurationItem.Index 
                         && samplePresentation.SampleCollectionItem.ConfigurationItem.Name == sampleViewConfigurationItem.Name

@@ -105,13 +105,13 @@ namespace Galdetor.Gui.Component
                     {
                         switch ((SampleType) configurationItem.GroupNbr)
                         {
-                            case SampleType.SAMPLE_AD423:
+                            case SampleType.TEMPERATURE:
                                 temperatureTreeNode.Nodes.Add(treeNode);
                                 break;
-                            case SampleType.SAMPLE_AD420:
+                            case SampleType.PERCENTAGE:
                                 percentageTreeNode.Nodes.Add(treeNode);
                                 break;
-                            case SampleType.SAMPLE_DI:
+                            case SampleType.BOOLEAN:
                                 boolTreeNode.Nodes.Add(treeNode);
                                 break;
                         }

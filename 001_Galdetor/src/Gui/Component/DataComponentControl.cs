@@ -225,7 +225,7 @@ namespace Galdetor.Gui.Component
         {
             // Only APPLICATION changes matter here, since the user level lives in the application
             // model.
-            if (ModelIdentifier.APPLICATION.Equals(modelIdentifier))
+            if (ModelIdentifier.APPLICATION.Equals(modelIdentifier) && !this.IsDisposed)
             {
                 this.UpdateByUserLevel();
             }
@@ -245,6 +245,16 @@ namespace Galdetor.Gui.Component
             {
                 Visible = false;
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // The row no longer follows the user level once its page is gone.
+            if (disposing)
+            {
+                this.modelCache.UnregisterModelListener(this, ModelIdentifier.APPLICATION);
+            }
+            base.Dispose(disposing);
         }
     }
 }

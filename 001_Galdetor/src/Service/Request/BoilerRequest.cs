@@ -1,5 +1,6 @@
 using Galdetor.Communication;
 using Galdetor.Data;
+using Galdetor.Framework;
 using Galdetor.Language;
 using System;
 

@@ -36,7 +36,7 @@ namespace Galdetor.Service.Request
         /// Protocol numbers handled as PCU boilers. SampleRequest uses this list to choose default
         /// sample devices.
         /// </summary>
-        protected List<byte> listOfPcuProtocols = new List<byte>()
+        protected List<int> listOfPcuProtocols = new List<int>()
         {
             2,
             3,

@@ -18,7 +18,7 @@ namespace Galdetor.Service.Request
         /// Identification is always checked inside MainInvoke itself, so false goes to the base.
         /// </summary>
         public SetModelRequest(CommunicationManager communicationManager, IBoilerIdentifier boilerIdentifier, DataModel dataModel) :
-            base(communicationManager, boilerIdentifier, dataModel.DeviceIdentifier, dataModel.ModelIdentifier, false, UserAction.WRITE)
+            base(communicationManager, boilerIdentifier, dataModel.DeviceIdentifier, dataModel.ModelIdentifier, false, UserAction.SET_DATA)
         {
             this.dataModel = dataModel;
         }

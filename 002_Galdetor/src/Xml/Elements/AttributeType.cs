@@ -13,6 +13,10 @@ namespace Galdetor.Xml.Elements
 		/// </summary>
 		NullType,
 		TextType,
-		NumberType
+		NumberType,
+		/// <summary>
+		/// The kind of the attribute is not known (no element gives it); it yields no text.
+		/// </summary>
+		UNDEFINED
 	}
 }

@@ -1,0 +1,11 @@
+namespace Galdetor.Framework.Log {
+	/// <summary>
+	/// The severity of a log message.
+	/// </summary>
+	public enum LogLevel {
+		DEBUG,
+		INFO,
+		WARNING,
+		ERROR
+	}
+}
