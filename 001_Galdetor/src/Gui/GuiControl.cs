@@ -575,6 +575,12 @@ namespace Galdetor.Gui
                             bool quickRead = true;
                             applicationControl.GetBoilerDataAsync(ModelIdentifier.IDENTIFICATION, quickRead, UserAction.SAMPLE);
                         }
+                        // The log file is laid out from the sample models in the cache, so a first
+                        // sample is read, and waited for, when there is none yet.
+                        if (modelCache.GetDataModels(ModelIdentifier.SAMPLE).Length == 0)
+                        {
+                            applicationControl.GetBoilerDataAsync(ModelIdentifier.SAMPLE, false, UserAction.SYNCHRON_SILENT);
+                        }
 
                         // sampleFileLoaded was already cleared above, so setting it to false here
                         // does not change it.

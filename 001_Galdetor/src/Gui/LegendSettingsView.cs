@@ -20,6 +20,8 @@ namespace Galdetor.Gui
     /// </summary>
     public class LegendSettingsView : Form, ILegendSettingsView
     {
+        private const int RowHeight = 28;
+
         private LanguageDictionary languageDictionary;
         private SampleType sampleType;
         private ModelCache modelCache;
@@ -103,7 +105,7 @@ namespace Galdetor.Gui
             this.MinimizeBox = false;
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
-            this.ClientSize = new Size(512, SampleViewConfigurationItems.GetMaxVisibleItems(sampleType) * 28 + 100);
+            this.ClientSize = new Size(512, SampleViewConfigurationItems.GetMaxVisibleItems(sampleType) * RowHeight + 100);
 
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -158,10 +160,14 @@ namespace Galdetor.Gui
             {
                 rowControls.Add(new LegendSettingsRowControl(modelCache, this, items[i], i, i == rowCount - 1, languageDictionary));
             }
-            // rows docked to the top stack upwards: the last one added is the top most
-            for (int i = rowControls.Count - 1; i >= 0; i--)
+            // the rows are placed one below the other by hand: a row anchors itself, which
+            // undoes docking
+            for (int i = 0; i < rowControls.Count; i++)
             {
-                rowPanel.Controls.Add((Control)rowControls[i]);
+                Control row = (Control)rowControls[i];
+                row.Location = new Point(0, i * RowHeight);
+                row.Size = new Size(rowPanel.ClientSize.Width, RowHeight);
+                rowPanel.Controls.Add(row);
             }
             errorLabel.Text = rowCount == 0 ? languageDictionary.GetText(DICTIONARY_TAG.TEXT_NOT_AVAILABLE) : string.Empty;
             okButton.Enabled = rowCount > 0;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using Galdetor.Data;
+using Galdetor.Framework;
 using Galdetor.Service;
 using Galdetor.Model;
 using Galdetor.Xml;
@@ -90,6 +91,19 @@ namespace Galdetor.IO
 		{
 			lock(myLock)
 			{
+			  	// Until the first row is written, the file takes the boiler's models as they are
+			  	// now: the sample models come with the first sample, and the identification may
+			  	// come after recording started.
+			  	if (lastRowElementTime == null)
+			  	{
+			  		IModelCache modelCache = ApplicationExpert.Instance.ModelCache;
+			  		dataFile.DataModels = modelCache.GetDataModels(ModelIdentifier.SAMPLE);
+			  		dataFile.IdentificationModels = modelCache.GetDataModels(ModelIdentifier.IDENTIFICATION);
+			  		if (dataFile.DataModels.Length == 0)
+			  		{
+			  			return;
+			  		}
+			  	}
 			  	LockFileStream();
 			  	bool saveSampleFile = false;
 			  	// Rows are processed in key order. The loop stops at the first key that some
@@ -125,6 +139,7 @@ namespace Galdetor.IO
 			  				streamFilePath = CreateFilePath(DateTime.FromFileTime(firstKey));
 			  			}
 			  			OpenFileStream(streamFilePath);
+			  			CreateFileWriter();
 			  			saveSampleFile = true;
 			  			samplesInFile = 0;
 			  		}
@@ -174,14 +189,15 @@ namespace Galdetor.IO
 		    // close.
 		    if (sampleFileParser != null && streamFilePath != null && (!isDataWritten || compress))
 			{	
-		    	if (!TrySaveAndClose(sampleStream, streamFilePath, compress))
+		    	string savedFilePath;
+		    	if (!TrySaveAndClose(sampleStream, streamFilePath, compress, out savedFilePath))
 		      	{
 		        	// When the target path fails, the same file name is tried in the temp folder.
 		        	string filePath = Path.Combine(Path.GetTempPath(), Path.GetFileName(streamFilePath));
 		        	OpenFileStream(filePath);
-		        	if (TrySaveAndClose(sampleStream, filePath, compress)) 
+		        	if (TrySaveAndClose(sampleStream, filePath, compress, out savedFilePath)) 
 		        	{
-		          		temporarySampleFiles.Add(filePath);
+		          		temporarySampleFiles.Add(savedFilePath);
 		        	}
 		        	sampleFileParser = null;
 		        	samplesInFile = 0;
@@ -191,11 +207,11 @@ namespace Galdetor.IO
 		    }
 		}
 		
-		private bool TrySaveAndClose(Stream fileStream, string filePath, bool compressionRequired)
+		private bool TrySaveAndClose(Stream fileStream, string filePath, bool compressionRequired, out string savedFilePath)
 		{
 			bool result = false;
 			bool compressionDone = false;
-			string savedFilePath = filePath;
+			savedFilePath = filePath;
 			result = sampleFileParser.Save(sampleStream, true);
 			if (result)
 			{
@@ -263,6 +279,14 @@ namespace Galdetor.IO
 				sampleStream = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
 			}
 			catch {}
+		}
+		
+		/// <summary>
+		/// A new writer for the file just opened; the rows of the file before it are not written
+		/// again. The temp-folder fallback keeps the writer it has.
+		/// </summary>
+		private void CreateFileWriter()
+		{
 			if (fileInfo.FileType.Equals(FileType.BinSampleFileType))
 			{
 				sampleFileParser = new SampleBinaryFileWriter(dataFile, boilerIdentifierBuilder);

@@ -43,7 +43,7 @@ namespace Galdetor.Print
         }
 
         /// <summary>
-        /// A document with a header (program and version, boiler, date), the identification of the
+        /// A document with a header (program and version, date, boiler), the identification of the
         /// boiler and one line per item of the data: code, name, value and unit. Data with several
         /// rows (errors, failures) gets a block per row. Parameters are printed up to the user
         /// level, as the parameters view shows them, followed by the memo.
@@ -56,7 +56,7 @@ namespace Galdetor.Print
             string title = languageDictionary.GetText(dataCollectionModel.ModelIdentifier);
 
             // header
-            lines.Add(new TextLine(applicationModel.ApplicationName + " " + applicationModel.ApplicationVersion));
+            lines.Add(new TextLine(applicationModel.ApplicationName + " " + typeof(PrintDocumentBuilder).Assembly.GetName().Version));
             lines.Add(new TextLine(DateTime.Now.ToString("g")));
             lines.Add(new TextLine(dataPrint.BoilerIdentifier.BoilerName + " " + applicationModel.CurrentDeviceName));
             lines.Add(new TextLine(string.Empty));
