@@ -118,7 +118,7 @@ namespace TrendingChart
 
 
 
-        public List<AnnotationCollection> AnnotationCollections = new List<AnnotationCollection>();
+        public List<AnnotationCollection> AnnotationCollections { get; } = new List<AnnotationCollection>();
 
         public ChartViewModel()
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 using Galdetor.Data;
@@ -91,12 +92,14 @@ namespace Galdetor.Gui
         private void LoadInformation()
         {
             ApplicationModel applicationModel = (ApplicationModel)modelCache.GetModel(ModelIdentifier.APPLICATION);
-            string productName = Application.ProductName;
+            // the names come from this program's assembly, not from the process that hosts it
+            string productName = applicationModel.ApplicationName;
+            string companyName = FileVersionInfo.GetVersionInfo(typeof(AboutView).Assembly.Location).CompanyName;
             this.Text = "About " + productName;
             productLabel.Text = productName;
             versionLabel.Text = "Version " + ProgramVersion;
 
-            string details = Application.CompanyName + Environment.NewLine
+            string details = companyName + Environment.NewLine
                 + Environment.NewLine
                 + "Languages: " + applicationModel.LanguageVersion + Environment.NewLine
                 + "Device configurations: " + applicationModel.ConfigurationsVersion + Environment.NewLine
@@ -109,8 +112,8 @@ namespace Galdetor.Gui
                 details += boilerIdentifier.BoilerName + Environment.NewLine;
                 try
                 {
-                    details += "Software: " + boilerIdentifier.GetSoftwareVersionText() + Environment.NewLine
-                        + "Parameters: " + boilerIdentifier.GetParameterVersionText() + Environment.NewLine;
+                    details += GetVersionLine("Software: ", boilerIdentifier.GetSoftwareVersionText())
+                        + GetVersionLine("Parameters: ", boilerIdentifier.GetParameterVersionText());
                 }
                 catch (Exception)
                 {
@@ -122,6 +125,11 @@ namespace Galdetor.Gui
                 details += languageDictionary.GetText(DICTIONARY_TAG.TEXT_NO_BOILER_CONNECTED) + Environment.NewLine;
             }
             detailsTextBox.Text = details;
+        }
+
+        private static string GetVersionLine(string name, string version)
+        {
+            return string.IsNullOrEmpty(version) ? string.Empty : name + version + Environment.NewLine;
         }
 
         private void closeButton_Click(object sender, EventArgs e)

@@ -21,7 +21,7 @@ namespace Galdetor.Gui
         private BackgroundWorker worker;
         private bool closeRequested;
         private ProgressBar progressBar;
-        private ListBox messageListBox;
+        private TextBox messageTextBox;
         private Button closeButton;
 
         public ConvertFilesView(LanguageDictionary languageDictionary, string[] fileNames)
@@ -42,10 +42,12 @@ namespace Galdetor.Gui
             progressBar.Minimum = 0;
             progressBar.Maximum = 100;
 
-            messageListBox = new ListBox();
-            messageListBox.Dock = DockStyle.Fill;
-            messageListBox.IntegralHeight = false;
-            messageListBox.HorizontalScrollbar = true;
+            messageTextBox = new TextBox();
+            messageTextBox.Multiline = true;
+            messageTextBox.ReadOnly = true;
+            messageTextBox.WordWrap = false;
+            messageTextBox.ScrollBars = ScrollBars.Both;
+            messageTextBox.Dock = DockStyle.Fill;
 
             closeButton = new Button();
             closeButton.AutoSize = true;
@@ -65,7 +67,7 @@ namespace Galdetor.Gui
             worker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
 
-            this.Controls.Add(messageListBox);
+            this.Controls.Add(messageTextBox);
             this.Controls.Add(progressBar);
             this.Controls.Add(buttonPanel);
             this.Text = "Convert files";
@@ -112,8 +114,7 @@ namespace Galdetor.Gui
             LogMessage logMessage = e.UserState as LogMessage;
             if (logMessage != null)
             {
-                messageListBox.Items.Add(logMessage.Message);
-                messageListBox.TopIndex = messageListBox.Items.Count - 1;
+                messageTextBox.AppendText(logMessage.Message + Environment.NewLine);
             }
         }
 
@@ -121,8 +122,8 @@ namespace Galdetor.Gui
         {
             if (e.Error != null)
             {
-                messageListBox.Items.Add(languageDictionary.GetText(DICTIONARY_TAG.TEXT_COULD_NOT_CONVERT_FILE) + " "
-                    + languageDictionary.GetText(DICTIONARY_TAG.TEXT_CAUSE) + " " + e.Error.Message);
+                messageTextBox.AppendText(languageDictionary.GetText(DICTIONARY_TAG.TEXT_COULD_NOT_CONVERT_FILE) + " "
+                    + languageDictionary.GetText(DICTIONARY_TAG.TEXT_CAUSE) + " " + e.Error.Message + Environment.NewLine);
             }
             progressBar.Value = 100;
             closeButton.Text = "Close";

@@ -203,9 +203,10 @@ namespace Galdetor.Gui
         /// </summary>
         public void SetChartFocus()
         {
-            if (chartControl != null && chartPanel.Controls.Count > 0)
+            Control[] chartHosts = chartPanel.Controls.Find("chartHost", false);
+            if (chartControl != null && chartHosts.Length > 0)
             {
-                chartPanel.Controls[0].Focus();
+                chartHosts[0].Focus();
             }
         }
 

@@ -575,11 +575,23 @@ namespace Galdetor.Gui
                             bool quickRead = true;
                             applicationControl.GetBoilerDataAsync(ModelIdentifier.IDENTIFICATION, quickRead, UserAction.SAMPLE);
                         }
-                        // The log file is laid out from the sample models in the cache, so a first
-                        // sample is read, and waited for, when there is none yet.
+                        // The log file is laid out from the sample models in the cache, which the
+                        // first sample would make; without them no file is started. So they are
+                        // made here, empty, as the cache makes them: one per device that has a
+                        // sample configuration, else one for the default device.
                         if (modelCache.GetDataModels(ModelIdentifier.SAMPLE).Length == 0)
                         {
-                            applicationControl.GetBoilerDataAsync(ModelIdentifier.SAMPLE, false, UserAction.SYNCHRON_SILENT);
+                            foreach (DeviceIdentifier device in boilerIdentifier.ConnectedDevices)
+                            {
+                                if (modelCache.GetConfigurationModel(ModelIdentifier.SAMPLE, device) != null)
+                                {
+                                    ((ModelCache)modelCache).ChangeModel(new SampleModel(device, applicationModel.SampleDataCapacity));
+                                }
+                            }
+                            if (modelCache.GetDataModels(ModelIdentifier.SAMPLE).Length == 0)
+                            {
+                                ((ModelCache)modelCache).ChangeModel(new SampleModel(boilerIdentifier.GetDefaultDevice(ModelIdentifier.SAMPLE), applicationModel.SampleDataCapacity));
+                            }
                         }
 
                         // sampleFileLoaded was already cleared above, so setting it to false here

@@ -698,7 +698,7 @@ namespace Galdetor.Gui
             }
             // Focus goes back to the main window, unless the main window is itself being torn
             // down.
-            if (GuiControl.TopLevelForm != null && !GuiControl.TopLevelForm.Disposing)
+            if (GuiControl.TopLevelForm != null && !GuiControl.TopLevelForm.Disposing && !GuiControl.TopLevelForm.IsDisposed)
                 GuiControl.TopLevelForm.Select();
         }
         #region IModelListener Members

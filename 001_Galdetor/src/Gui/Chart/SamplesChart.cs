@@ -346,9 +346,9 @@ namespace Galdetor.Gui.Chart {
 			if (null == sampleCollectionModel) {
 				sampleCollectionModel = modelCache.GetDataCollectionModel(ModelIdentifier.SAMPLE);
 			}
-			if (null != sampleCollectionModel) {
-				// Takes the newest row id, stored as a FILETIME Int64. On an empty collection this
-				// reads index -1.
+			if (null != sampleCollectionModel && 0 < sampleCollectionModel.RowCount) {
+				// Takes the newest row id, stored as a FILETIME Int64. An empty collection (sample
+				// models made before their first sample) has none and is skipped.
 				Int64 lastTimeModel = (Int64)sampleCollectionModel.GetRowId(sampleCollectionModel.RowCount - 1);
 				lastTime = DateTime.FromFileTime(lastTimeModel);
 				OnLastTimeUpdate(lastTimeModel);
