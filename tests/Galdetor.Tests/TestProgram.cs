@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using Galdetor.Framework;
+using Galdetor.Gui;
 using Galdetor.IO;
 using Galdetor.Model;
 using Xunit;
@@ -79,6 +81,129 @@ namespace Galdetor.Tests
 				}
 				return ApplicationExpert.Instance;
 			}
+		}
+
+		private static GuiControl guiControl;
+		private static GaldetorMainView window;
+
+		/// <summary>
+		/// What the dialogs the program showed said (their texts joined), oldest first; each is
+		/// answered (OK or Yes) as soon as it is seen, unless DialogAnswer answers it.
+		/// </summary>
+		public static readonly System.Collections.Generic.List<string> Dialogs = new System.Collections.Generic.List<string>();
+
+		/// <summary>
+		/// Answers a dialog itself (filling a file name, say) and returns true; null or false leaves
+		/// it to the default answer.
+		/// </summary>
+		public static Func<Form, bool> DialogAnswer;
+
+		/// <summary>
+		/// The main window, made and shown as Main makes it (GuiControl, then GaldetorMainView),
+		/// once; made on the program's thread, so use it inside Run.
+		/// </summary>
+		public static GaldetorMainView Window
+		{
+			get
+			{
+				if (null == window)
+				{
+					ApplicationExpert expert = Start();
+					guiControl = new GuiControl(expert.ApplicationControl, expert.ModelCache, expert.PropertyService, expert.LanguageDictionary);
+					window = new GaldetorMainView(guiControl, expert.ModelCache, expert.PropertyService, expert.LanguageDictionary);
+					System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer();
+					dialogs.Interval = 100;
+					dialogs.Tick += (sender, e) => AnswerDialogs();
+					dialogs.Start();
+					window.Show();
+				}
+				return window;
+			}
+		}
+
+		public static GuiControl GuiControl
+		{
+			get { return null == Window ? null : guiControl; }
+		}
+
+		private static void AnswerDialogs()
+		{
+			foreach (Form form in new System.Collections.Generic.List<Form>(Application.OpenForms.Cast<Form>()))
+			{
+				if (!form.Modal || form == window || form.IsDisposed)
+				{
+					continue;
+				}
+				Dialogs.Add(string.Join(" ", Texts(form).ToArray()));
+				if (null != DialogAnswer && DialogAnswer(form))
+				{
+					continue;
+				}
+				Button answer = form.Controls.OfType<Control>().SelectMany(Descendants).OfType<Button>()
+					.FirstOrDefault(button => new[] { "OK", "&OK", "Yes", "&Yes" }.Contains(button.Text));
+				if (null != answer)
+				{
+					answer.PerformClick();
+				}
+				else
+				{
+					form.Close();
+				}
+			}
+		}
+
+		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
+		{
+			yield return control;
+			foreach (Control child in control.Controls)
+			{
+				foreach (Control descendant in Descendants(child))
+				{
+					yield return descendant;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Clicks the menu item of a form's menu that shows the text, as a user does.
+		/// </summary>
+		public static void Click(Form form, string text)
+		{
+			ToolStripMenuItem item = form.Controls.OfType<Control>().SelectMany(Descendants).OfType<MenuStrip>()
+				.SelectMany(menu => MenuItems(menu.Items)).First(each => each.Text.TrimEnd('.') == text.TrimEnd('.'));
+			item.PerformClick();
+		}
+
+		private static System.Collections.Generic.IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
+		{
+			foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+			{
+				yield return item;
+				foreach (ToolStripMenuItem child in MenuItems(item.DropDownItems))
+				{
+					yield return child;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The port the boiler is looked for on, as the communication settings set it.
+		/// </summary>
+		public static void ApplicationModelPort(string port)
+		{
+			Start().ApplicationModel.BoilerConnectionString = port;
+		}
+
+		/// <summary>
+		/// The texts a form shows: its title and every control's text.
+		/// </summary>
+		public static System.Collections.Generic.IEnumerable<string> Texts(Control control)
+		{
+			// Mono's message box draws its message itself, from the field msgbox_text.
+			System.Reflection.FieldInfo message = control.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			return Descendants(control).Select(each => each.Text)
+				.Concat(null == message ? new string[0] : new[] { (string)message.GetValue(control) })
+				.Where(text => !string.IsNullOrEmpty(text));
 		}
 
 		public static ModelCache ModelCache
