@@ -121,7 +121,8 @@ namespace Galdetor.Tests
 			TestProgram.Run(() =>
 			{
 				Connect();
-				expert.ApplicationControl.StartSampling(null);
+				// as the window starts it, without a log file
+				expert.ApplicationControl.StartSampling(new Galdetor.Data.FileInfo(FileType.SampleFileType));
 				try
 				{
 					Assert.True(TestProgram.WaitFor(() =>

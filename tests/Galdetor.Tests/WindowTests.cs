@@ -1,6 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Galdetor.Data;
+using Galdetor.Framework;
+using Galdetor.Gui;
+using Galdetor.Gui.Component;
+using Galdetor.Language;
+using Galdetor.Model;
 using Xunit;
 
 namespace Galdetor.Tests
@@ -11,16 +20,343 @@ namespace Galdetor.Tests
 	[Collection("Program")]
 	public class WindowTests
 	{
+		private const string PORT = "/dev/ttyS90";
+		private const string BOILER_NAME = "Stand-in boiler (MCBA)";
+
 		[Fact]
 		public void FindTheBoilerFromTheMenu()
 		{
+			// Boiler > Find boiler on the stand-in's port: the program says it found the boiler by its name.
+			TestProgram.Run(() => FindBoiler());
+		}
+
+		[Fact]
+		public void TheParametersViewShowsTheParametersOfTheBoiler()
+		{
 			TestProgram.Run(() =>
 			{
-				TestProgram.ApplicationModelPort("/dev/ttyS90");
-				int before = TestProgram.Dialogs.Count;
-				TestProgram.Click(TestProgram.Window, "Find boiler");
-				Assert.True(TestProgram.WaitFor(() => TestProgram.Dialogs.Skip(before).Any(text => text.Contains("Stand-in boiler (MCBA)"))), string.Join(" / ", TestProgram.Dialogs));
+				Form view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", "P1");
+				Assert.Equal("10", Value(view, "P1"));
+				Assert.Equal("20", Value(view, "P2"));
+				CloseViews();
 			});
+		}
+
+		[Fact]
+		public void TheIdentificationViewShowsTheIdentificationOfTheBoiler()
+		{
+			TestProgram.Run(() =>
+			{
+				Form view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_IDENTIFICATION), "IdentificationsView", "Boiler code");
+				Assert.Equal("10", Value(view, "Boiler code"));
+				Assert.Equal("3", Value(view, "Number of failures"));
+				Assert.Equal("2", Value(view, "Parameter type"));
+				CloseViews();
+			});
+		}
+
+		[Fact]
+		public void TheFailuresViewShowsAPageForEachFailure()
+		{
+			TestProgram.Run(() =>
+			{
+				Form view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_FAILURES), "FailuresView", "Failure code");
+				Assert.Equal(new[] { "1", "2", "3" }, Pages(view).Select(page => page.Text));
+				Assert.Equal(new[] { "11", "21", "31" }, Pages(view).Select(page => Value(page, "Failure code")));
+				Assert.Contains(Text(DICTIONARY_TAG.TEXT_FAILURES_NR_OF) + " 3", TestProgram.Texts(view));
+				CloseViews();
+			});
+		}
+
+		[Fact]
+		public void TheEepromViewShowsTheBytesOfTheBoiler()
+		{
+			TestProgram.Run(() =>
+			{
+				FindBoiler();
+				Menu(TestProgram.Window, "Boiler", "EEPROM");
+				Form view = null;
+				Assert.True(TestProgram.WaitFor(() => null != (view = Shown("EepromView"))
+					&& TestProgram.Texts(view).Any(text => text.Contains("0080  E0 E1 E2 E3 E4 E5 E6 E7 E8 E9 EA EB EC ED EE EF"))), Report());
+				CloseViews();
+			});
+		}
+
+		[Fact]
+		public void AChangedParameterIsSentToTheBoiler()
+		{
+			try
+			{
+				TestProgram.Run(() =>
+				{
+					Form view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", "P2");
+					string written = Value(view, "P2") == "21" ? "22" : "21";
+					DataComponentControl row = Row(view, "P2");
+					Edit(row, written);
+					Assert.Equal(written, Value(view, "P2"));
+
+					Menu(view, Text(DICTIONARY_TAG.TEXT_PARAMETERS), Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE));
+					// The view shows the parameters the boiler gives back after the write.
+					Assert.True(TestProgram.WaitFor(() => row.IsDisposed && null != Row(view, "P2")), Report());
+
+					// Read afresh: closing the view drops the parameters the program holds.
+					CloseViews();
+					view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", "P2");
+					Assert.Equal(written, Value(view, "P2"));
+					CloseViews();
+				});
+			}
+			finally
+			{
+				StandInBoiler.Restart();
+			}
+		}
+
+		[Fact]
+		public void ResettingTheFailuresEmptiesTheFailuresView()
+		{
+			try
+			{
+				TestProgram.Run(() =>
+				{
+					Form view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_FAILURES), "FailuresView", "Failure code");
+					Assert.NotEmpty(Pages(view));
+
+					Menu(view, Text(DICTIONARY_TAG.TEXT_FAILURES), Text(DICTIONARY_TAG.TEXT_MENU_RESET));
+					// After the reset the view shows the failures the boiler gives back: none.
+					Assert.True(TestProgram.WaitFor(() => !Pages(view).Any()
+						&& TestProgram.Texts(view).Contains(Text(DICTIONARY_TAG.TEXT_NO_FAILURES))), Report());
+					CloseViews();
+				});
+			}
+			finally
+			{
+				StandInBoiler.Restart();
+			}
+		}
+
+		[Fact]
+		public void SavedParametersOpenAgainWithTheSameValues()
+		{
+			string fileName = Path.Combine(TestProgram.UserDirectory, "parameters-" + Guid.NewGuid().ToString("N") + "." + FileType.GetFileType(ModelIdentifier.PARAMETER).Extension);
+			TestProgram.Run(() =>
+			{
+				Form view = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", "P1");
+				List<string> shown = Values(view);
+
+				WithFileName(fileName, () => Menu(view, Text(DICTIONARY_TAG.TEXT_PARAMETERS), "Save..."));
+				Assert.True(File.Exists(fileName), Report());
+
+				// The parameters shown next come from the file alone.
+				CloseViews();
+				WithFileName(fileName, () => Menu(TestProgram.Window, "File", "Open data file", Text(DICTIONARY_TAG.TEXT_PARAMETERS) + "..."));
+				Assert.True(TestProgram.WaitFor(() => null != (view = Shown("ParametersView")) && null != Row(view, "P1")), Report());
+				Assert.Equal(shown, Values(view));
+				Assert.Equal("10", Value(view, "P1"));
+				CloseViews();
+			});
+		}
+
+		[Fact]
+		public void FindingOnAPortWithNoBoilerSaysSo()
+		{
+			try
+			{
+				TestProgram.Run(() =>
+				{
+					CloseViews();
+					TestProgram.ApplicationModelPort("/dev/ttyS89");
+					int before = TestProgram.Dialogs.Count;
+					Menu(TestProgram.Window, "Boiler", "Find boiler");
+					Assert.True(TestProgram.WaitFor(() => TestProgram.Dialogs.Skip(before).Any(text => text.Contains(Text(DICTIONARY_TAG.TEXT_NO_BOILER_CONNECTED)))), Report());
+					Assert.DoesNotContain(TestProgram.Dialogs.Skip(before), text => text.Contains(BOILER_NAME));
+				});
+			}
+			finally
+			{
+				TestProgram.ApplicationModelPort(PORT);
+			}
+		}
+
+		private static string Text(DICTIONARY_TAG tag)
+		{
+			return ApplicationExpert.Instance.LanguageDictionary.GetText(tag);
+		}
+
+		/// <summary>
+		/// Finds the stand-in boiler from the window's menu, as a user starts.
+		/// </summary>
+		private static void FindBoiler()
+		{
+			TestProgram.ApplicationModelPort(PORT);
+			int before = TestProgram.Dialogs.Count;
+			Menu(TestProgram.Window, "Boiler", "Find boiler");
+			Assert.True(TestProgram.WaitFor(() => TestProgram.Dialogs.Skip(before).Any(text => text.Contains(BOILER_NAME))), Report());
+		}
+
+		/// <summary>
+		/// Finds the boiler, clicks the view's item of the Boiler menu and waits until the view
+		/// shows the item named.
+		/// </summary>
+		private static Form OpenFromBoilerMenu(string menuText, string viewType, string item)
+		{
+			FindBoiler();
+			Menu(TestProgram.Window, "Boiler", menuText);
+			Form view = null;
+			Assert.True(TestProgram.WaitFor(() => null != (view = Shown(viewType)) && null != Row(view, item)), Report());
+			return view;
+		}
+
+		private static void CloseViews()
+		{
+			if (!TestProgram.GuiControl.ViewManager.HasViews)
+			{
+				return;
+			}
+			Menu(TestProgram.Window, "Tools", "Close all views");
+			Assert.True(TestProgram.WaitFor(() => !TestProgram.GuiControl.ViewManager.HasViews));
+		}
+
+		/// <summary>
+		/// Opens the menus along the path, as a user does (so they enable their items), and clicks
+		/// the last item.
+		/// </summary>
+		private static void Menu(Form form, params string[] path)
+		{
+			ToolStripItemCollection items = Descendants(form).OfType<MenuStrip>().First().Items;
+			List<ToolStripMenuItem> opened = new List<ToolStripMenuItem>();
+			try
+			{
+				for (int i = 0; i < path.Length; i++)
+				{
+					ToolStripMenuItem item = items.OfType<ToolStripMenuItem>().FirstOrDefault(each => each.Text == path[i]);
+					Assert.True(null != item, "no menu item " + string.Join(" > ", path.Take(i + 1)));
+					Assert.True(item.Enabled && item.Available, "menu item not enabled: " + string.Join(" > ", path.Take(i + 1)));
+					if (i == path.Length - 1)
+					{
+						item.PerformClick();
+					}
+					else
+					{
+						item.ShowDropDown();
+						opened.Insert(0, item);
+						items = item.DropDownItems;
+					}
+				}
+			}
+			finally
+			{
+				foreach (ToolStripMenuItem item in opened.Where(each => !each.IsDisposed && each.DropDown.Visible))
+				{
+					item.HideDropDown();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Clicks the value of a row, types the value into the editor that opens and answers OK.
+		/// </summary>
+		private static void Edit(DataComponentControl row, string value)
+		{
+			TestProgram.DialogAnswer = form =>
+			{
+				if (!(form is DataCollectionItemEditor))
+				{
+					return false;
+				}
+				Descendants(form).OfType<TextBox>().Single().Text = value;
+				Descendants(form).OfType<Button>().Single(button => button.Text == "OK").PerformClick();
+				return true;
+			};
+			try
+			{
+				Label valueLabel = Descendants(row).OfType<Label>().Last();
+				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(valueLabel, new object[] { EventArgs.Empty });
+			}
+			finally
+			{
+				TestProgram.DialogAnswer = null;
+			}
+		}
+
+		/// <summary>
+		/// Runs the steps with the file dialog they open answered with the file name.
+		/// </summary>
+		private static void WithFileName(string fileName, Action steps)
+		{
+			TestProgram.DialogAnswer = form =>
+			{
+				Button accept = Descendants(form).OfType<Button>().FirstOrDefault(button => new[] { "&Save", "&Open", "Save", "Open" }.Contains(button.Text));
+				ComboBox name = Descendants(form).OfType<ComboBox>().FirstOrDefault(box => box.DropDownStyle == ComboBoxStyle.DropDown);
+				if (null == accept || null == name)
+				{
+					return false;
+				}
+				name.Text = fileName;
+				accept.PerformClick();
+				return true;
+			};
+			try
+			{
+				steps();
+			}
+			finally
+			{
+				TestProgram.DialogAnswer = null;
+			}
+		}
+
+		private static Form Shown(string viewType)
+		{
+			return Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == viewType && form.Visible && !form.IsDisposed);
+		}
+
+		private static IEnumerable<TabPage> Pages(Control view)
+		{
+			return Descendants(view).OfType<TabControl>().SelectMany(tabs => tabs.TabPages.Cast<TabPage>());
+		}
+
+		/// <summary>
+		/// The row of a view that shows the code or the name.
+		/// </summary>
+		private static DataComponentControl Row(Control view, string codeOrName)
+		{
+			return Descendants(view).OfType<DataComponentControl>().FirstOrDefault(row => !row.IsDisposed && TestProgram.Texts(row).Take(2).Contains(codeOrName));
+		}
+
+		/// <summary>
+		/// The value a row of the view shows: its last text (code, name, value).
+		/// </summary>
+		private static string Value(Control view, string codeOrName)
+		{
+			DataComponentControl row = Row(view, codeOrName);
+			return null == row ? null : TestProgram.Texts(row).Last();
+		}
+
+		private static List<string> Values(Control view)
+		{
+			return Descendants(view).OfType<DataComponentControl>().Select(row => string.Join(" ", TestProgram.Texts(row))).ToList();
+		}
+
+		private static IEnumerable<Control> Descendants(Control control)
+		{
+			yield return control;
+			foreach (Control child in control.Controls)
+			{
+				foreach (Control descendant in Descendants(child))
+				{
+					yield return descendant;
+				}
+			}
+		}
+
+		/// <summary>
+		/// What the dialogs said and the open forms show, for a failure message.
+		/// </summary>
+		private static string Report()
+		{
+			return "dialogs: " + string.Join(" / ", TestProgram.Dialogs) + "\nforms: "
+				+ string.Join("\n", Application.OpenForms.Cast<Form>().Select(form => form.GetType().Name + (form.Visible ? "" : " (hidden)") + ": " + string.Join(" | ", TestProgram.Texts(form).Take(60))));
 		}
 	}
 }

@@ -630,7 +630,9 @@ namespace Galdetor.Framework
 
         private void RegisterAndAwaitRequest(BoilerRequest request)
         {
-            communicationService.RegisterRequest(request);
+            // A request equal to one still queued is refused, and would never be answered.
+            if (!communicationService.RegisterRequest(request))
+                return;
             // Blocks the caller until the communication service closes the request, pumping
             // Windows messages every 50 ms so the UI stays responsive. Because
             // Application.DoEvents runs other event handlers here, timer events and user input can

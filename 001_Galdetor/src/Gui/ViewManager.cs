@@ -681,9 +681,9 @@ namespace Galdetor.Gui
         {
             foreach (var v in views)
             {
-                // The entry being disposed is found through its Disposing flag, because the
-                // handler is not told which key belongs to the sender.
-                if (v.Value.Disposing)
+                // The entry being disposed is the sender (Mono no longer sets its Disposing flag
+                // when Disposed is raised).
+                if (v.Value.Disposing || ReferenceEquals(v.Value, sender))
                 {
                     ModelViewIdentifier mviewId = v.Key as ModelViewIdentifier;
                     // Identification models are kept when their view closes. Their data still

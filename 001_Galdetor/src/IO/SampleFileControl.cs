@@ -29,6 +29,7 @@ namespace Galdetor.IO
 		private int samplesInFile;
 	    private static int MAX_FILE_SAMPLE_COUNT = 90000;
 		private bool isDataWritten;
+		private DateTime recordingStart;
 		private List<string> temporarySampleFiles = new List<string>();
 		
 		protected object myLock = new object();
@@ -49,6 +50,7 @@ namespace Galdetor.IO
 			CloseFileStream();
 			fileInfo = newFileInfo;
 			dataFile = newDataFile;
+			recordingStart = DateTime.Now;
 			if (fileInfo == null || fileInfo.FileName == null)
 			{
 				if (dataFile == null)
@@ -125,6 +127,10 @@ namespace Galdetor.IO
 			  			break;
 			  		}
 			  		DateTime rowDateTime = DateTime.FromFileTime(rowKey);
+			  		if (rowDateTime < recordingStart)
+			  		{
+			  			continue;
+			  		}
 			  		if ((lastRowElementTime == null) || (lastRowElementTime.Value.Date < rowDateTime.Date) ||
 			  		    (samplesInFile >= MAX_FILE_SAMPLE_COUNT))
 			  		{
@@ -135,8 +141,7 @@ namespace Galdetor.IO
 			  			streamFilePath = CreateFilePath(DateTime.Now);
 			  			if (lastRowElementTime == null)
 			  			{
-			  				long firstKey = dataFile.DataModels[0].TableRows.Keys[0];
-			  				streamFilePath = CreateFilePath(DateTime.FromFileTime(firstKey));
+			  				streamFilePath = CreateFilePath(rowDateTime);
 			  			}
 			  			OpenFileStream(streamFilePath);
 			  			CreateFileWriter();

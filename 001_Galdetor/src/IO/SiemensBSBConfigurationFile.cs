@@ -118,7 +118,7 @@ namespace Galdetor.IO
 		}
 		
 		/// <summary>
-		/// Searches parameters, samples, counters and then the error code and time entries, and
+		/// Searches parameters, samples, counters, identifications and then the error code and time entries, and
 		/// returns the first match on ObjectNumber.
 		/// </summary>
 		private SiemensBSBDatapointElement GetDatapoint(uint objectNumber)
@@ -129,6 +129,7 @@ namespace Galdetor.IO
 			datapoints.AddRange(GetParameters());
 			datapoints.AddRange(GetSamples());
 			datapoints.AddRange(GetCounters());
+			datapoints.AddRange(GetIdentifications());
 			foreach (SiemensBSBErrorElement error in GetErrors())
 			{
 				datapoints.Add(error.Code);
