@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -152,18 +153,6 @@ namespace Galdetor.Tests
 			}
 		}
 
-		private static System.Collections.Generic.IEnumerable<Control> Descendants(Control control)
-		{
-			yield return control;
-			foreach (Control child in control.Controls)
-			{
-				foreach (Control descendant in Descendants(child))
-				{
-					yield return descendant;
-				}
-			}
-		}
-
 		/// <summary>
 		/// Clicks the menu item of a form's menu that shows the text, as a user does.
 		/// </summary>
@@ -206,6 +195,89 @@ namespace Galdetor.Tests
 				.Where(text => !string.IsNullOrEmpty(text));
 		}
 
+		/// <summary>
+		/// Opens the menus along the path, as a user does (so they enable their items), and clicks
+		/// the last item.
+		/// </summary>
+		public static void Menu(Form form, params string[] path)
+		{
+			ToolStripItemCollection items = Descendants(form).OfType<MenuStrip>().First().Items;
+			List<ToolStripMenuItem> opened = new List<ToolStripMenuItem>();
+			try
+			{
+				for (int i = 0; i < path.Length; i++)
+				{
+					ToolStripMenuItem item = items.OfType<ToolStripMenuItem>().FirstOrDefault(each => each.Text == path[i]);
+					Assert.True(null != item, "no menu item " + string.Join(" > ", path.Take(i + 1)));
+					Assert.True(item.Enabled && item.Available, "menu item not enabled: " + string.Join(" > ", path.Take(i + 1)));
+					if (i == path.Length - 1)
+					{
+						item.PerformClick();
+					}
+					else
+					{
+						item.ShowDropDown();
+						opened.Insert(0, item);
+						items = item.DropDownItems;
+					}
+				}
+			}
+			finally
+			{
+				foreach (ToolStripMenuItem item in opened.Where(each => !each.IsDisposed && each.DropDown.Visible))
+				{
+					item.HideDropDown();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Runs the steps with the file dialog they open answered with the file name.
+		/// </summary>
+		public static void WithFileName(string fileName, Action steps)
+		{
+			TestProgram.DialogAnswer = form =>
+			{
+				Button accept = Descendants(form).OfType<Button>().FirstOrDefault(button => new[] { "&Save", "&Open", "Save", "Open" }.Contains(button.Text));
+				ComboBox name = Descendants(form).OfType<ComboBox>().FirstOrDefault(box => box.DropDownStyle == ComboBoxStyle.DropDown);
+				if (null == accept || null == name)
+				{
+					return false;
+				}
+				name.Text = fileName;
+				accept.PerformClick();
+				return true;
+			};
+			try
+			{
+				steps();
+			}
+			finally
+			{
+				TestProgram.DialogAnswer = null;
+			}
+		}
+
+		public static IEnumerable<Control> Descendants(Control control)
+		{
+			yield return control;
+			foreach (Control child in control.Controls)
+			{
+				foreach (Control descendant in Descendants(child))
+				{
+					yield return descendant;
+				}
+			}
+		}
+
+		/// <summary>
+		/// What the dialogs said and the open forms show, for a failure message.
+		/// </summary>
+		public static string Report()
+		{
+			return "dialogs: " + string.Join(" / ", TestProgram.Dialogs) + "\nforms: "
+				+ string.Join("\n", Application.OpenForms.Cast<Form>().Select(form => form.GetType().Name + (form.Visible ? "" : " (hidden)") + ": " + string.Join(" | ", TestProgram.Texts(form).Take(60))));
+		}
 		public static ModelCache ModelCache
 		{
 			get { return (ModelCache)Start().ModelCache; }

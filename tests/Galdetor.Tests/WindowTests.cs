@@ -12,6 +12,8 @@ using Galdetor.Language;
 using Galdetor.Model;
 using Xunit;
 
+using static Galdetor.Tests.TestProgram;
+
 namespace Galdetor.Tests
 {
 	/// <summary>
@@ -218,42 +220,6 @@ namespace Galdetor.Tests
 		}
 
 		/// <summary>
-		/// Opens the menus along the path, as a user does (so they enable their items), and clicks
-		/// the last item.
-		/// </summary>
-		private static void Menu(Form form, params string[] path)
-		{
-			ToolStripItemCollection items = Descendants(form).OfType<MenuStrip>().First().Items;
-			List<ToolStripMenuItem> opened = new List<ToolStripMenuItem>();
-			try
-			{
-				for (int i = 0; i < path.Length; i++)
-				{
-					ToolStripMenuItem item = items.OfType<ToolStripMenuItem>().FirstOrDefault(each => each.Text == path[i]);
-					Assert.True(null != item, "no menu item " + string.Join(" > ", path.Take(i + 1)));
-					Assert.True(item.Enabled && item.Available, "menu item not enabled: " + string.Join(" > ", path.Take(i + 1)));
-					if (i == path.Length - 1)
-					{
-						item.PerformClick();
-					}
-					else
-					{
-						item.ShowDropDown();
-						opened.Insert(0, item);
-						items = item.DropDownItems;
-					}
-				}
-			}
-			finally
-			{
-				foreach (ToolStripMenuItem item in opened.Where(each => !each.IsDisposed && each.DropDown.Visible))
-				{
-					item.HideDropDown();
-				}
-			}
-		}
-
-		/// <summary>
 		/// Clicks the value of a row, types the value into the editor that opens and answers OK.
 		/// </summary>
 		private static void Edit(DataComponentControl row, string value)
@@ -272,33 +238,6 @@ namespace Galdetor.Tests
 			{
 				Label valueLabel = Descendants(row).OfType<Label>().Last();
 				typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(valueLabel, new object[] { EventArgs.Empty });
-			}
-			finally
-			{
-				TestProgram.DialogAnswer = null;
-			}
-		}
-
-		/// <summary>
-		/// Runs the steps with the file dialog they open answered with the file name.
-		/// </summary>
-		private static void WithFileName(string fileName, Action steps)
-		{
-			TestProgram.DialogAnswer = form =>
-			{
-				Button accept = Descendants(form).OfType<Button>().FirstOrDefault(button => new[] { "&Save", "&Open", "Save", "Open" }.Contains(button.Text));
-				ComboBox name = Descendants(form).OfType<ComboBox>().FirstOrDefault(box => box.DropDownStyle == ComboBoxStyle.DropDown);
-				if (null == accept || null == name)
-				{
-					return false;
-				}
-				name.Text = fileName;
-				accept.PerformClick();
-				return true;
-			};
-			try
-			{
-				steps();
 			}
 			finally
 			{
@@ -338,25 +277,5 @@ namespace Galdetor.Tests
 			return Descendants(view).OfType<DataComponentControl>().Select(row => string.Join(" ", TestProgram.Texts(row))).ToList();
 		}
 
-		private static IEnumerable<Control> Descendants(Control control)
-		{
-			yield return control;
-			foreach (Control child in control.Controls)
-			{
-				foreach (Control descendant in Descendants(child))
-				{
-					yield return descendant;
-				}
-			}
-		}
-
-		/// <summary>
-		/// What the dialogs said and the open forms show, for a failure message.
-		/// </summary>
-		private static string Report()
-		{
-			return "dialogs: " + string.Join(" / ", TestProgram.Dialogs) + "\nforms: "
-				+ string.Join("\n", Application.OpenForms.Cast<Form>().Select(form => form.GetType().Name + (form.Visible ? "" : " (hidden)") + ": " + string.Join(" | ", TestProgram.Texts(form).Take(60))));
-		}
 	}
 }
