@@ -22,22 +22,6 @@ namespace Galdetor.Tests
 			get { return TestProgram.ModelCache; }
 		}
 
-		/// <summary>
-		/// Finds the boiler on the port and connects to it, as the window does after a discovery.
-		/// </summary>
-		private IBoilerIdentifier Connect()
-		{
-			expert.ApplicationModel.BoilerConnectionString = PORT;
-			IBoilerIdentifier boilerIdentifier = expert.ApplicationControl.DetermineBoilerIdentifierSynchrone(PORT);
-			Assert.NotNull(boilerIdentifier);
-			ModelCache.ClearCache();
-			expert.ApplicationControl.ChangeBoilerIdentifier(boilerIdentifier);
-			expert.ApplicationControl.SelectBoilerController(boilerIdentifier);
-			// the status bar makes the boiler's default device the current one
-			expert.ApplicationModel.CurrentDevice = boilerIdentifier.GetDefaultDevice(ModelIdentifier.SAMPLE);
-			return boilerIdentifier;
-		}
-
 		private byte[] Read(ModelIdentifier modelIdentifier)
 		{
 			Assert.True(expert.ApplicationControl.GetBoilerDataAsync(modelIdentifier, false, UserAction.SYNCHRON_SILENT));
@@ -48,7 +32,7 @@ namespace Galdetor.Tests
 		[Fact]
 		public void DiscoveryFindsTheStandInBoilerByItsConfiguredName()
 		{
-			IBoilerIdentifier boilerIdentifier = TestProgram.Run(() => Connect());
+			IBoilerIdentifier boilerIdentifier = TestProgram.Run(() => TestProgram.Connect(PORT));
 			Assert.Equal("Stand-in boiler (MCBA)", boilerIdentifier.BoilerName);
 			Assert.Equal(3, boilerIdentifier.BoilerType.ProtocolNumber);
 		}
@@ -58,7 +42,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				Connect();
+				TestProgram.Connect(PORT);
 				Assert.Equal(new byte[] { 0, 3, 10, 2, 0 }, Read(ModelIdentifier.IDENTIFICATION).Take(5));
 				Assert.Equal(new byte[] { 10, 20, 30, 40 }, Read(ModelIdentifier.PARAMETER).Take(4));
 				IDataCollectionModel parameters = ModelCache.GetDataCollectionModel(ModelIdentifier.PARAMETER, null);
@@ -83,7 +67,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				Connect();
+				TestProgram.Connect(PORT);
 				Read(ModelIdentifier.PARAMETER);
 				IDataCollectionModel parameters = ModelCache.GetDataCollectionModel(ModelIdentifier.PARAMETER, null);
 				DataCollectionItem power = parameters.GetDataCollectionItems(1).First(item => item.ConfigurationItem.Name == "Maximum central heating power");
@@ -103,7 +87,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				Connect();
+				TestProgram.Connect(PORT);
 				Read(ModelIdentifier.FAILURE);
 				Assert.True(expert.ApplicationControl.SetBoilerData(ModelIdentifier.FAILURE));
 				// the requests are handled in turn, so this read comes after the reset
@@ -120,7 +104,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				Connect();
+				TestProgram.Connect(PORT);
 				// as the window starts it, without a log file
 				expert.ApplicationControl.StartSampling(new Galdetor.Data.FileInfo(FileType.SampleFileType));
 				try

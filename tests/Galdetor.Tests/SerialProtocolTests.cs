@@ -26,21 +26,6 @@ namespace Galdetor.Tests
 		}
 
 		/// <summary>
-		/// Finds the boiler on the port and connects to it, as the window does after a discovery.
-		/// </summary>
-		private IBoilerIdentifier Connect()
-		{
-			expert.ApplicationModel.BoilerConnectionString = PORT;
-			IBoilerIdentifier boilerIdentifier = expert.ApplicationControl.DetermineBoilerIdentifierSynchrone(PORT);
-			Assert.NotNull(boilerIdentifier);
-			ModelCache.ClearCache();
-			expert.ApplicationControl.ChangeBoilerIdentifier(boilerIdentifier);
-			expert.ApplicationControl.SelectBoilerController(boilerIdentifier);
-			expert.ApplicationModel.CurrentDevice = boilerIdentifier.GetDefaultDevice(ModelIdentifier.SAMPLE);
-			return boilerIdentifier;
-		}
-
-		/// <summary>
 		/// Reads a model as the window does when it shows its view (the answer is taken by the
 		/// program's request timer, which also reduces dF/dU to its two values), and gives the
 		/// model's first row.
@@ -108,7 +93,7 @@ namespace Galdetor.Tests
 		{
 			WithStandIn("avanta", () =>
 			{
-				IBoilerIdentifier boilerIdentifier = Connect();
+				IBoilerIdentifier boilerIdentifier = TestProgram.Connect(PORT);
 				Assert.Equal("Stand-in boiler (Avanta)", boilerIdentifier.BoilerName);
 				Assert.Equal(2, boilerIdentifier.BoilerType.ProtocolNumber);
 				Assert.Equal(20u, boilerIdentifier.BoilerType.BoilerCode);
@@ -148,7 +133,7 @@ namespace Galdetor.Tests
 		{
 			WithStandIn("zalsarel", () =>
 			{
-				IBoilerIdentifier boilerIdentifier = Connect();
+				IBoilerIdentifier boilerIdentifier = TestProgram.Connect(PORT);
 				Assert.Equal("Stand-in boiler (Zalsarel)", boilerIdentifier.BoilerName);
 				Assert.Equal(1, boilerIdentifier.BoilerType.ProtocolNumber);
 				Assert.Equal(30u, boilerIdentifier.BoilerType.BoilerCode);
@@ -216,7 +201,7 @@ namespace Galdetor.Tests
 		{
 			WithStandIn("ralvinia", () =>
 			{
-				IBoilerIdentifier boilerIdentifier = Connect();
+				IBoilerIdentifier boilerIdentifier = TestProgram.Connect(PORT);
 				Assert.Equal("Stand-in boiler (Ralvinia)", boilerIdentifier.BoilerName);
 				Assert.Equal(5, boilerIdentifier.BoilerType.ProtocolNumber);
 				Assert.Equal(400u, boilerIdentifier.BoilerType.BoilerCode);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
+using Galdetor.Data;
 using Galdetor.Framework;
 using Galdetor.Gui;
 using Galdetor.IO;
@@ -278,6 +279,23 @@ namespace Galdetor.Tests
 			return "dialogs: " + string.Join(" / ", TestProgram.Dialogs) + "\nforms: "
 				+ string.Join("\n", Application.OpenForms.Cast<Form>().Select(form => form.GetType().Name + (form.Visible ? "" : " (hidden)") + ": " + string.Join(" | ", TestProgram.Texts(form).Take(60))));
 		}
+		/// <summary>
+		/// Finds the boiler on the port and connects to it, as the window does after a discovery
+		/// (the status bar then makes the boiler's default device the current one).
+		/// </summary>
+		public static IBoilerIdentifier Connect(string port)
+		{
+			ApplicationExpert expert = Start();
+			expert.ApplicationModel.BoilerConnectionString = port;
+			IBoilerIdentifier boilerIdentifier = expert.ApplicationControl.DetermineBoilerIdentifierSynchrone(port);
+			Assert.NotNull(boilerIdentifier);
+			ModelCache.ClearCache();
+			expert.ApplicationControl.ChangeBoilerIdentifier(boilerIdentifier);
+			expert.ApplicationControl.SelectBoilerController(boilerIdentifier);
+			expert.ApplicationModel.CurrentDevice = boilerIdentifier.GetDefaultDevice(ModelIdentifier.SAMPLE);
+			return boilerIdentifier;
+		}
+
 		public static ModelCache ModelCache
 		{
 			get { return (ModelCache)Start().ModelCache; }

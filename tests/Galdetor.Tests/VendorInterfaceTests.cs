@@ -23,21 +23,6 @@ namespace Galdetor.Tests
 			get { return TestProgram.ModelCache; }
 		}
 
-		/// <summary>
-		/// Finds the boiler on the port and connects to it, as the window does after a discovery.
-		/// </summary>
-		private IBoilerIdentifier Connect(string port)
-		{
-			expert.ApplicationModel.BoilerConnectionString = port;
-			IBoilerIdentifier boilerIdentifier = expert.ApplicationControl.DetermineBoilerIdentifierSynchrone(port);
-			Assert.NotNull(boilerIdentifier);
-			ModelCache.ClearCache();
-			expert.ApplicationControl.ChangeBoilerIdentifier(boilerIdentifier);
-			expert.ApplicationControl.SelectBoilerController(boilerIdentifier);
-			expert.ApplicationModel.CurrentDevice = boilerIdentifier.GetDefaultDevice(ModelIdentifier.SAMPLE);
-			return boilerIdentifier;
-		}
-
 		private DataModel Read(ModelIdentifier modelIdentifier)
 		{
 			Assert.True(expert.ApplicationControl.GetBoilerDataAsync(modelIdentifier, false, UserAction.SYNCHRON_SILENT));
@@ -80,7 +65,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				IBoilerIdentifier boilerIdentifier = Connect("OCI700/LPB");
+				IBoilerIdentifier boilerIdentifier = TestProgram.Connect("OCI700/LPB");
 				Assert.Equal("Stand-in boiler (Siemens BSB)", boilerIdentifier.BoilerName);
 				Assert.Equal(4, boilerIdentifier.BoilerType.ProtocolNumber);
 
@@ -113,7 +98,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				IBoilerIdentifier boilerIdentifier = Connect("GTW-06 : 127.0.0.1");
+				IBoilerIdentifier boilerIdentifier = TestProgram.Connect("GTW-06 : 127.0.0.1");
 				Assert.Equal("Stand-in boiler (gateway)", boilerIdentifier.BoilerName);
 				Assert.Equal(3, boilerIdentifier.BoilerType.ProtocolNumber);
 
@@ -154,7 +139,7 @@ namespace Galdetor.Tests
 		{
 			TestProgram.Run(() =>
 			{
-				IBoilerIdentifier boilerIdentifier = Connect("RENDALIX CAN");
+				IBoilerIdentifier boilerIdentifier = TestProgram.Connect("RENDALIX CAN");
 				Assert.Equal("Stand-in boiler (CANopen)", boilerIdentifier.BoilerName);
 				Assert.Equal(6, boilerIdentifier.BoilerType.ProtocolNumber);
 				Assert.Equal(1, expert.ApplicationModel.CurrentDevice.Address);
