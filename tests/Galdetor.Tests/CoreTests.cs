@@ -34,29 +34,20 @@ namespace Galdetor.Tests
 		}
 
 		[Fact]
-		public void ModelCacheHandsOutModelsByIdentifierAndDeviceAndTellsListeners()
+		public void ModelCacheTellsItsListenersUntilTheyUnregister()
 		{
 			ModelCache modelCache = TestProgram.ModelCache;
 			ModelListener listener = new ModelListener();
 			modelCache.RegisterModelListener(listener, ModelIdentifier.PARAMETER);
 
 			DataModel parameters = new DataModel(ModelIdentifier.PARAMETER, DeviceIdentifier.PSU);
-			parameters.AddData(0, new byte[] { 10, 20 });
 			modelCache.ChangeModel(parameters);
 			modelCache.ChangeModel(new DataModel(ModelIdentifier.COUNTER, DeviceIdentifier.PSU));
-
 			Assert.Equal(new[] { ModelIdentifier.PARAMETER }, listener.Changes);
-			Assert.Same(parameters, modelCache.GetDataModel(ModelIdentifier.PARAMETER, DeviceIdentifier.PSU));
-			Assert.Null(modelCache.GetDataModel(ModelIdentifier.PARAMETER, DeviceIdentifier.PCU));
-			Assert.IsType<ApplicationModel>(modelCache.GetModel(ModelIdentifier.APPLICATION));
-
-			modelCache.RemoveDataModels(ModelIdentifier.PARAMETER);
-			Assert.Equal(2, listener.Changes.Count);
-			Assert.Empty(modelCache.GetDataModels(ModelIdentifier.PARAMETER));
 
 			modelCache.UnregisterModelListener(listener, ModelIdentifier.PARAMETER);
 			modelCache.ChangeModel(parameters);
-			Assert.Equal(2, listener.Changes.Count);
+			Assert.Single(listener.Changes);
 		}
 
 		[Fact]

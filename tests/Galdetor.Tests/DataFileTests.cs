@@ -31,8 +31,9 @@ namespace Galdetor.Tests
 		/// <summary>
 		/// The stand-in boiler's identification, as discovery gives it, with the configuration loaded.
 		/// </summary>
-		private IBoilerIdentifier IdentifyStandInBoiler()
+		internal static IBoilerIdentifier IdentifyStandInBoiler()
 		{
+			ApplicationExpert expert = TestProgram.Start();
 			DataModel identification = new DataModel(ModelIdentifier.IDENTIFICATION, DeviceIdentifier.PSU);
 			identification.AddData(0, new byte[] { 0, 3, 10, 2, 0 });
 			IBoilerIdentifier boilerIdentifier = expert.BoilerIdentifierBuilder.CreateBoilerIdentifier(identification, 3, 11, 10, 2);
@@ -80,33 +81,6 @@ namespace Galdetor.Tests
 			{
 				File.Delete(changed);
 			}
-		}
-
-		[Fact]
-		public void ParameterFileAndCompressedSampleFileReadBackTheirValues()
-		{
-			IdentifyStandInBoiler();
-			TestProgram.ModelCache.ChangeModel(Parameters());
-			string parameterFile = Path.Combine(folder, "parameters.par");
-			expert.ApplicationControl.SaveFileData(ModelIdentifier.PARAMETER, parameterFile);
-
-			DataFile readParameters = expert.ApplicationControl.ReadDataFile(ModelIdentifier.PARAMETER, new FileInfo(parameterFile));
-			Assert.Equal("Stand-in boiler (MCBA)", readParameters.BoilerIdentifier.BoilerName);
-			Assert.Equal(Parameters().GetData(0L), readParameters.DataModels.Single().GetData(0L));
-
-			DataModel sample = new DataModel(ModelIdentifier.SAMPLE, DeviceIdentifier.PSU);
-			long time = new DateTime(2026, 12, 14, 10, 30, 0).ToFileTime();
-			sample.AddData(time, new byte[] { 45, 60, 50, 40 });
-			TestProgram.ModelCache.ChangeModel(sample);
-			DataFile samples = expert.ApplicationControl.CompilateDataFile(ModelIdentifier.SAMPLE);
-			samples.FileType = FileType.CompressedSampleFileType;
-			string sampleFile = Path.Combine(folder, "samples.smz");
-			((FileManager)expert.FileManager).WriteDataFile(samples, sampleFile);
-
-			DataFile readSamples = expert.ApplicationControl.ReadDataFile(ModelIdentifier.SAMPLE, new FileInfo(FileType.CompressedSampleFileType, sampleFile, false));
-			DataModel readSample = readSamples.DataModels.Single();
-			Assert.Equal(new[] { time }, readSample.TableRows.Keys);
-			Assert.Equal(new byte[] { 45, 60, 50, 40 }, readSample.GetData(time));
 		}
 
 		[Fact]

@@ -35,15 +35,12 @@ namespace Galdetor.Tests
 				DateTime start = DateTime.Now;
 				try
 				{
-					WithFileName(Path.Combine(folder, "menu.smz"), () => Menu(TestProgram.Window, "Boiler", "Start recording..."));
-					Assert.True(TestProgram.Window.IsSampling, Report());
+					StartRecording(Path.Combine(folder, "menu.smz"));
 					WaitForSamples(start);
-					Menu(TestProgram.Window, "Boiler", "Stop recording");
-					Assert.False(TestProgram.Window.IsSampling);
 				}
 				finally
 				{
-					TestProgram.Window.StopSampling();
+					StopRecording();
 				}
 				AssertHoldsTheSamplesOfTheBoiler(ReadLog(LogFile(folder, "smz")), start);
 			});
@@ -58,7 +55,6 @@ namespace Galdetor.Tests
 			TestProgram.Run(() =>
 			{
 				TestProgram.ApplicationModelPort(PORT);
-				GaldetorMainView window = TestProgram.Window;
 				StartupHelper before = ApplicationExpert.Instance.StartupHelper;
 				DateTime start = DateTime.Now;
 				try
@@ -67,14 +63,12 @@ namespace Galdetor.Tests
 					// the startup helper to the window's GuiControl.
 					ApplicationExpert.Instance.StartupHelper = new StartupHelper(new[] { option, Path.Combine(folder, "recording") });
 					((IPropertyListener)TestProgram.GuiControl).OnPropertyEvent(Property.STARTUP_TIMER_EVENT, ApplicationExpert.Instance.StartupHelper);
-					Assert.True(window.IsSampling, Report());
+					Assert.True(Recording(), Report());
 					WaitForSamples(start);
-					Menu(window, "Boiler", "Stop recording");
-					Assert.False(window.IsSampling);
 				}
 				finally
 				{
-					window.StopSampling();
+					StopRecording();
 					ApplicationExpert.Instance.StartupHelper = before;
 				}
 				AssertHoldsTheSamplesOfTheBoiler(ReadLog(LogFile(folder, extension)), start);
@@ -159,13 +153,12 @@ namespace Galdetor.Tests
 			DateTime start = DateTime.Now;
 			try
 			{
-				TestProgram.Window.StartSampling(Path.Combine(folder, "recorded.smz"), false);
-				Assert.True(TestProgram.Window.IsSampling, Report());
+				StartRecording(Path.Combine(folder, "recorded.smz"));
 				WaitForSamples(start);
 			}
 			finally
 			{
-				TestProgram.Window.StopSampling();
+				StopRecording();
 			}
 			Settle();
 			return LogFile(folder, "smz");
@@ -177,9 +170,50 @@ namespace Galdetor.Tests
 		/// </summary>
 		private static void LeaveTheLog(string folder)
 		{
-			TestProgram.Window.StartSampling(Path.Combine(folder, "after.smz"), false);
-			Assert.True(TestProgram.Window.IsSampling, Report());
-			TestProgram.Window.StopSampling();
+			StartRecording(Path.Combine(folder, "after.smz"));
+			StopRecording();
+		}
+
+		/// <summary>
+		/// Boiler > Start recording... into the file; the Boiler menu then offers to stop.
+		/// </summary>
+		private static void StartRecording(string fileName)
+		{
+			WithFileName(fileName, () => Menu(TestProgram.Window, "Boiler", "Start recording..."));
+			Assert.True(Recording(), Report());
+		}
+
+		/// <summary>
+		/// Boiler > Stop recording, when the menu offers it; then it offers to start again.
+		/// </summary>
+		private static void StopRecording()
+		{
+			if (Recording())
+			{
+				Menu(TestProgram.Window, "Boiler", "Stop recording");
+			}
+			Assert.False(Recording());
+		}
+
+		/// <summary>
+		/// Whether the window records, as its Boiler menu shows it: Stop recording enabled and
+		/// Start recording not, or the other way round.
+		/// </summary>
+		private static bool Recording()
+		{
+			ToolStripMenuItem boiler = Descendants(TestProgram.Window).OfType<MenuStrip>().First().Items.OfType<ToolStripMenuItem>().First(item => item.Text == "Boiler");
+			boiler.ShowDropDown();
+			try
+			{
+				ToolStripItem start = boiler.DropDownItems.OfType<ToolStripItem>().First(item => item.Text == "Start recording...");
+				ToolStripItem stop = boiler.DropDownItems.OfType<ToolStripItem>().First(item => item.Text == "Stop recording");
+				Assert.NotEqual(start.Enabled, stop.Enabled);
+				return stop.Enabled;
+			}
+			finally
+			{
+				boiler.HideDropDown();
+			}
 		}
 
 		/// <summary>

@@ -14,6 +14,8 @@ using Galdetor.Model;
 using Xunit;
 using FileInfo = Galdetor.Data.FileInfo;
 
+using static Galdetor.Tests.TestProgram;
+
 namespace Galdetor.Tests
 {
 	/// <summary>
@@ -39,32 +41,6 @@ namespace Galdetor.Tests
 			Directory.CreateDirectory(folder);
 		}
 
-		private static IEnumerable<Control> Descendants(Control control)
-		{
-			yield return control;
-			foreach (Control child in control.Controls)
-			{
-				foreach (Control descendant in Descendants(child))
-				{
-					yield return descendant;
-				}
-			}
-		}
-
-		/// <summary>
-		/// Opens the window's menu and clicks its item, as a user does (opening the menu sets
-		/// which items are enabled).
-		/// </summary>
-		private static void Menu(Form form, string menu, string item)
-		{
-			ToolStripMenuItem top = Descendants(form).OfType<MenuStrip>().SelectMany(strip => strip.Items.OfType<ToolStripMenuItem>()).First(each => each.Text == menu);
-			top.ShowDropDown();
-			ToolStripMenuItem entry = top.DropDownItems.OfType<ToolStripMenuItem>().First(each => each.Text == item);
-			Assert.True(entry.Enabled, item + " is disabled");
-			top.HideDropDown();
-			entry.PerformClick();
-		}
-
 		/// <summary>
 		/// The open view of the type the window showed last.
 		/// </summary>
@@ -86,50 +62,6 @@ namespace Galdetor.Tests
 		private static void Press(Form view, string button)
 		{
 			Descendants(view).OfType<Button>().First(each => each.Text == button).PerformClick();
-		}
-
-		/// <summary>
-		/// Answers Mono's file dialog as a user: types the names (quoted when several) into its
-		/// file name box and presses Open or Save.
-		/// </summary>
-		private static Func<Form, bool> TypeFileNames(params string[] fileNames)
-		{
-			string text = 1 == fileNames.Length ? fileNames[0] : string.Join(" ", fileNames.Select(name => "\"" + name + "\"").ToArray());
-			return form =>
-			{
-				Label caption = Descendants(form).OfType<Label>().FirstOrDefault(each => each.Text == "File name:");
-				if (null == caption)
-				{
-					return false;
-				}
-				ComboBox fileName = Descendants(form).OfType<ComboBox>().OrderBy(box => Math.Abs(box.Top - caption.Top)).First();
-				fileName.Text = text;
-				Descendants(form).OfType<Button>().First(button => button.Text == "Open" || button.Text == "Save").PerformClick();
-				return true;
-			};
-		}
-
-		/// <summary>
-		/// The stand-in boiler found from the window on the port of the settings.
-		/// </summary>
-		private static void FindBoiler(GaldetorMainView window)
-		{
-			int before = TestProgram.Dialogs.Count;
-			Menu(window, "Boiler", "Find boiler");
-			Assert.True(TestProgram.WaitFor(() => TestProgram.Dialogs.Skip(before).Any(text => text.Contains("Stand-in boiler (MCBA)"))), string.Join(" / ", TestProgram.Dialogs.Skip(before)));
-		}
-
-		/// <summary>
-		/// The stand-in boiler's identification and configuration in the cache, as discovery leaves them.
-		/// </summary>
-		private void IdentifyStandInBoiler()
-		{
-			DataModel identification = new DataModel(ModelIdentifier.IDENTIFICATION, DeviceIdentifier.PSU);
-			identification.AddData(0, new byte[] { 0, 3, 10, 2, 0 });
-			IBoilerIdentifier boilerIdentifier = expert.BoilerIdentifierBuilder.CreateBoilerIdentifier(identification, 3, 11, 10, 2);
-			TestProgram.ModelCache.ClearCache();
-			Assert.True(expert.ApplicationControl.ChangeBoilerIdentifier(boilerIdentifier));
-			TestProgram.ModelCache.ChangeModel(identification);
 		}
 
 		/// <summary>
@@ -169,7 +101,7 @@ namespace Galdetor.Tests
 					Assert.False(view.Visible);
 					Assert.Equal(PORT, expert.ApplicationModel.BoilerConnectionString);
 					Assert.Equal(PORT, new ApplicationSettings().SerialPort);
-					FindBoiler(window);
+					WindowTests.FindBoiler();
 				}
 				finally
 				{
@@ -342,7 +274,7 @@ namespace Galdetor.Tests
 				TestProgram.Run(() =>
 				{
 					GaldetorMainView window = TestProgram.Window;
-					IdentifyStandInBoiler();
+					DataFileTests.IdentifyStandInBoiler();
 					DataModel parameterModel = new DataModel(ModelIdentifier.PARAMETER, DeviceIdentifier.PSU);
 					parameterModel.AddData(0, parameters);
 					TestProgram.ModelCache.ChangeModel(parameterModel);
@@ -351,9 +283,7 @@ namespace Galdetor.Tests
 					((FileManager)expert.FileManager).WriteDataFile(expert.ApplicationControl.CompilateDataFile(ModelIdentifier.SAMPLE), sampleFile);
 					Assert.True(File.Exists(parameterFile) && File.Exists(sampleFile));
 
-					TestProgram.DialogAnswer = TypeFileNames(parameterFile, sampleFile);
-					Menu(window, "Tools", "Convert files...");
-					TestProgram.DialogAnswer = null;
+					WithFileName("\"" + parameterFile + "\" \"" + sampleFile + "\"", () => Menu(window, "Tools", "Convert files..."));
 					ConvertFilesView view = View<ConvertFilesView>();
 					Assert.True(TestProgram.WaitFor(() => Descendants(view).OfType<Button>().Any(button => button.Text == "Close")), string.Join(" ", TestProgram.Texts(view)));
 					string log = string.Join(" ", TestProgram.Texts(view));
@@ -376,7 +306,6 @@ namespace Galdetor.Tests
 			}
 			finally
 			{
-				TestProgram.DialogAnswer = null;
 				// no samples of this test are left for the next
 				TestProgram.Run(() => TestProgram.ModelCache.RemoveDataModels(ModelIdentifier.SAMPLE));
 			}
@@ -393,29 +322,26 @@ namespace Galdetor.Tests
 				TestProgram.Run(() =>
 				{
 					GaldetorMainView window = TestProgram.Window;
-					IdentifyStandInBoiler();
+					DataFileTests.IdentifyStandInBoiler();
 					TestProgram.ModelCache.ChangeModel(Samples(time));
 					DataFile recording = expert.ApplicationControl.CompilateDataFile(ModelIdentifier.SAMPLE);
 					recording.FileType = FileType.CompressedSampleFileType;
 					((FileManager)expert.FileManager).WriteDataFile(recording, sampleFile);
 					TestProgram.ModelCache.ClearCache();
 
-					TestProgram.DialogAnswer = TypeFileNames(sampleFile);
-					Menu(window, "File", "Open recording...");
+					WithFileName(sampleFile, () => Menu(window, "File", "Open recording..."));
 					Assert.Equal(2, TestProgram.ModelCache.GetDataModels(ModelIdentifier.SAMPLE).Single().Count);
 
 					Menu(window, "File", "Export recording...");
 					SampleExportView view = View<SampleExportView>();
 					TreeView items = Descendants(view).OfType<TreeView>().Single();
 					items.Nodes.Cast<TreeNode>().Single(node => node.Text == expert.LanguageDictionary.GetText(DICTIONARY_TAG.TEXT_GROUP1)).Checked = true;
-					TestProgram.DialogAnswer = TypeFileNames(spreadsheet);
-					Press(view, "Export...");
+					WithFileName(spreadsheet, () => Press(view, "Export..."));
 					Assert.False(view.Visible, string.Join(" ", TestProgram.Texts(view)));
 				});
 			}
 			finally
 			{
-				TestProgram.DialogAnswer = null;
 				// no samples of this test are left for the next
 				TestProgram.Run(() => TestProgram.ModelCache.RemoveDataModels(ModelIdentifier.SAMPLE));
 			}
@@ -442,7 +368,7 @@ namespace Galdetor.Tests
 			{
 				GaldetorMainView window = TestProgram.Window;
 				TestProgram.ApplicationModelPort(PORT);
-				FindBoiler(window);
+				WindowTests.FindBoiler();
 				Menu(window, "Boiler", expert.LanguageDictionary.GetText(DICTIONARY_TAG.TEXT_PARAMETERS));
 				Form view = null;
 				Assert.True(TestProgram.WaitFor(() => null != (view = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Visible && form.GetType().Name == "ParametersView"))));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -84,12 +83,14 @@ namespace Galdetor.Tests
 			}
 		}
 
-		private static string Found(ApplicationUpdater updater)
+		/// <summary>
+		/// What the view shows when the check finds newer configurations or languages: that they
+		/// are there, and the question whether to install them.
+		/// </summary>
+		private static string ConfigurationsAvailable()
 		{
-			List<string> found = new List<string>();
-			foreach (ContentUpdater contentUpdater in updater.AvailableUpdaters)
-				found.Add(contentUpdater.Name + " " + contentUpdater.InstalledVersion + "->" + contentUpdater.LatestVersion);
-			return string.Join(", ", found.ToArray());
+			LanguageDictionary languageDictionary = ApplicationExpert.Instance.LanguageDictionary;
+			return languageDictionary.GetText(DICTIONARY_TAG.TEXT_UPDATE_CONFIG_AVAILABLE) + Environment.NewLine + languageDictionary.GetText(DICTIONARY_TAG.TEXT_UPDATE_INSTALL_QUESTION);
 		}
 
 		/// <summary>
@@ -125,10 +126,10 @@ namespace Galdetor.Tests
 
 					Outcome check = Run(updater, updater.StartCheck);
 					Assert.Equal("UpdateAvailable", check.Event);
-					Assert.Equal("DeviceConfigurations 1->2, Languages 1->2", Found(updater));
+					Assert.Equal(ConfigurationsAvailable(), check.Message);
 					Assert.Equal(DateTime.Today, applicationModel.DateLastUpdateCheck);
 
-					Outcome update = Run(updater, delegate { updater.StartUpdate(new List<ContentUpdater>(updater.AvailableUpdaters)); });
+					Outcome update = Run(updater, updater.StartUpdate);
 					Assert.Equal("UpdateFinished", update.Event);
 					Assert.Contains("<property name=\"version\" value=\"1.1\" />", File.ReadAllText(Path.Combine(PathSettings.DeviceConfigsDirectory, "StandInBoiler_P2.xml")));
 					Assert.Equal("2", applicationModel.GetVersion(FilesUpdater.DeviceConfigurations));
@@ -150,34 +151,6 @@ namespace Galdetor.Tests
 		}
 
 		[Fact]
-		public void OnlyThePickedUpdatesAreInstalled()
-		{
-			Server("start");
-			try
-			{
-				AsNewUser(delegate (ApplicationModel applicationModel, FileManager fileManager)
-				{
-					ApplicationUpdater updater = new ApplicationUpdater(ApplicationExpert.Instance.LanguageDictionary, applicationModel, null);
-					Assert.Equal("UpdateAvailable", Run(updater, updater.StartCheck).Event);
-					List<ContentUpdater> picked = new List<ContentUpdater>();
-					foreach (ContentUpdater contentUpdater in updater.AvailableUpdaters)
-						if (contentUpdater.Name == FilesUpdater.Languages)
-							picked.Add(contentUpdater);
-
-					Assert.Equal("UpdateFinished", Run(updater, delegate { updater.StartUpdate(picked); }).Event);
-					Assert.Equal("2", applicationModel.GetVersion(FilesUpdater.Languages));
-					Assert.Equal("1", applicationModel.GetVersion(FilesUpdater.DeviceConfigurations));
-					Assert.Equal("UpdateAvailable", Run(updater, updater.StartCheck).Event);
-					Assert.Equal("DeviceConfigurations 1->2", Found(updater));
-				});
-			}
-			finally
-			{
-				Server("stop");
-			}
-		}
-
-		[Fact]
 		public void FieldTrialConfigurationsAreInstalledWithoutCredentialsAtTheSupervisorLevel()
 		{
 			Server("start");
@@ -188,9 +161,8 @@ namespace Galdetor.Tests
 					ApplicationUpdater updater = new ApplicationUpdater(ApplicationExpert.Instance.LanguageDictionary, applicationModel, null);
 					applicationModel.UserLevel = UserLevel.SUPERVISOR;
 					Assert.Equal("UpdateAvailable", Run(updater, updater.StartCheck).Event);
-					Assert.Equal("DeviceConfigurations 1->2, Languages 1->2, FieldTrialConfigurations 0->1", Found(updater));
 
-					Assert.Equal("UpdateFinished", Run(updater, delegate { updater.StartUpdate(new List<ContentUpdater>(updater.AvailableUpdaters)); }).Event);
+					Assert.Equal("UpdateFinished", Run(updater, updater.StartUpdate).Event);
 					Assert.Equal("1", applicationModel.GetVersion(FilesUpdater.FieldTrialConfigurations));
 					Assert.NotNull(fileManager.LoadDeviceConfigurationFile("TrialBoiler"));
 				});

@@ -144,7 +144,10 @@ namespace Galdetor.Tests
 				Assert.Equal(6, boilerIdentifier.BoilerType.ProtocolNumber);
 				Assert.Equal(1, expert.ApplicationModel.CurrentDevice.Address);
 
-				Assert.Equal(new byte[] { 48, 0, 1, 0 }, Read(ModelIdentifier.IDENTIFICATION).GetData(0).Take(4));
+				DataModel identification = Read(ModelIdentifier.IDENTIFICATION);
+				Assert.Equal(new byte[] { 48, 0, 1, 0 }, identification.GetData(0).Take(4));
+				// the identification view's tabs come from the builder, as ViewManager asks it
+				Assert.Contains(expert.BoilerIdentifierBuilder.CreateBoilerIdentifier(identification, 6).ConnectedDevices, device => device.Address == 1);
 				Assert.Equal("12345678", Item(ModelIdentifier.IDENTIFICATION, "SERIAL_NUMBER").GetValueText(1));
 				Assert.Equal("2.03", Item(ModelIdentifier.IDENTIFICATION, "SOFTWARE").GetValueText(1));
 				Read(ModelIdentifier.PARAMETER);

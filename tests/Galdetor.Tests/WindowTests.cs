@@ -188,7 +188,7 @@ namespace Galdetor.Tests
 		/// <summary>
 		/// Finds the stand-in boiler from the window's menu, as a user starts.
 		/// </summary>
-		private static void FindBoiler()
+		internal static void FindBoiler()
 		{
 			TestProgram.ApplicationModelPort(PORT);
 			int before = TestProgram.Dialogs.Count;

@@ -224,7 +224,8 @@ namespace Galdetor.Communication
                 foreach (Type boilerControllerClass in possibleBoilerControllers)
                 {
                     ApplicationExpert.Instance.Logger.Debug("Test() - Testing on: " + boilerControllerClass.Name);
-                    identifier = TestBoilerController(boilerControllerClass, boilerConnectionString);
+                    this.testBoilerController = CreateBoilerController(boilerControllerClass, boilerConnectionString);
+                    identifier = TestBoilerController(this.testBoilerController);
                     if (identifier != null)
                     {
                         ApplicationExpert.Instance.Logger.Debug("Test() - Received boileridentifier!");
@@ -342,28 +343,6 @@ namespace Galdetor.Communication
             serialPort.Handshake = Handshake.None;
             SetBaudRate(boilerControllerClass, serialPort);
             return serialPort;
-        }
-
-        /// <summary>
-        /// Creates the probe of the given class as testBoilerController and tests it. Where the vendor
-        /// library that a probe drives (OCI700.dll, gtw_service_tool.dll, the CAN adapter library)
-        /// cannot be loaded on this machine, the port has no boiler, as a silent port has none: null
-        /// is returned and discovery goes on. The probe is created inside the try, because the
-        /// gateway controller calls its library in its constructor already.
-        /// </summary>
-        private IBoilerIdentifier TestBoilerController(Type boilerControllerClass, string boilerConnectionString)
-        {
-            try
-            {
-                this.testBoilerController = CreateBoilerController(boilerControllerClass, boilerConnectionString);
-                return TestBoilerController(this.testBoilerController);
-            }
-            catch (Exception exception) when (exception is DllNotFoundException || exception is EntryPointNotFoundException || exception is BadImageFormatException)
-            {
-                ApplicationExpert.Instance.Logger.Warning(string.Format("Test() - {0} cannot load its library, no boiler on {1}: {2}",
-                    boilerControllerClass.Name, boilerConnectionString, exception.Message));
-                return null;
-            }
         }
 
         private IBoilerIdentifier TestBoilerController(BoilerController testBoilerController)

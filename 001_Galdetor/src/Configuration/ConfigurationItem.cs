@@ -33,7 +33,7 @@ namespace Galdetor.Configuration
 		private string unit;
 		private string identifier;
 		/// <summary>
-		/// Items default to operator level until the factory sets the level from the file.
+		/// Items default to GUEST level until the factory sets the level from the file.
 		/// </summary>
 		private UserLevel userLevel = UserLevel.GUEST;
 		private DeviceIdentifier deviceIdentifier;

@@ -222,7 +222,7 @@ namespace Galdetor.Data {
 			if (!identifierDataModel.TableRows.ContainsKey(deviceIdentifier.Address))
 				throw new ArgumentException(String.Format("The requested device was not found in the boiler identification: '{0}'.", deviceIdentifier.ToString()));
 
-			Byte[] psuIdentificationData = identifierDataModel.GetData(deviceIdentifier.Address);
+			Byte[] psuIdentificationData = identifierDataModel.GetData((long)deviceIdentifier.Address);
 
 			UInt32 deviceVersionValue = DeviceIdentifier.GetDeviceVersion(deviceIdentifier.DeviceType, boilerType.ProtocolNumber, psuIdentificationData);
 			UInt16 parameterTypeValue = DeviceIdentifier.GetParameterType(deviceIdentifier.DeviceType, boilerType.ProtocolNumber, psuIdentificationData);
@@ -345,7 +345,7 @@ namespace Galdetor.Data {
 		public Byte[] PsuIdentificationData {
 			get {
 				// PSU identification data is stored at the PSU device address
-				return identifierDataModel.GetData(DeviceIdentifier.PSU.Address);
+				return identifierDataModel.GetData((long)DeviceIdentifier.PSU.Address);
 			}
 		}
 		#endregion

@@ -57,7 +57,7 @@ namespace Galdetor.Data
     /// <returns></returns>
     public IBoilerIdentifier CreateBoilerIdentifier(DataModel identificationDataModel, Byte protocolNumber)
     {
-        return CreateBoilerIdentifier(identificationDataModel, GetBoilerType(protocolNumber, identificationDataModel.GetData(identificationDataModel.DeviceIdentifier.Address)));
+        return CreateBoilerIdentifier(identificationDataModel, GetBoilerType(protocolNumber, identificationDataModel.GetData((long)identificationDataModel.DeviceIdentifier.Address)));
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Galdetor.Framework;
@@ -11,8 +10,8 @@ namespace Galdetor.Gui
 {
     /// <summary>
     /// Checks the update server for a newer program, device configurations, field-trial
-    /// configurations and languages (ApplicationUpdater), lists what it found and installs the
-    /// updates the user leaves ticked. A quiet check (the daily one at start) stays hidden unless
+    /// configurations and languages (ApplicationUpdater), shows what it found with its question
+    /// and, on Install, installs all of it. A quiet check (the daily one at start) stays hidden unless
     /// it finds something; when it fails it only writes the log, and the program goes on.
     /// </summary>
     public class ApplicationUpdaterView : Form
@@ -22,8 +21,6 @@ namespace Galdetor.Gui
         private bool quiet;
         private bool busy;
         private Label messageLabel;
-        private CheckedListBox updatesListBox;
-        private Button checkButton;
         private Button installButton;
         private Button closeButton;
 
@@ -55,15 +52,8 @@ namespace Galdetor.Gui
             this.SuspendLayout();
 
             messageLabel = new Label();
-            messageLabel.Dock = DockStyle.Top;
-            messageLabel.Height = 72;
+            messageLabel.Dock = DockStyle.Fill;
             messageLabel.Padding = new Padding(2);
-
-            updatesListBox = new CheckedListBox();
-            updatesListBox.Dock = DockStyle.Fill;
-            updatesListBox.IntegralHeight = false;
-            updatesListBox.CheckOnClick = true;
-            updatesListBox.ItemCheck += new ItemCheckEventHandler(updatesListBox_ItemCheck);
 
             closeButton = new Button();
             closeButton.AutoSize = true;
@@ -74,10 +64,6 @@ namespace Galdetor.Gui
             installButton.Text = "Install";
             installButton.Enabled = false;
             installButton.Click += new EventHandler(installButton_Click);
-            checkButton = new Button();
-            checkButton.AutoSize = true;
-            checkButton.Text = "Check again";
-            checkButton.Click += new EventHandler(checkButton_Click);
             FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
             buttonPanel.Dock = DockStyle.Bottom;
             buttonPanel.FlowDirection = FlowDirection.RightToLeft;
@@ -85,9 +71,7 @@ namespace Galdetor.Gui
             buttonPanel.Padding = new Padding(4);
             buttonPanel.Controls.Add(closeButton);
             buttonPanel.Controls.Add(installButton);
-            buttonPanel.Controls.Add(checkButton);
 
-            this.Controls.Add(updatesListBox);
             this.Controls.Add(messageLabel);
             this.Controls.Add(buttonPanel);
             this.Text = "Check for updates";
@@ -95,7 +79,7 @@ namespace Galdetor.Gui
             this.ShowInTaskbar = false;
             this.MinimizeBox = false;
             this.StartPosition = FormStartPosition.CenterScreen;
-            this.ClientSize = new Size(460, 260);
+            this.ClientSize = new Size(460, 160);
 
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -108,7 +92,6 @@ namespace Galdetor.Gui
         public void CheckUpdates(bool quiet)
         {
             this.quiet = quiet;
-            updatesListBox.Items.Clear();
             messageLabel.Text = "Checking for updates...";
             SetBusy(true);
             applicationUpdater.StartCheck();
@@ -132,9 +115,7 @@ namespace Galdetor.Gui
         {
             this.busy = busy;
             this.UseWaitCursor = busy;
-            checkButton.Enabled = !busy;
-            updatesListBox.Enabled = !busy;
-            installButton.Enabled = !busy && 0 < updatesListBox.CheckedItems.Count;
+            installButton.Enabled = false;
             closeButton.Text = busy ? "Cancel" : "Close";
         }
 
@@ -153,13 +134,9 @@ namespace Galdetor.Gui
         {
             if (!busy)
                 return;
-            updatesListBox.Items.Clear();
-            foreach (ContentUpdater updater in applicationUpdater.AvailableUpdaters)
-            {
-                updatesListBox.Items.Add(new UpdateItem(updater, GetContentText(updater.Name)), true);
-            }
             messageLabel.Text = e.Message;
             SetBusy(false);
+            installButton.Enabled = true;
             if (!this.Visible)
             {
                 this.Show();
@@ -201,12 +178,15 @@ namespace Galdetor.Gui
         }
 
         /// <summary>
-        /// The installer replaces the program, so the program closes while it runs.
+        /// The installer replaces the program, so the program closes while it runs. The job is
+        /// not cancelled on closing: its thread starts the installer, and the process ends once
+        /// that thread has ended.
         /// </summary>
         private void applicationUpdater_StartingInstaller(object sender, MessageEventArgs e)
         {
             if (!busy)
                 return;
+            busy = false;
             messageLabel.Text = "Starting the installer. Galdetor closes so that it can be updated.";
             Application.Exit();
         }
@@ -217,8 +197,6 @@ namespace Galdetor.Gui
                 return;
             SetBusy(false);
             messageLabel.Text = "The updates are installed. They are used from the next start of Galdetor.";
-            updatesListBox.Items.Clear();
-            installButton.Enabled = false;
         }
 
         private void applicationUpdater_Error(object sender, MessageEventArgs e)
@@ -227,39 +205,18 @@ namespace Galdetor.Gui
                 return;
             SetBusy(false);
             messageLabel.Text = "Installing the updates failed." + Environment.NewLine + e.Message;
-            installButton.Enabled = false;
         }
 
         private void applicationUpdater_Cancelled(object sender, MessageEventArgs e)
         {
             SetBusy(false);
             messageLabel.Text = languageDictionary.GetText(DICTIONARY_TAG.TEXT_CANCELLED);
-            updatesListBox.Items.Clear();
-            installButton.Enabled = false;
-        }
-
-        private void updatesListBox_ItemCheck(object sender, ItemCheckEventArgs e)
-        {
-            // ItemCheck comes before the change, so count the item's new state.
-            int checkedCount = updatesListBox.CheckedItems.Count + (e.NewValue == CheckState.Checked ? 1 : 0)
-                - (e.CurrentValue == CheckState.Checked ? 1 : 0);
-            installButton.Enabled = !busy && 0 < checkedCount;
-        }
-
-        private void checkButton_Click(object sender, EventArgs e)
-        {
-            CheckUpdates(false);
         }
 
         private void installButton_Click(object sender, EventArgs e)
         {
-            List<ContentUpdater> pickedUpdaters = new List<ContentUpdater>();
-            foreach (UpdateItem item in updatesListBox.CheckedItems)
-            {
-                pickedUpdaters.Add(item.Updater);
-            }
             SetBusy(true);
-            applicationUpdater.StartUpdate(pickedUpdaters);
+            applicationUpdater.StartUpdate();
         }
 
         private void closeButton_Click(object sender, EventArgs e)
@@ -271,42 +228,6 @@ namespace Galdetor.Gui
             else
             {
                 this.Close();
-            }
-        }
-
-        private string GetContentText(string contentName)
-        {
-            switch (contentName)
-            {
-                case FilesUpdater.DeviceConfigurations:
-                    return "Device configurations";
-                case FilesUpdater.FieldTrialConfigurations:
-                    return "Field-trial configurations";
-                case FilesUpdater.Languages:
-                    return "Languages";
-                default:
-                    return contentName;
-            }
-        }
-
-        /// <summary>
-        /// One line of the list: what is updated, from which version to which.
-        /// </summary>
-        private class UpdateItem
-        {
-            private readonly string text;
-
-            public UpdateItem(ContentUpdater updater, string contentText)
-            {
-                this.Updater = updater;
-                this.text = string.Format("{0}: version {1} (installed: {2})", contentText, updater.LatestVersion, updater.InstalledVersion);
-            }
-
-            public ContentUpdater Updater { get; private set; }
-
-            public override string ToString()
-            {
-                return text;
             }
         }
     }

@@ -156,14 +156,6 @@ namespace Galdetor.Gui
         }
 
         /// <summary>
-        /// True while samples are recorded.
-        /// </summary>
-        public bool IsSampling
-        {
-            get { return sampling; }
-        }
-
-        /// <summary>
         /// Starts recording the samples of the boiler into a file and the chart. Without a file
         /// name the user chooses the file; extended is true for the binary format.
         /// </summary>
@@ -186,7 +178,7 @@ namespace Galdetor.Gui
         /// <summary>
         /// Stops recording; the file is closed.
         /// </summary>
-        public void StopSampling()
+        private void StopSampling()
         {
             if (!sampling)
             {

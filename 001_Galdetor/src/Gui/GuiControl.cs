@@ -1123,8 +1123,9 @@ namespace Galdetor.Gui
                             bool extended = false;
 
                             // A boiler without configuration is always sampled in the extended
-                            // binary format, even when only the compressed command was given; in
-                            // that case the file name comes from the extended command value.
+                            // binary format, even when only the compressed command was given; the
+                            // file name comes from the extended command value, else from the
+                            // compressed one.
                             if (!boilerIdentifier.HasConfiguration || startup.HasCommand(StartupCommand.LogToBin))
                             {
                                 fileName = startup.GetCommandValue(StartupCommand.LogToBin) as string ?? fileName;

@@ -174,7 +174,7 @@ namespace Galdetor.Gui
             UserLevel userLevelForTab;
             int itemCount = 0;
 
-            // The loop assumes the UserLevel values from User to Administrator are consecutive;
+            // The loop assumes the UserLevel values from GUEST to SUPERVISOR are consecutive;
             // tabs are matched by the enum name, so renaming a level hides its tab.
             for (userLevelForTab = UserLevel.GUEST; userLevelForTab <= UserLevel.SUPERVISOR; userLevelForTab++)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Galdetor.Data;
+using Galdetor.Framework;
 using Galdetor.Gui.Component;
 using Galdetor.Language;
 using Galdetor.Model;
@@ -12,9 +13,10 @@ namespace Galdetor.Gui
     /// <summary>
     /// Base of the small views that show a few values of one model as rows under a header, with
     /// a button below that sends the model to the boiler (DF/DU, boiler configuration number,
-    /// service code, auto-detection).
+    /// service code, auto-detection). The rows follow the model: what the boiler gives back after
+    /// a Send is shown.
     /// </summary>
-    public abstract class RowControlsView : DataView
+    public abstract class RowControlsView : DataView, IModelListener
     {
         protected GuiControl guiControl;
         protected LanguageDictionary languageDictionary;
@@ -26,10 +28,6 @@ namespace Galdetor.Gui
         protected Button closeButton;
         private string viewName;
 
-        protected RowControlsView()
-        {
-        }
-
         protected RowControlsView(GuiControl guiControl, LanguageDictionary languageDictionary, ModelIdentifier modelIdentifier, string viewName, string sendText)
         {
             this.guiControl = guiControl;
@@ -39,6 +37,7 @@ namespace Galdetor.Gui
 
             InitializeComponent(sendText);
             guiControl.DisableLoadingIcon();
+            ApplicationExpert.Instance.ModelCache.RegisterModelListener(this, modelIdentifier);
         }
 
         private void InitializeComponent(string sendText)
@@ -139,6 +138,35 @@ namespace Galdetor.Gui
         private void closeButton_Click(object sender, EventArgs e)
         {
             this.Close();
+        }
+
+        /// <summary>
+        /// The model comes from the thread that talks to the boiler: the rows are made again from
+        /// it on the thread of the view, as the view manager fills the view.
+        /// </summary>
+        public void OnModelChangeEvent(ModelIdentifier changedModelIdentifier)
+        {
+            if (IsDisposed || !IsHandleCreated)
+            {
+                return;
+            }
+            BeginInvoke(new MethodInvoker(delegate
+            {
+                if (!IsDisposed)
+                {
+                    ApplicationModel applicationModel = (ApplicationModel)ApplicationExpert.Instance.ModelCache.GetModel(ModelIdentifier.APPLICATION);
+                    guiControl.ViewManager.GetDataView(modelIdentifier, applicationModel.CurrentDevice);
+                }
+            }));
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                ApplicationExpert.Instance.ModelCache.UnregisterModelListener(this, modelIdentifier);
+            }
+            base.Dispose(disposing);
         }
     }
 }

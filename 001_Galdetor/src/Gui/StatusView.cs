@@ -116,7 +116,7 @@ namespace Galdetor.Gui
                     for (; shownReports < statusReports.Length; shownReports++)
                     {
                         StatusReport statusReport = statusReports[shownReports];
-                        statusListBox.Items.Add(string.Format("{0:HH:mm:ss}  [{1}] {2}", DateTime.Now, statusReport.StatusState, statusReport.StatusMessage));
+                        statusListBox.Items.Add(string.Format("[{0}] {1}", statusReport.StatusState, statusReport.StatusMessage));
                     }
                     if (statusListBox.Items.Count > 0)
                     {
@@ -129,6 +129,17 @@ namespace Galdetor.Gui
                 MessageModel messageModel = modelCache.GetModel(ModelIdentifier.MESSAGE) as MessageModel;
                 messageLabel.Text = messageModel != null ? messageModel.Message : string.Empty;
             }
+        }
+
+        /// <summary>
+        /// Reports that came before the view is shown (none reach a view without a window) are
+        /// listed when it is first shown.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            OnModelChangeEvent(ModelIdentifier.STATUSREPORT);
+            OnModelChangeEvent(ModelIdentifier.MESSAGE);
         }
 
         private void abortButton_Click(object sender, EventArgs e)

@@ -182,7 +182,7 @@ namespace Galdetor.Gui
 		private bool DetermineShowStatusView()
 		{
 			this.applicationModel = (ApplicationModel)this.modelCache.GetModel(ModelIdentifier.APPLICATION);
-			// The window is only for users at L5_AND_7_Engineer or above, and only while
+			// The window is only for users at EXPERT or above, and only while
 			// discovering or connected on a gateway port.
 			if (this.applicationModel != null && this.applicationModel.UserLevel >= UserLevel.EXPERT)
 			{

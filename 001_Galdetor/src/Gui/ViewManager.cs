@@ -643,7 +643,7 @@ namespace Galdetor.Gui
 
                 // A device whose address holds no data gets a centred "no identification" label
                 // instead of item controls.
-                if (((DataCollectionModel)identificationCollectionModel).DataModel.GetData(deviceId.Address) == null)
+                if (((DataCollectionModel)identificationCollectionModel).DataModel.GetData((long)deviceId.Address) == null)
                 {
                     Label label = new Label();
                     label.Text = languageDictionary.GetText(DICTIONARY_TAG.TEXT_NO_IDENTIFICATION);

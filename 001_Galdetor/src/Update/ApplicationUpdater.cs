@@ -104,27 +104,6 @@ namespace Galdetor.Update
         }
 
         /// <summary>
-        /// Thread method to install only the picked ones of the updates found by the last check.
-        /// </summary>
-        /// <param name="pickedUpdaters">The updaters to run, taken from AvailableUpdaters.</param>
-        public void StartUpdate(ICollection<ContentUpdater> pickedUpdaters)
-        {
-            if (null != jobThread && jobThread.IsAlive)
-                jobThread.Join();
-            availableUpdaters.RemoveAll(updater => !pickedUpdaters.Contains(updater));
-            StartUpdate();
-        }
-
-        /// <summary>
-        /// The updates found by the last check: the installer alone, or the device configurations,
-        /// languages and field-trial configurations that have a newer version.
-        /// </summary>
-        public ContentUpdater[] AvailableUpdaters
-        {
-            get { return availableUpdaters.ToArray(); }
-        }
-
-        /// <summary>
         /// Kill the thread if its still active
         /// </summary>
         public void Cancel()

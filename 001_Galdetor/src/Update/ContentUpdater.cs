@@ -48,30 +48,6 @@ namespace Galdetor.Update
             get;
         }
 
-        /// <summary>
-        /// The name of the content (FilesUpdater.DeviceConfigurations, ... or the product name).
-        /// </summary>
-        public string Name
-        {
-            get { return name; }
-        }
-
-        /// <summary>
-        /// The version on the webserver, as found by the last Check; null before that.
-        /// </summary>
-        public string LatestVersion
-        {
-            get { return latestVersion; }
-        }
-
-        /// <summary>
-        /// The version of the content on this machine.
-        /// </summary>
-        public string InstalledVersion
-        {
-            get { return CurrentVersion; }
-        }
-
         #endregion ContentUpdater members
 
         #region ContentUpdater instantiation

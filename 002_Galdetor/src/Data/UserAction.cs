@@ -36,11 +36,6 @@ namespace Galdetor.Data
 		PRINT_DATA,
 
 		/// <summary>
-		/// Started by a button of a view.
-		/// </summary>
-		BUTTON,
-
-		/// <summary>
 		/// Connecting to a found boiler.
 		/// </summary>
 		CONNECT,

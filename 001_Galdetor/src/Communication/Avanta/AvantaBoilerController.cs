@@ -77,7 +77,7 @@ namespace Galdetor.Communication.Avanta
             DataModel identificationDataModel = GetIdentificationModel(DeviceIdentifier.PSU);
             if (identificationDataModel != null)
             {
-                byte[] identificationData = identificationDataModel.GetData(DeviceIdentifier.PSU.Address);
+                byte[] identificationData = identificationDataModel.GetData((long)DeviceIdentifier.PSU.Address);
 
                 // Offsets 2 and 11 and the two header bytes are handed on as given; their meaning
                 // lives in the builder.

@@ -26,7 +26,7 @@ namespace Galdetor.Communication.CANopen
 		public CANopenBoilerController(BoilerIdentifierBuilder boilerIdentifierBuilder)
             : base(null, boilerIdentifierBuilder)
         {
-			// Starts at USER level until SetUserLevelImpl asks for another.
+			// Starts at GUEST level until SetUserLevelImpl asks for another.
 			desiredUserLevel = UserLevel.GUEST;
         }
 		
@@ -122,7 +122,7 @@ namespace Galdetor.Communication.CANopen
 			if (userLevelRaw == null)
 			{
 				ApplicationExpert.Instance.Logger.Debug(string.Format("Failed to get userlevel on the current channel for device with nodeId {0}!", nodeId));
-				// A failed read is treated as USER level. The caller can then see a mismatch and
+				// A failed read is treated as GUEST level. The caller can then see a mismatch and
 				// try to log in again.
 				return UserLevel.GUEST;
 			}

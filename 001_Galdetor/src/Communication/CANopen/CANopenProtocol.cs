@@ -593,7 +593,7 @@ namespace Galdetor.Communication.CANopen
                 string.Format("Failed to get userlevel. CANopen userlevel {0} does not exist in userlevel dictionary!", 
                                             canopenUserLevel));
 
-            // An unmapped device level, such as 0 or anything above 5, silently becomes END_USER,
+            // An unmapped device level, such as 0 or anything above 5, silently becomes GUEST,
             // the lowest tool level. Callers cannot tell a real level 1 from a failed lookup
             // except through the debug log.
             return UserLevel.GUEST;

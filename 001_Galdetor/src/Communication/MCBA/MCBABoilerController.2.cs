@@ -496,7 +496,7 @@ namespace Galdetor.Communication.MCBA
 
             if (null != identificationDataModel)
             {
-                byte[] identificationData = identificationDataModel.GetData(DeviceIdentifier.PSU.Address);
+                byte[] identificationData = identificationDataModel.GetData((long)DeviceIdentifier.PSU.Address);
 
                 // Identification bytes 2 and 3 are passed on together with the fixed values 3 and
                 // 11.

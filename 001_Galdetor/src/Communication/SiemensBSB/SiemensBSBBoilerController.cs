@@ -249,7 +249,7 @@ namespace Galdetor.Communication.SiemensBSB
             if (identifierModel != null)
             {
                 // The identification data is parsed at the fixed address 0x04.
-                Byte[] identifierData = identifierModel.GetData(DeviceIdentifier.PSU.Address);
+                Byte[] identifierData = identifierModel.GetData((long)DeviceIdentifier.PSU.Address);
                 UInt32 boilerVersion = DeviceIdentifier.GetDeviceVersion(DeviceType.PSU, 0x04, identifierData);
                 UInt16 parameterType = DeviceIdentifier.GetParameterType(DeviceType.PSU, 0x04, identifierData);
 
@@ -918,7 +918,7 @@ namespace Galdetor.Communication.SiemensBSB
         {
             ApplicationExpert.Instance.Logger.Debug("ResetErrorsAndFailures");
 
-            // Only the OEM user level may reset. For any other level the call does nothing without
+            // Only the FACTORY user level may reset. For any other level the call does nothing without
             // notice.
             if (ApplicationExpert.Instance.UserLevel == UserLevel.FACTORY)
             {
