@@ -180,6 +180,111 @@ namespace Galdetor.Tests
 			}
 		}
 
+		[Fact]
+		public void ReadAllReadsEachModelIntoItsView()
+		{
+			ApplicationModel applicationModel = TestProgram.Start().ApplicationModel;
+			bool enableReadAll = applicationModel.EnableReadAll;
+			try
+			{
+				TestProgram.Run(() =>
+				{
+					applicationModel.EnableReadAll = true;
+					FindBoiler();
+					Menu(TestProgram.Window, "Boiler", "Read all");
+					Form progress = null;
+					Assert.True(TestProgram.WaitFor(() => null != (progress = Shown("ReadAllProgressView")) && TestProgram.Texts(progress).Contains("Close")), Report());
+					string[] results = Descendants(progress).OfType<ListBox>().Single().Items.Cast<string>().ToArray();
+					Assert.Contains(ApplicationExpert.Instance.LanguageDictionary.GetText(ModelIdentifier.PARAMETER) + ": OK", results);
+					Assert.All(results, result => Assert.EndsWith(": OK", result));
+					Assert.Equal("10", Value(Shown("ParametersView"), "P1"));
+					Assert.Equal("11", Value(Shown("FailuresView"), "Failure code"));
+					Descendants(progress).OfType<Button>().Single(button => button.Text == "Close").PerformClick();
+					CloseViews();
+				});
+			}
+			finally
+			{
+				applicationModel.EnableReadAll = enableReadAll;
+			}
+		}
+
+		[Fact]
+		public void TheStatusViewListsTheGatewayReportsThatCameBeforeItAndResetDeviceResetsTheDevice()
+		{
+			ApplicationModel applicationModel = TestProgram.Start().ApplicationModel;
+			UserLevel level = applicationModel.UserLevel;
+			try
+			{
+				TestProgram.Run(() =>
+				{
+					applicationModel.UserLevel = UserLevel.EXPERT;
+					FindBoiler("GTW-06 : 127.0.0.1", "Stand-in boiler (gateway)");
+
+					// Boiler > Reset device...: the gateway says the device was reset.
+					Menu(TestProgram.Window, "Boiler", "Reset device...");
+					Form reset = Shown("ResetDeviceView");
+					Assert.NotNull(reset);
+					Descendants(reset).OfType<Button>().Single(button => button.Text == Text(DICTIONARY_TAG.TEXT_MENU_RESET)).PerformClick();
+					MessageModel message = null;
+					Assert.True(TestProgram.WaitFor(() => null != (message = TestProgram.ModelCache.GetModel(ModelIdentifier.MESSAGE) as MessageModel)
+						&& message.Message.StartsWith("Device 0 was reset")), Report());
+
+					// Tools > Status... lists the reports of the finding, as the gateway gave them.
+					Menu(TestProgram.Window, "Tools", Text(DICTIONARY_TAG.TEXT_STATUS) + "...");
+					Form status = Shown("StatusView");
+					Assert.True(null != status, Report());
+					string[] reports = Descendants(status).OfType<ListBox>().Single().Items.Cast<string>().ToArray();
+					Assert.Contains("[1] Connecting to gtw06 at 127.0.0.1", reports);
+					Assert.Contains("[2] Connected to gtw06 at 127.0.0.1", reports);
+					Assert.Contains(TestProgram.Texts(status), text => text.StartsWith("Device 0 was reset"));
+					status.Hide();
+				});
+			}
+			finally
+			{
+				applicationModel.UserLevel = level;
+				TestProgram.ApplicationModelPort(PORT);
+			}
+		}
+
+		[Fact]
+		public void TheServiceCodeAndDfDuViewsShowWhatTheBoilerHoldsAfterASend()
+		{
+			ApplicationModel applicationModel = TestProgram.Start().ApplicationModel;
+			UserLevel level = applicationModel.UserLevel;
+			StandInBoiler.Restart("zalsarel");
+			try
+			{
+				TestProgram.Run(() =>
+				{
+					applicationModel.UserLevel = UserLevel.SERVICE;
+					Form identification = OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_IDENTIFICATION), "IdentificationsView", null, "Stand-in boiler (Zalsarel)");
+					Menu(identification, Text(DICTIONARY_TAG.TEXT_SERVICECODE_MENU));
+					Form view = null;
+					Assert.True(TestProgram.WaitFor(() => null != (view = Shown("ServiceCodeView")) && "7" == Value(view, "Service code")), Report());
+					Descendants(view).OfType<TextBox>().Single().Text = "9";
+					Descendants(view).OfType<Button>().Single(button => button.Text == Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE)).PerformClick();
+					Assert.True(TestProgram.WaitFor(() => "9" == Value(view, "Service code")), Report());
+
+					Form parameters = Shown("ParametersView") ?? OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", null, "Stand-in boiler (Zalsarel)");
+					Menu(parameters, Text(DICTIONARY_TAG.TEXT_SET_DFDU));
+					Assert.True(TestProgram.WaitFor(() => null != (view = Shown("DfDuView")) && "1" == Value(view, "dU")), Report());
+					DataComponentControl row = Row(view, "dU");
+					Edit(row, "2");
+					Descendants(view).OfType<Button>().Single(button => button.Text == Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE)).PerformClick();
+					// the rows are made again from what the boiler gives back
+					Assert.True(TestProgram.WaitFor(() => row.IsDisposed && "2" == Value(view, "dU") && "4" == Value(view, "dF")), Report());
+					CloseViews();
+				});
+			}
+			finally
+			{
+				applicationModel.UserLevel = level;
+				StandInBoiler.Restart();
+			}
+		}
+
 		private static string Text(DICTIONARY_TAG tag)
 		{
 			return ApplicationExpert.Instance.LanguageDictionary.GetText(tag);
@@ -188,24 +293,24 @@ namespace Galdetor.Tests
 		/// <summary>
 		/// Finds the stand-in boiler from the window's menu, as a user starts.
 		/// </summary>
-		internal static void FindBoiler()
+		internal static void FindBoiler(string port = PORT, string boilerName = BOILER_NAME)
 		{
-			TestProgram.ApplicationModelPort(PORT);
+			TestProgram.ApplicationModelPort(port);
 			int before = TestProgram.Dialogs.Count;
 			Menu(TestProgram.Window, "Boiler", "Find boiler");
-			Assert.True(TestProgram.WaitFor(() => TestProgram.Dialogs.Skip(before).Any(text => text.Contains(BOILER_NAME))), Report());
+			Assert.True(TestProgram.WaitFor(() => TestProgram.Dialogs.Skip(before).Any(text => text.Contains(boilerName))), Report());
 		}
 
 		/// <summary>
 		/// Finds the boiler, clicks the view's item of the Boiler menu and waits until the view
 		/// shows the item named.
 		/// </summary>
-		private static Form OpenFromBoilerMenu(string menuText, string viewType, string item)
+		private static Form OpenFromBoilerMenu(string menuText, string viewType, string item, string boilerName = BOILER_NAME)
 		{
-			FindBoiler();
+			FindBoiler(PORT, boilerName);
 			Menu(TestProgram.Window, "Boiler", menuText);
 			Form view = null;
-			Assert.True(TestProgram.WaitFor(() => null != (view = Shown(viewType)) && null != Row(view, item)), Report());
+			Assert.True(TestProgram.WaitFor(() => null != (view = Shown(viewType)) && (null == item || null != Row(view, item))), Report());
 			return view;
 		}
 

@@ -530,7 +530,9 @@ namespace Galdetor.Gui
             }
             readAllMenuItem.Visible = applicationModel.EnableReadAll;
             readAllMenuItem.Enabled = modelCache.BoilerIdentifier != null;
-            resetDeviceMenuItem.Enabled = CanRead(ModelIdentifier.RESET_DEVICE);
+            // The controllers of the gateway and of the CAN adapter (protocol 6) reset a device.
+            resetDeviceMenuItem.Enabled = modelCache.BoilerIdentifier != null
+                && (CommunicationUtils.IsPortGateway(applicationModel.PortName) || modelCache.BoilerIdentifier.BoilerType.ProtocolNumber == ProtocolNumber.N6);
             startRecordingMenuItem.Enabled = !sampling;
             stopRecordingMenuItem.Enabled = sampling;
         }
