@@ -21,6 +21,10 @@
  *   of {L, L} with the key {0, serial number (0x2001 sub 0x0A), the last token of this channel, L}.
  * - Error log: arrays 0x2004 (type: 0 failure, 3 error), 0x2005 (code), 0x2006 (operating hours),
  *   32 entries each, sub 0 = number of entries; writing 0 to 0x1003 sub 0 clears the log.
+ * - Commands: a command frame written to 0x4000 sub 1 (sender, node, 0x05, length, command,
+ *   extended command, data) is carried out at once: sub 2 (the command state) becomes 2 (done) and
+ *   sub 3 holds the answer frame (node, sender, 0x06 acknowledged or 0x15 refused, length, command,
+ *   extended command). The node knows the command reset device (0x31), which it acknowledges.
  *
  * Return codes (CANopenProtocol.GetBDRcanLibErrorstring): 0 success, 10 not initialised, 11 not
  * started, 12 already initialised, 13 already started, 31 SDO timeout, 32 invalid value (size or
@@ -56,6 +60,7 @@
 #define UINT16 0x06
 #define UINT32 0x07
 #define VISIBLESTRING 0x09
+#define OCTETSTRING 0x0A
 
 #define R 0x01
 #define W 0x02
@@ -105,6 +110,10 @@ static struct object dictionary[] = {
 	{ 0x4003, 0x01, UINT32, 4, W, 0, 1, U32(0) },
 	{ 0x4003, 0x02, UINT32, 4, W, 0, 1, U32(0) },
 	{ 0x4003, 0x03, UINT8, 1, W, 0, 1, U8(0) },
+	/* commands: the command frame, the command state and the answer frame */
+	{ 0x4000, 0x01, OCTETSTRING, 20, W, 0, 1, 0, { 0 } },
+	{ 0x4000, 0x02, UINT8, 1, R, 0, 0, U8(0) },
+	{ 0x4000, 0x03, OCTETSTRING, 20, R, 0, 0, 0, { 0 } },
 };
 
 #define DICTIONARY_SIZE (sizeof(dictionary) / sizeof(dictionary[0]))
@@ -291,8 +300,23 @@ static int write_object(struct channel *channel, uint16_t index, uint8_t sub, co
 		return SDO_READ_ONLY;
 	if (channel->level < object->writelevel)
 		return SDO_UNSUPPORTED_ACCESS;
-	if (object->type == VISIBLESTRING ? length > object->size : length != object->size)
+	if (object->type == VISIBLESTRING || object->type == OCTETSTRING ? length > object->size : length != object->size)
 		return SDO_INVALID_VALUE;
+	if (index == 0x4000 && sub == 0x01) {
+		/* the command is carried out: its state is done and its answer is there */
+		int found;
+		struct object *answer = find(0x4000, 0x03, &found);
+		if (length < 6)
+			return SDO_INVALID_VALUE;
+		answer->value[0] = NODE_ID;
+		answer->value[1] = value[0];
+		answer->value[2] = value[4] == 0x31 ? 0x06 : 0x15;
+		answer->value[3] = 6;
+		answer->value[4] = value[4];
+		answer->value[5] = value[5];
+		answer->length = 6;
+		find(0x4000, 0x02, &found)->value[0] = 2;
+	}
 
 	if (index == 0x4003 && sub == 0x02) {
 		/* the second key word completes the log-in */

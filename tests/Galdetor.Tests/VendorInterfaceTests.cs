@@ -146,9 +146,13 @@ namespace Galdetor.Tests
 
 				DataModel identification = Read(ModelIdentifier.IDENTIFICATION);
 				Assert.Equal(new byte[] { 48, 0, 1, 0 }, identification.GetData(0).Take(4));
-				// the identification view's tabs come from the builder, as ViewManager asks it
-				Assert.Contains(expert.BoilerIdentifierBuilder.CreateBoilerIdentifier(identification, 6).ConnectedDevices, device => device.Address == 1);
-				Assert.Equal("12345678", Item(ModelIdentifier.IDENTIFICATION, "SERIAL_NUMBER").GetValueText(1));
+				// as the identification view shows it: a tab for each device the builder gives, with
+				// the items of the device's group in the row of its address
+				DeviceIdentifier device = expert.BoilerIdentifierBuilder.CreateBoilerIdentifier(identification, 6).ConnectedDevices.Single();
+				Assert.Equal(1, device.Address);
+				DataCollectionItem serialNumber = ModelCache.GetDataCollectionModel(ModelIdentifier.IDENTIFICATION, expert.ApplicationModel.CurrentDevice)
+					.GetDataCollectionItems(device.GetGroupNbr()).Single(item => item.ConfigurationItem.Identifier == "SERIAL_NUMBER");
+				Assert.Equal("12345678", serialNumber.GetValueText(device.Address));
 				Assert.Equal("2.03", Item(ModelIdentifier.IDENTIFICATION, "SOFTWARE").GetValueText(1));
 				Read(ModelIdentifier.PARAMETER);
 				Assert.Equal("80", Item(ModelIdentifier.PARAMETER, "P_FLOW_MAX").GetValueText(0));
