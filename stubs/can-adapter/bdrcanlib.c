@@ -384,6 +384,20 @@ int BDRcan_Deinitialize(void)
 	return result;
 }
 
+/* The channel a request on a started adapter reaches, its use counted; the code why none
+ * otherwise. Called with the lock held. */
+static int reach(uint8_t node, uint16_t tx, uint16_t rx, struct channel **channel)
+{
+	if (!initialized)
+		return NOT_INITIALIZED;
+	if (!started)
+		return NOT_STARTED;
+	if (!(*channel = channel_of(node, tx, rx)))
+		return SDO_TIMEOUT;
+	(*channel)->last_use = ++clock_ticks;
+	return NO_ERROR;
+}
+
 /* Reads the object into buffer; *length is the buffer's size on entry and the bytes read on return. */
 int BDRcan_ReadSDO(uint8_t nodeId, uint16_t index, uint8_t subIndex, uint8_t dataType,
                    uint16_t txChannel, uint16_t rxChannel, uint8_t transferMode,
@@ -399,14 +413,8 @@ int BDRcan_ReadSDO(uint8_t nodeId, uint16_t index, uint8_t subIndex, uint8_t dat
 	if (!buffer || !length)
 		return SDO_INVALID_VALUE;
 	pthread_mutex_lock(&lock);
-	if (!initialized)
-		result = NOT_INITIALIZED;
-	else if (!started)
-		result = NOT_STARTED;
-	else if (!(channel = channel_of(nodeId, txChannel, rxChannel)))
-		result = SDO_TIMEOUT;
-	else {
-		channel->last_use = ++clock_ticks;
+	result = reach(nodeId, txChannel, rxChannel, &channel);
+	if (result == NO_ERROR) {
 		result = read_object(channel, index, subIndex, value, &read);
 		if (result == NO_ERROR && read > *length)
 			result = SDO_INVALID_VALUE;
@@ -431,16 +439,9 @@ int BDRcan_WriteSDO(uint8_t nodeId, uint16_t index, uint8_t subIndex, uint8_t da
 	if (!buffer && length)
 		return SDO_INVALID_VALUE;
 	pthread_mutex_lock(&lock);
-	if (!initialized)
-		result = NOT_INITIALIZED;
-	else if (!started)
-		result = NOT_STARTED;
-	else if (!(channel = channel_of(nodeId, txChannel, rxChannel)))
-		result = SDO_TIMEOUT;
-	else {
-		channel->last_use = ++clock_ticks;
+	result = reach(nodeId, txChannel, rxChannel, &channel);
+	if (result == NO_ERROR)
 		result = write_object(channel, index, subIndex, buffer, length);
-	}
 	pthread_mutex_unlock(&lock);
 	return result;
 }

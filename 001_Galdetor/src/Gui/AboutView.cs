@@ -59,16 +59,8 @@ namespace Galdetor.Gui
             detailsTextBox.ScrollBars = ScrollBars.Vertical;
             detailsTextBox.Dock = DockStyle.Fill;
 
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "OK";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
+            closeButton = DialogLayout.CreateButton("OK", new EventHandler(closeButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(closeButton);
 
             this.Controls.Add(detailsTextBox);
             this.Controls.Add(versionLabel);

@@ -55,22 +55,10 @@ namespace Galdetor.Gui
             messageLabel.Dock = DockStyle.Fill;
             messageLabel.Padding = new Padding(2);
 
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "Close";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            installButton = new Button();
-            installButton.AutoSize = true;
-            installButton.Text = "Install";
+            closeButton = DialogLayout.CreateButton("Close", new EventHandler(closeButton_Click));
+            installButton = DialogLayout.CreateButton("Install", new EventHandler(installButton_Click));
             installButton.Enabled = false;
-            installButton.Click += new EventHandler(installButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
-            buttonPanel.Controls.Add(installButton);
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(closeButton, installButton);
 
             this.Controls.Add(messageLabel);
             this.Controls.Add(buttonPanel);

@@ -49,16 +49,8 @@ namespace Galdetor.Gui
             messageTextBox.ScrollBars = ScrollBars.Both;
             messageTextBox.Dock = DockStyle.Fill;
 
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "Cancel";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
+            closeButton = DialogLayout.CreateButton("Cancel", new EventHandler(closeButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(closeButton);
 
             worker = new BackgroundWorker();
             worker.WorkerReportsProgress = true;

@@ -83,21 +83,9 @@ namespace Galdetor.Gui
             errorLabel.ForeColor = Color.Red;
             errorLabel.TextAlign = ContentAlignment.MiddleLeft;
 
-            okButton = new Button();
-            okButton.AutoSize = true;
-            okButton.Text = "OK";
-            okButton.Click += new EventHandler(okButton_Click);
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
-            cancelButton.Click += new EventHandler(cancelButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
-            buttonPanel.Controls.Add(okButton);
+            okButton = DialogLayout.CreateButton("OK", new EventHandler(okButton_Click));
+            cancelButton = DialogLayout.CreateButton("Cancel", new EventHandler(cancelButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton, okButton);
 
             // docked to the top in reverse order: the last added is the top most
             this.Controls.Add(errorLabel);

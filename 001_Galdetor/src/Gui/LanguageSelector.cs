@@ -54,22 +54,11 @@ namespace Galdetor.Gui
             languageListBox.DoubleClick += new EventHandler(okButton_Click);
             languageListBox.SelectedIndexChanged += new EventHandler(languageListBox_SelectedIndexChanged);
 
-            okButton = new Button();
-            okButton.AutoSize = true;
-            okButton.Text = "OK";
+            okButton = DialogLayout.CreateButton("OK", new EventHandler(okButton_Click));
             okButton.Enabled = false;
-            okButton.Click += new EventHandler(okButton_Click);
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
+            cancelButton = DialogLayout.CreateButton("Cancel", null);
             cancelButton.DialogResult = DialogResult.Cancel;
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
-            buttonPanel.Controls.Add(okButton);
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton, okButton);
 
             this.Controls.Add(languageListBox);
             this.Controls.Add(headerLabel);

@@ -71,26 +71,11 @@ namespace Galdetor.Gui
             errorLabel.ForeColor = Color.Red;
             errorLabel.TextAlign = ContentAlignment.MiddleLeft;
 
-            okButton = new Button();
-            okButton.AutoSize = true;
-            okButton.Text = "OK";
-            okButton.Click += new EventHandler(okButton_Click);
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
+            okButton = DialogLayout.CreateButton("OK", new EventHandler(okButton_Click));
+            cancelButton = DialogLayout.CreateButton("Cancel", null);
             cancelButton.DialogResult = DialogResult.Cancel;
-            defaultButton = new Button();
-            defaultButton.AutoSize = true;
-            defaultButton.Text = "Default";
-            defaultButton.Click += new EventHandler(defaultButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
-            buttonPanel.Controls.Add(okButton);
-            buttonPanel.Controls.Add(defaultButton);
+            defaultButton = DialogLayout.CreateButton("Default", new EventHandler(defaultButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton, okButton, defaultButton);
 
             this.Controls.Add(rowPanel);
             this.Controls.Add(headerPanel);

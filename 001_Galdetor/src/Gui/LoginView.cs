@@ -71,21 +71,9 @@ namespace Galdetor.Gui
             fieldPanel.Controls.Add(errorLabel, 0, 2);
             fieldPanel.SetColumnSpan(errorLabel, 2);
 
-            okButton = new Button();
-            okButton.AutoSize = true;
-            okButton.Text = "OK";
-            okButton.Click += new EventHandler(okButton_Click);
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
-            cancelButton.Click += new EventHandler(cancelButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
-            buttonPanel.Controls.Add(okButton);
+            okButton = DialogLayout.CreateButton("OK", new EventHandler(okButton_Click));
+            cancelButton = DialogLayout.CreateButton("Cancel", new EventHandler(cancelButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton, okButton);
 
             this.Controls.Add(fieldPanel);
             this.Controls.Add(buttonPanel);

@@ -58,16 +58,8 @@ namespace Galdetor.Gui
             resultListBox.Dock = DockStyle.Fill;
             resultListBox.IntegralHeight = false;
 
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "Cancel";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
+            closeButton = DialogLayout.CreateButton("Cancel", new EventHandler(closeButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(closeButton);
 
             this.Controls.Add(resultListBox);
             this.Controls.Add(progressBar);

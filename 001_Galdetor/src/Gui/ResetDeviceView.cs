@@ -38,21 +38,9 @@ namespace Galdetor.Gui
             questionLabel.Padding = new Padding(10);
             questionLabel.TextAlign = ContentAlignment.MiddleCenter;
 
-            resetButton = new Button();
-            resetButton.AutoSize = true;
-            resetButton.Text = languageDictionary.GetText(DICTIONARY_TAG.TEXT_MENU_RESET);
-            resetButton.Click += new EventHandler(resetButton_Click);
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
-            cancelButton.Click += new EventHandler(cancelButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
-            buttonPanel.Controls.Add(resetButton);
+            resetButton = DialogLayout.CreateButton(languageDictionary.GetText(DICTIONARY_TAG.TEXT_MENU_RESET), new EventHandler(resetButton_Click));
+            cancelButton = DialogLayout.CreateButton("Cancel", new EventHandler(cancelButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton, resetButton);
 
             this.Controls.Add(questionLabel);
             this.Controls.Add(buttonPanel);

@@ -58,21 +58,9 @@ namespace Galdetor.Gui
             rowPanel.GrowStyle = TableLayoutPanelGrowStyle.AddRows;
             rowPanel.AutoScroll = true;
 
-            sendButton = new Button();
-            sendButton.AutoSize = true;
-            sendButton.Text = sendText;
-            sendButton.Click += new EventHandler(sendButton_Click);
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "Close";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
-            buttonPanel.Controls.Add(sendButton);
+            sendButton = DialogLayout.CreateButton(sendText, new EventHandler(sendButton_Click));
+            closeButton = DialogLayout.CreateButton("Close", new EventHandler(closeButton_Click));
+            buttonPanel = DialogLayout.CreateButtonPanel(closeButton, sendButton);
 
             this.Controls.Add(rowPanel);
             this.Controls.Add(buttonPanel);

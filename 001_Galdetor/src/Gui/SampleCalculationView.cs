@@ -55,16 +55,8 @@ namespace Galdetor.Gui
             calculationListView.Columns.Add("Difference", 90, HorizontalAlignment.Right);
             calculationListView.Columns.Add("Unit", 60);
 
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "Close";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
+            closeButton = DialogLayout.CreateButton("Close", new EventHandler(closeButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(closeButton);
 
             this.Controls.Add(calculationListView);
             this.Controls.Add(timeLabel);

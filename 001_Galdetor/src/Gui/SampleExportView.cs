@@ -53,22 +53,10 @@ namespace Galdetor.Gui
             errorLabel.ForeColor = Color.Red;
             errorLabel.TextAlign = ContentAlignment.MiddleLeft;
 
-            exportButton = new Button();
-            exportButton.AutoSize = true;
-            exportButton.Text = "Export...";
+            exportButton = DialogLayout.CreateButton("Export...", new EventHandler(exportButton_Click));
             exportButton.Enabled = false;
-            exportButton.Click += new EventHandler(exportButton_Click);
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
-            cancelButton.Click += new EventHandler(cancelButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
-            buttonPanel.Controls.Add(exportButton);
+            cancelButton = DialogLayout.CreateButton("Cancel", new EventHandler(cancelButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton, exportButton);
 
             this.Controls.Add(itemTreeView);
             this.Controls.Add(errorLabel);

@@ -50,21 +50,9 @@ namespace Galdetor.Gui
             messageLabel.Padding = new Padding(4);
             messageLabel.TextAlign = ContentAlignment.MiddleLeft;
 
-            abortButton = new Button();
-            abortButton.AutoSize = true;
-            abortButton.Text = "Abort";
-            abortButton.Click += new EventHandler(abortButton_Click);
-            closeButton = new Button();
-            closeButton.AutoSize = true;
-            closeButton.Text = "Close";
-            closeButton.Click += new EventHandler(closeButton_Click);
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(closeButton);
-            buttonPanel.Controls.Add(abortButton);
+            abortButton = DialogLayout.CreateButton("Abort", new EventHandler(abortButton_Click));
+            closeButton = DialogLayout.CreateButton("Close", new EventHandler(closeButton_Click));
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(closeButton, abortButton);
 
             this.Controls.Add(statusListBox);
             this.Controls.Add(messageLabel);

@@ -57,16 +57,9 @@ namespace Galdetor.Gui
             progressBar.Dock = DockStyle.Bottom;
             progressBar.Height = 18;
 
-            cancelButton = new Button();
-            cancelButton.AutoSize = true;
-            cancelButton.Text = "Cancel";
+            cancelButton = DialogLayout.CreateButton("Cancel", null);
             cancelButton.DialogResult = DialogResult.Cancel;
-            FlowLayoutPanel buttonPanel = new FlowLayoutPanel();
-            buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.FlowDirection = FlowDirection.RightToLeft;
-            buttonPanel.Height = 36;
-            buttonPanel.Padding = new Padding(4);
-            buttonPanel.Controls.Add(cancelButton);
+            FlowLayoutPanel buttonPanel = DialogLayout.CreateButtonPanel(cancelButton);
 
             searchTimer = new Timer();
             searchTimer.Interval = SearchIntervalMilliSeconds;
