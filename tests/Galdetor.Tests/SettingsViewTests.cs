@@ -59,11 +59,6 @@ namespace Galdetor.Tests
 			return panel.GetControlFromPosition(1, panel.GetRow(caption));
 		}
 
-		private static void Press(Form view, string button)
-		{
-			Descendants(view).OfType<Button>().First(each => each.Text == button).PerformClick();
-		}
-
 		/// <summary>
 		/// Samples of the stand-in boiler, two seconds, each row as the boiler sends it (36 bytes).
 		/// </summary>

@@ -233,6 +233,14 @@ namespace Galdetor.Tests
 		}
 
 		/// <summary>
+		/// Presses the one button of the form that shows the text, as a user does.
+		/// </summary>
+		public static void Press(Control form, string text)
+		{
+			Descendants(form).OfType<Button>().Single(button => button.Text == text).PerformClick();
+		}
+
+		/// <summary>
 		/// Runs the steps with the file dialog they open answered with the file name.
 		/// </summary>
 		public static void WithFileName(string fileName, Action steps)

@@ -199,7 +199,7 @@ namespace Galdetor.Tests
 					Assert.All(results, result => Assert.EndsWith(": OK", result));
 					Assert.Equal("10", Value(Shown("ParametersView"), "P1"));
 					Assert.Equal("11", Value(Shown("FailuresView"), "Failure code"));
-					Descendants(progress).OfType<Button>().Single(button => button.Text == "Close").PerformClick();
+					Press(progress, "Close");
 					CloseViews();
 				});
 			}
@@ -225,7 +225,7 @@ namespace Galdetor.Tests
 					Menu(TestProgram.Window, "Boiler", "Reset device...");
 					Form reset = Shown("ResetDeviceView");
 					Assert.NotNull(reset);
-					Descendants(reset).OfType<Button>().Single(button => button.Text == Text(DICTIONARY_TAG.TEXT_MENU_RESET)).PerformClick();
+					Press(reset, Text(DICTIONARY_TAG.TEXT_MENU_RESET));
 					MessageModel message = null;
 					Assert.True(TestProgram.WaitFor(() => null != (message = TestProgram.ModelCache.GetModel(ModelIdentifier.MESSAGE) as MessageModel)
 						&& message.Message.StartsWith("Device 0 was reset")), Report());
@@ -264,7 +264,7 @@ namespace Galdetor.Tests
 					Form view = null;
 					Assert.True(TestProgram.WaitFor(() => null != (view = Shown("ServiceCodeView")) && "7" == Value(view, "Service code")), Report());
 					Descendants(view).OfType<TextBox>().Single().Text = "9";
-					Descendants(view).OfType<Button>().Single(button => button.Text == Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE)).PerformClick();
+					Press(view, Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE));
 					Assert.True(TestProgram.WaitFor(() => "9" == Value(view, "Service code")), Report());
 
 					Form parameters = Shown("ParametersView") ?? OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", null, "Stand-in boiler (Zalsarel)");
@@ -272,7 +272,7 @@ namespace Galdetor.Tests
 					Assert.True(TestProgram.WaitFor(() => null != (view = Shown("DfDuView")) && "1" == Value(view, "dU")), Report());
 					DataComponentControl row = Row(view, "dU");
 					Edit(row, "2");
-					Descendants(view).OfType<Button>().Single(button => button.Text == Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE)).PerformClick();
+					Press(view, Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE));
 					// the rows are made again from what the boiler gives back
 					Assert.True(TestProgram.WaitFor(() => row.IsDisposed && "2" == Value(view, "dU") && "4" == Value(view, "dF")), Report());
 					CloseViews();
@@ -336,7 +336,7 @@ namespace Galdetor.Tests
 					return false;
 				}
 				Descendants(form).OfType<TextBox>().Single().Text = value;
-				Descendants(form).OfType<Button>().Single(button => button.Text == "OK").PerformClick();
+				Press(form, "OK");
 				return true;
 			};
 			try
