@@ -263,6 +263,11 @@ namespace Galdetor.Tests
 					Menu(identification, Text(DICTIONARY_TAG.TEXT_SERVICECODE_MENU));
 					Form view = null;
 					Assert.True(TestProgram.WaitFor(() => null != (view = Shown("ServiceCodeView")) && "7" == Value(view, "Service code")), Report());
+					// a code beyond the limits (a byte would keep 44) is refused, and nothing is sent
+					int before = TestProgram.Dialogs.Count;
+					Descendants(view).OfType<TextBox>().Single().Text = "300";
+					Press(view, Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE));
+					Assert.Contains(TestProgram.Dialogs.Skip(before), text => text.Contains("300") && text.Contains("0 .. 255"));
 					Descendants(view).OfType<TextBox>().Single().Text = "9";
 					Press(view, Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE));
 					Assert.True(TestProgram.WaitFor(() => "9" == Value(view, "Service code")), Report());
@@ -270,6 +275,9 @@ namespace Galdetor.Tests
 					Form parameters = Shown("ParametersView") ?? OpenFromBoilerMenu(Text(DICTIONARY_TAG.TEXT_PARAMETERS), "ParametersView", null, "Stand-in boiler (Zalsarel)");
 					Menu(parameters, Text(DICTIONARY_TAG.TEXT_SET_DFDU));
 					Assert.True(TestProgram.WaitFor(() => null != (view = Shown("DfDuView")) && "1" == Value(view, "dU")), Report());
+					before = TestProgram.Dialogs.Count;
+					Edit(Row(view, "dF"), "300");
+					Assert.Contains(TestProgram.Dialogs.Skip(before), text => text.Contains("300") && text.Contains("0 .. 255"));
 					DataComponentControl row = Row(view, "dU");
 					Edit(row, "2");
 					Press(view, Text(DICTIONARY_TAG.TEXT_MENU_SEND_TO_DEVICE));
@@ -325,18 +333,27 @@ namespace Galdetor.Tests
 		}
 
 		/// <summary>
-		/// Clicks the value of a row, types the value into the editor that opens and answers OK.
+		/// Clicks the value of a row, types the value into the editor that opens and answers OK;
+		/// an editor that refuses the value and stays open is then cancelled.
 		/// </summary>
 		private static void Edit(DataComponentControl row, string value)
 		{
+			bool typed = false;
 			TestProgram.DialogAnswer = form =>
 			{
 				if (!(form is DataCollectionItemEditor))
 				{
 					return false;
 				}
+				if (typed)
+				{
+					form.Close();
+					return true;
+				}
+				typed = true;
 				Descendants(form).OfType<TextBox>().Single().Text = value;
-				Press(form, "OK");
+				// pressed after this answer returns, so that the message of a refusal is answered too
+				form.BeginInvoke((Action)(() => Press(form, "OK")));
 				return true;
 			};
 			try

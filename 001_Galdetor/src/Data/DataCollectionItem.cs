@@ -75,12 +75,19 @@ namespace Galdetor.Data {
 		/// True when the value lies within the item's limits, or when there are no limits or no data.
 		/// </summary>
 		public bool IsValueWithinLimits(long rowId) {
-			DataLimits limits = configurationItem.DataLimits;
-			if (null == limits || !dataModel.TableRows.ContainsKey(rowId)) {
+			if (null == configurationItem.DataLimits || !dataModel.TableRows.ContainsKey(rowId)) {
 				return true;
 			}
 			double? value = GetValueDouble(rowId);
-			return !value.HasValue || (value.Value >= limits.Minimum && value.Value <= limits.Maximum);
+			return !value.HasValue || IsWithinLimits(value.Value);
+		}
+
+		/// <summary>
+		/// True when the value lies within the item's limits, or when there are no limits.
+		/// </summary>
+		public bool IsWithinLimits(double value) {
+			DataLimits limits = configurationItem.DataLimits;
+			return null == limits || (value >= limits.Minimum && value <= limits.Maximum);
 		}
 	}
 }

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Galdetor.Configuration;
 using Galdetor.Configuration.Items;
 using Galdetor.Data;
+using Galdetor.Data.Functions;
 using Galdetor.Language;
 
 namespace Galdetor.Gui
@@ -123,13 +124,15 @@ namespace Galdetor.Gui
         private void okButton_Click(object sender, EventArgs e)
         {
             string text = inputControl.Text.Trim();
+            bool isNumber = false;
+            double number = 0;
             if (!(dataCollectionItem.ConfigurationItem is SelectionConfigurationItem))
             {
                 // A number may be typed with the point or with the decimal sign of the culture.
-                double number;
-                if (!double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number)
-                    && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
+                isNumber = double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number);
+                if (!isNumber && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number))
                 {
+                    isNumber = true;
                     text = number.ToString(CultureInfo.CurrentCulture);
                 }
             }
@@ -139,10 +142,20 @@ namespace Galdetor.Gui
             string error = null;
             try
             {
-                dataCollectionItem.SetValueText(rowId, text);
-                if (!dataCollectionItem.IsValueWithinLimits(rowId))
+                // A number is checked before it is stored: the data keeps only what fits its bytes
+                // (300 in a byte is 44). A special function takes the text itself.
+                if (isNumber && !(dataCollectionItem.ConfigurationItem.DataFunction is SpecialDataFunction)
+                    && !dataCollectionItem.IsWithinLimits(number))
                 {
                     error = limitsLabel.Text;
+                }
+                else
+                {
+                    dataCollectionItem.SetValueText(rowId, text);
+                    if (!dataCollectionItem.IsValueWithinLimits(rowId))
+                    {
+                        error = limitsLabel.Text;
+                    }
                 }
             }
             catch (Exception exception)

@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
+using Galdetor.Configuration;
 using Galdetor.Data;
 using Galdetor.Language;
 using Galdetor.Model;
@@ -39,6 +41,14 @@ namespace Galdetor.Gui
                     return;
                 }
                 DataCollectionItem item = dataCollectionModel.GetDataCollectionItem(0);
+                // The code is checked before it is stored: its byte keeps only what fits (300 is 44).
+                double number;
+                if (double.TryParse(code, NumberStyles.Float, CultureInfo.CurrentCulture, out number) && !item.IsWithinLimits(number))
+                {
+                    DataLimits limits = item.ConfigurationItem.DataLimits;
+                    MessageBox.Show(this, code + "\n" + limits.Minimum + " .. " + limits.Maximum, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
+                }
                 try
                 {
                     item.SetValueText(item.RowId, code);
