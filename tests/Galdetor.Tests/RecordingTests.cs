@@ -31,18 +31,9 @@ namespace Galdetor.Tests
 			string folder = NewFolder();
 			TestProgram.Run(() =>
 			{
-				TestProgram.ApplicationModelPort(PORT);
-				DateTime start = DateTime.Now;
-				try
-				{
-					StartRecording(Path.Combine(folder, "menu.smz"));
-					WaitForSamples(start);
-				}
-				finally
-				{
-					StopRecording();
-				}
-				AssertHoldsTheSamplesOfTheBoiler(ReadLog(LogFile(folder, "smz")), start);
+				DateTime start;
+				string log = Record(folder, out start);
+				AssertHoldsTheSamplesOfTheBoiler(ReadLog(log), start);
 			});
 		}
 
@@ -83,7 +74,7 @@ namespace Galdetor.Tests
 			{
 				try
 				{
-					string log = Record(folder);
+					string log = Record(folder, out _);
 					DataModel[] recorded = ReadLog(log);
 
 					WithFileName(log, () => Menu(TestProgram.Window, "File", "Open recording..."));
@@ -106,7 +97,7 @@ namespace Galdetor.Tests
 			{
 				try
 				{
-					string log = Record(folder);
+					string log = Record(folder, out _);
 					DateTime first = DateTime.FromFileTime(ReadLog(log)[0].GetRowId(0));
 					string events = Path.Combine(folder, "analysis.evt");
 					File.WriteAllText(events,
@@ -145,12 +136,12 @@ namespace Galdetor.Tests
 
 		/// <summary>
 		/// Records a few samples into a compressed log in the folder, as the menu does, and gives
-		/// the log written.
+		/// the log written and when the recording began.
 		/// </summary>
-		private static string Record(string folder)
+		private static string Record(string folder, out DateTime start)
 		{
 			TestProgram.ApplicationModelPort(PORT);
-			DateTime start = DateTime.Now;
+			start = DateTime.Now;
 			try
 			{
 				StartRecording(Path.Combine(folder, "recorded.smz"));
