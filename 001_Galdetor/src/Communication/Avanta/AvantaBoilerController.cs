@@ -162,7 +162,7 @@ namespace Galdetor.Communication.Avanta
                 if (modelIdentifier is EepromModelIdentifier)
                 {
                     // Only add start index for whole eeprom memory
-                    fromIndex = (modelIdentifier as EepromModelIdentifier).StartIndex;
+                    fromIndex = (modelIdentifier as EepromModelIdentifier).StartIndex / AvantaProtocol.SIZE_OF_BLOCK * AvantaProtocol.SIZE_OF_BLOCK;
                 }
                 dataModel.AddData(fromIndex, eepromData);
             }
@@ -315,7 +315,7 @@ namespace Galdetor.Communication.Avanta
             // Writes are only attempted after the device acknowledges service mode.
             if (EnableServiceMode(true))
             {
-                int index = eepromModelIdentifier.StartIndex;
+                int index = eepromModelIdentifier.StartIndex / AvantaProtocol.SIZE_OF_BLOCK * AvantaProtocol.SIZE_OF_BLOCK;
                 int size = eepromModelIdentifier.Length;
                 byte[] data = new byte[size];
                 byte[] modelData = dataModel.GetData(0);
@@ -340,13 +340,23 @@ namespace Galdetor.Communication.Avanta
         {
             if (EnableServiceMode(true))
             {
-                // Version and log failure counter stored in first eeprom block
-                byte[] firstBlock = GetEepromData(AvantaProtocol.VERSION_AND_COUNTER_BLOCK_INDEX, 1);
-                // Only the failure counter in the first block is zeroed; the rest of the block is
-                // read back and written unchanged so the version byte survives.
-                firstBlock[AvantaProtocol.VERSION_AND_COUNTER_BLOCK_FAILURE_INDEX] = 0;
-                SetEepromData(firstBlock, AvantaProtocol.VERSION_AND_COUNTER_BLOCK_INDEX, 1);
-                EnableServiceMode(false);
+                try
+                {
+                    // Version and log failure counter stored in first eeprom block
+                    byte[] firstBlock = GetEepromData(AvantaProtocol.VERSION_AND_COUNTER_BLOCK_INDEX, 1);
+                    if (firstBlock == null)
+                    {
+                        throw new CommunicationException(string.Empty);
+                    }
+                    // Only the failure counter in the first block is zeroed; the rest of the block is
+                    // read back and written unchanged so the version byte survives.
+                    firstBlock[AvantaProtocol.VERSION_AND_COUNTER_BLOCK_FAILURE_INDEX] = 0;
+                    SetEepromData(firstBlock, AvantaProtocol.VERSION_AND_COUNTER_BLOCK_INDEX, 1);
+                }
+                finally
+                {
+                    EnableServiceMode(false);
+                }
             }
         }
 
@@ -354,22 +364,32 @@ namespace Galdetor.Communication.Avanta
         {
             if (EnableServiceMode(true))
             {
-                byte[] counterBlocks = GetEepromData(AvantaProtocol.COUNTER_BLOCK_INDEX, AvantaProtocol.COUNTER_BLOCK_COUNT);
-
-                byte[] tripCounterData = dataModel.GetData(0);
-
-                // Only bytes set to 0 in the model are copied, so a counter can be reset but never
-                // set to another value here.
-                for (int index = 0; index < counterBlocks.Length; index++)
+                try
                 {
-                    byte tripByte = tripCounterData[index];
-                    if (tripByte == 0)
+                    byte[] counterBlocks = GetEepromData(AvantaProtocol.COUNTER_BLOCK_INDEX, AvantaProtocol.COUNTER_BLOCK_COUNT);
+                    if (counterBlocks == null)
                     {
-                        counterBlocks[index] = tripByte;
+                        throw new CommunicationException(string.Empty);
                     }
+
+                    byte[] tripCounterData = dataModel.GetData(0);
+
+                    // Only bytes set to 0 in the model are copied, so a counter can be reset but never
+                    // set to another value here.
+                    for (int index = 0; index < counterBlocks.Length; index++)
+                    {
+                        byte tripByte = tripCounterData[index];
+                        if (tripByte == 0)
+                        {
+                            counterBlocks[index] = tripByte;
+                        }
+                    }
+                    SetEepromData(counterBlocks, AvantaProtocol.COUNTER_BLOCK_INDEX, AvantaProtocol.COUNTER_BLOCK_COUNT);
                 }
-                SetEepromData(counterBlocks, AvantaProtocol.COUNTER_BLOCK_INDEX, AvantaProtocol.COUNTER_BLOCK_COUNT);
-                EnableServiceMode(false);
+                finally
+                {
+                    EnableServiceMode(false);
+                }
             }
         }
 
@@ -389,8 +409,14 @@ namespace Galdetor.Communication.Avanta
 
                 if (EnableServiceMode(true))
                 {
-                    SetEepromData(parameterData, AvantaProtocol.PARAMETER_BLOCK_INDEX, AvantaProtocol.PARAMETER_BLOCK_COUNT);
-                    EnableServiceMode(false);
+                    try
+                    {
+                        SetEepromData(parameterData, AvantaProtocol.PARAMETER_BLOCK_INDEX, AvantaProtocol.PARAMETER_BLOCK_COUNT);
+                    }
+                    finally
+                    {
+                        EnableServiceMode(false);
+                    }
                 }
             }
         }
@@ -411,9 +437,8 @@ namespace Galdetor.Communication.Avanta
 
                 Message answerMessage = SendAndRecieveMessage(questionMessage, AvantaProtocol.TIMEOUT_AVANTA);
                 
-                // Only an answer that arrives without ACK throws; a null answer (no reply) is
-                // passed over silently.
-                if (answerMessage != null && !answerMessage.IsAcknowledged())
+                // A missing answer (no reply) or an answer without ACK throws.
+                if (answerMessage == null || !answerMessage.IsAcknowledged())
                 {
                     string message = string.Empty;
                     throw new CommunicationException(message);
