@@ -276,9 +276,11 @@ namespace Galdetor.Communication.CANopen
 			ApplicationExpert.Instance.Logger.Debug(string.Format("CANopenBoilerController getting DataModel (ModelIdentifier={0} for NodeId={1}.",
 			                                        modelIdentifier.Name, deviceIdentifier.Address));
 
-			// A false result is not checked. A missing configuration then causes a
-			// KeyNotFoundException in the dictionary lookups further on.
-			AssertDatapointsConfigurationLoaded(deviceIdentifier.Address);
+			// Without a loaded configuration no model can be read, so null is returned.
+			if (!AssertDatapointsConfigurationLoaded(deviceIdentifier.Address))
+			{
+				return model;
+			}
 
 			DataType dataType = modelIdentifier.DataType;
 			if(dataType == DataType.ERROR || dataType == DataType.FAILURE)
