@@ -68,8 +68,8 @@ namespace Galdetor.Communication.CANopen
         /// <returns>the cloned instance</returns>
         public object Clone()
         {
-            // This is a field-by-field copy. Buffer is an array, so the clone shares the same
-            // array until a caller assigns a new one.
+            // This is a field-by-field copy. Buffer is an array, so the clone receives its own
+            // copy of the array.
             return new CANopenFunction
             {
                 Object = this.Object,
@@ -79,7 +79,7 @@ namespace Galdetor.Communication.CANopen
                 Index = this.Index,
                 Subindex = this.Subindex,
                 BufferLength = this.BufferLength,
-                Buffer = this.Buffer,
+                Buffer = this.Buffer?.ToArray(),
                 Datatype = this.Datatype,
                 TxChannel = this.TxChannel,
                 RxChannel = this.RxChannel,

@@ -177,7 +177,7 @@ namespace Galdetor.Communication.CANopen
             // entries gives an empty list.
             for (byte i = 1; i <= numberOfEntries; i++)
             {
-                // Each clone shares the prototype's Buffer array, because Clone does not copy it.
+                // Each clone gets its own copy of the prototype's Buffer array.
                 CANopenFunction canopenFunction = (CANopenFunction)arrayFunction.Clone();
                 canopenFunction.Subindex = i;
                 canopenFunction.ByteIndex = currentArrayIndex;
