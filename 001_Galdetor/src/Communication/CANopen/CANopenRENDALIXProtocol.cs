@@ -222,7 +222,12 @@ namespace Galdetor.Communication.CANopen
 			
 			// A command is only sent when the device reports Done or Idle. Any other state throws,
 			// so two commands never overlap.
-			CANopenProtocol.CommandState commandState = (CANopenProtocol.CommandState)boilerController.GetData(canopenFunctionFactory.CreateRequestCommandFlagFunction(canopenFunction.NodeId), false)[0];
+			byte[] commandFlag = boilerController.GetData(canopenFunctionFactory.CreateRequestCommandFlagFunction(canopenFunction.NodeId), false);
+			if (commandFlag == null)
+			{
+				throw new CommunicationException("No response received from the device.");
+			}
+			CANopenProtocol.CommandState commandState = (CANopenProtocol.CommandState)commandFlag[0];
 			if (CANopenProtocol.CommandState.Done == commandState || CANopenProtocol.CommandState.Idle == commandState)
 			{
 				boilerController.SetData(canopenFunction);
@@ -233,7 +238,12 @@ namespace Galdetor.Communication.CANopen
 				while(CANopenProtocol.CommandState.Done != commandState &&
 				      CANopenProtocol.CommandState.Idle != commandState)
 				{
-					commandState = (CANopenProtocol.CommandState)boilerController.GetData(canopenFunctionFactory.CreateRequestCommandFlagFunction(canopenFunction.NodeId), false)[0];
+					commandFlag = boilerController.GetData(canopenFunctionFactory.CreateRequestCommandFlagFunction(canopenFunction.NodeId), false);
+					if (commandFlag == null)
+					{
+						throw new CommunicationException("No response received from the device.");
+					}
+					commandState = (CANopenProtocol.CommandState)commandFlag[0];
 				}
 				
 				result = boilerController.GetData(canopenFunctionFactory.CreateRequestCommandResultFunction(canopenFunction.NodeId), false);
