@@ -61,10 +61,13 @@ namespace Galdetor.Communication.Gateway.Wifi
 					ifaceName = iface.InterfaceName;
 					if (iface.InterfaceState != Wlan.WlanInterfaceState.Connected)
 					{
-						continue;
+						currentSSID = String.Empty;
 					}
-					Wlan.Dot11Ssid ssid = iface.CurrentConnection.wlanAssociationAttributes.dot11Ssid;
-					currentSSID = new string(Encoding.ASCII.GetChars(ssid.SSID, 0, (int)ssid.SSIDLength));
+					else
+					{
+						Wlan.Dot11Ssid ssid = iface.CurrentConnection.wlanAssociationAttributes.dot11Ssid;
+						currentSSID = new string(Encoding.ASCII.GetChars(ssid.SSID, 0, (int)ssid.SSIDLength));
+					}
 				}
 				catch(Exception)
 				{
