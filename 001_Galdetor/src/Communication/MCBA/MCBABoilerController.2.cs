@@ -594,6 +594,13 @@ namespace Galdetor.Communication.MCBA
         {
             byte[] identificationData = this.GetIdentificationData();
 
+            if (null == identificationData)
+            {
+                throw new CommunicationException(String.Empty);
+            }
+            // Only the identification bytes are written back, not the extra data that a subclass adds.
+            Array.Resize(ref identificationData, MCBAProtocol.BYTE_COUNT_IDENTIFICATION);
+
             //The definition of the failure amount is always 0. (according to the same configurationsoftware).
             identificationData[MCBAProtocol.IDENTIFICATION_FAILURE_COUNT_INDEX] = 0;
             this.SetEepromData(identificationData, MCBAProtocol.ADRESS_IDENTIFICATION);
@@ -677,7 +684,7 @@ namespace Galdetor.Communication.MCBA
                     // EEPROM2 Interface if needed.
                     // Datasheet(B153/26): Response time = 200ms
                     // DevDataSheet(0100024077): Timeout time = 1.5s
-                    for (int retryCount = 0; retryCount < 3 && answerMessage == null; retryCount++)
+                    for (int retryCount = 0; retryCount < 3 && (answerMessage == null || !answerMessage.IsAcknowledged()); retryCount++)
                     {
                         //1.5s delay
                         System.Threading.Thread.Sleep(1500);
