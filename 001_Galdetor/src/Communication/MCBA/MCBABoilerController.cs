@@ -180,6 +180,7 @@ namespace Galdetor.Communication.MCBA
 				//update model with all failures
 				byte[] failureData = GetEepromData(8, totalModelCount, 11, 400);	//read number of failures
 				byte[] dateData = GetEepromData(115, totalModelCount, 11, 400);
+				if (failureData == null || dateData == null) return null;
 				for (int modelCount = 0; modelCount < totalModelCount; modelCount++)
 				{
 					byte[] block = new byte[14];
@@ -255,7 +256,8 @@ namespace Galdetor.Communication.MCBA
 
 		protected override void SetErrorModel()
 		{
-			byte[] identificationData = GetIdentificationData();
+			byte[] identificationData = base.GetIdentificationData();
+			if (identificationData == null) throw new CommunicationException(String.Empty);
 			identificationData[4] = 0;	//reset number of error messages
 			SetEepromData(identificationData, 0);	//write to eeprom
 		}
