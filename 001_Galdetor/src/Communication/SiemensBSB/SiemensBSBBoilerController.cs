@@ -169,7 +169,7 @@ namespace Galdetor.Communication.SiemensBSB
                 foreach (var datapoint in samples)
                 {
                     sampleDatapointIndexMapping.Add(datapoint, (int) cacheSize);
-                    cacheSize += SiemensBSBProtocol.GetDataTypeSize(datapoint.DataType);
+                    cacheSize += (datapoint.DataType != "LBLOCK") ? SiemensBSBProtocol.GetDataTypeSize(datapoint.DataType) : datapoint.Length;
                 }
 
                 samplesCache = new Byte[cacheSize];
@@ -524,7 +524,7 @@ namespace Galdetor.Communication.SiemensBSB
             Message answer = SendAndReceiveMessage(question, timeout);
 
             UInt32 contentElementSize = 0;
-            UInt32 contentStart = 0;
+            UInt32 contentStart = 1;
             if (datapoint.DataType != "LBLOCK")
             {
                 contentElementSize = SiemensBSBProtocol.GetDataTypeSize(datapoint.DataType);
@@ -541,8 +541,8 @@ namespace Galdetor.Communication.SiemensBSB
                 if (content != null)
                 {
                     data = new byte[contentElementSize];
-                    // For an LBLOCK the copy starts at index 0 and includes the leading byte that
-                    // other types skip.
+                    // The copy starts at index 1 and skips the leading byte for every type,
+                    // including LBLOCK.
                     Array.Copy(content, contentStart, data, 0, contentElementSize);
                 }
             }
