@@ -263,8 +263,8 @@ namespace Galdetor.Communication.Zalsarel
 			{
 				result = new DataModel(modelIdentifier, deviceIdentifier);
 				long key = 0;
-				// Raw memory models are keyed by their start address, all others by 0.
-				if (modelIdentifier is EepromModelIdentifier) key = (modelIdentifier as EepromModelIdentifier).StartIndex;
+				// Raw memory models are keyed by the address of their first block, all others by 0.
+				if (modelIdentifier is EepromModelIdentifier) key = (modelIdentifier as EepromModelIdentifier).StartIndex / 16 * 16;
 				result.AddData(key, eepromData);
 			}
 			return result;
@@ -314,7 +314,7 @@ namespace Galdetor.Communication.Zalsarel
 				Array.Copy(data, contentIndex, eepromMessage.Content, 7, 16);
 				messageFactory.SetMessageCrc(eepromMessage);
 				Message answerMessage = SendAndRecieveMessage(eepromMessage, 1000);
-				if (answerMessage != null && !answerMessage.IsAcknowledged())
+				if (answerMessage == null || !answerMessage.IsAcknowledged())
 				{
 					throw new CommunicationException(string.Empty);
 				}
@@ -431,7 +431,7 @@ namespace Galdetor.Communication.Zalsarel
 			DeviceIdentifier destinationDevice = eepromModelIdentifier.Device;
 			if (EnableServiceMode(true, destinationDevice))
 			{
-				int startIndex = eepromModelIdentifier.StartIndex;
+				int startIndex = eepromModelIdentifier.StartIndex / 16 * 16;
 				int length = eepromModelIdentifier.Length;
 				byte[] dataToWrite = new byte[length];
 				byte[] data = dataModel.GetData(0);
@@ -456,11 +456,18 @@ namespace Galdetor.Communication.Zalsarel
 		{
 			if (EnableServiceMode(true, destinationDevice))
 			{
-				byte[] data = GetEepromData(16, 1, DeviceIdentifier.PSU);
-				// Only the entry count is cleared; the log blocks themselves are left as they are.
-				data[8] = 0; //reset message number field
-				SetEepromData(data, 16, 1, DeviceIdentifier.PSU);
-				EnableServiceMode(false, destinationDevice);
+				try
+				{
+					byte[] data = GetEepromData(16, 1, DeviceIdentifier.PSU);
+					if (data == null) throw new CommunicationException(string.Empty);
+					// Only the entry count is cleared; the log blocks themselves are left as they are.
+					data[8] = 0; //reset message number field
+					SetEepromData(data, 16, 1, DeviceIdentifier.PSU);
+				}
+				finally
+				{
+					EnableServiceMode(false, destinationDevice);
+				}
 			}
 		}
 
@@ -468,10 +475,17 @@ namespace Galdetor.Communication.Zalsarel
 		{
 			if (EnableServiceMode(true, destinationDevice))
 			{
-				byte[] data = GetEepromData(16, 1, DeviceIdentifier.PSU);
-				data[9] = 0; //reset message number field
-				SetEepromData(data, 16, 1, DeviceIdentifier.PSU);
-				EnableServiceMode(false, destinationDevice);
+				try
+				{
+					byte[] data = GetEepromData(16, 1, DeviceIdentifier.PSU);
+					if (data == null) throw new CommunicationException(string.Empty);
+					data[9] = 0; //reset message number field
+					SetEepromData(data, 16, 1, DeviceIdentifier.PSU);
+				}
+				finally
+				{
+					EnableServiceMode(false, destinationDevice);
+				}
 			}
 		}
 
@@ -479,9 +493,15 @@ namespace Galdetor.Communication.Zalsarel
 		{
 			if (EnableServiceMode(true, destinationDevice))
 			{
-				ValidateDataModel(dataModel);
-				SetEepromData(dataModel.GetData(0), 20, 8, destinationDevice);
-				EnableServiceMode(false, destinationDevice);
+				try
+				{
+					ValidateDataModel(dataModel);
+					SetEepromData(dataModel.GetData(0), 20, 8, destinationDevice);
+				}
+				finally
+				{
+					EnableServiceMode(false, destinationDevice);
+				}
 			}			
 		}
 
@@ -489,21 +509,28 @@ namespace Galdetor.Communication.Zalsarel
 		{
 			if (EnableServiceMode(true, destinationDevice))
 			{
-				byte[] eepromCounter = GetEepromData(28, 4, destinationDevice);
-				byte[] modelCounter = dataModel.GetData(0);
-				// Only counter bytes set to 0 in the model are written; every other byte keeps its
-				// current memory value.
-				for (int index = 0; index < eepromCounter.Length; index++)
+				try
 				{
-					byte value = modelCounter[index];
-					if (value == 0) //reset counter value
+					byte[] eepromCounter = GetEepromData(28, 4, destinationDevice);
+					if (eepromCounter == null) throw new CommunicationException(string.Empty);
+					byte[] modelCounter = dataModel.GetData(0);
+					// Only counter bytes set to 0 in the model are written; every other byte keeps its
+					// current memory value.
+					for (int index = 0; index < eepromCounter.Length; index++)
 					{
-						eepromCounter[index] = value;
+						byte value = modelCounter[index];
+						if (value == 0) //reset counter value
+						{
+							eepromCounter[index] = value;
+						}
 					}
-				}
 
-				SetEepromData(eepromCounter, 28, 4, destinationDevice);
-				EnableServiceMode(false, destinationDevice);
+					SetEepromData(eepromCounter, 28, 4, destinationDevice);
+				}
+				finally
+				{
+					EnableServiceMode(false, destinationDevice);
+				}
 			}
 		}
 
