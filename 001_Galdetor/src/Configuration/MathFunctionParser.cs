@@ -312,8 +312,8 @@ namespace Galdetor.Configuration
         /// <returns>a double</returns>
         private double SeparateDoubleFromString(int startIndex, string textWithDouble)
         {
-            // Reads characters while they are digits or punctuation. Invariant culture means ','
-            // is a group separator, not a decimal mark.
+            // Reads characters while they are digits, dots or commas, after an optional leading
+            // minus sign. Invariant culture means ',' is a group separator, not a decimal mark.
             int maxLength = textWithDouble.Length - startIndex;
             int doubleLength = 0;
 
@@ -324,7 +324,7 @@ namespace Galdetor.Configuration
                 {
                     doubleLength++;
                 }
-                else if (char.IsPunctuation(textWithDouble, charIndex))
+                else if (textWithDouble[charIndex] == '.' || textWithDouble[charIndex] == ',' || (index == 0 && textWithDouble[charIndex] == '-'))
                 {
                     doubleLength++;
                 }
