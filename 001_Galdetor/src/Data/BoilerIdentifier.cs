@@ -241,9 +241,9 @@ namespace Galdetor.Data {
 		#region HashCode Method
 
 		public override int GetHashCode() {
-			// The hash is reference-based while Equals is value-based, so equal identifiers can
-			// hash differently in dictionaries.
-			return base.GetHashCode();
+			// The hash uses the type and the boiler type, which Equals compares, so equal
+			// identifiers hash alike.
+			return GetType().GetHashCode() ^ boilerType.GetHashCode();
 		}
 		#endregion
 

@@ -65,11 +65,11 @@ namespace Galdetor.Data
         }
 
         /// <summary>
-        /// Hash depends on the file name and boiler id. Equal objects can still differ here,
-        /// because Equals also matches on boiler id and parameter type alone.
+        /// Hash depends on the boiler id and parameter type, which Equals compares, so equal
+        /// objects hash alike.
         /// </summary>
         public override int GetHashCode() {
-            return (fileName + BoilerId).GetHashCode();
+            return BoilerId ^ (parameterType << 16);
         }
 
         public override bool Equals(object obj) {
