@@ -39,10 +39,9 @@ namespace Galdetor.Data.Functions
             // 1) If the value is signed, make sure to not loose the sign.
             if (signed)
             {
-                // This keeps the remainder of the old byte modulo 1/multiplyValue and adds the new
-                // scaled value. Example: factor 0.1 keeps the old byte's value mod 10.
-                double tmp2 = (byte)(data[dataIndex] % (1 / multiplyValue)) + (value - addValue) / multiplyValue;
-                data[dataIndex] = (byte)Math.Round(tmp2, 0);
+                // The scaled value is rounded and stored as a two's complement signed byte.
+                double tmp2 = (value - addValue) / multiplyValue;
+                data[dataIndex] = unchecked((byte)(sbyte)Math.Round(tmp2, 0));
             }
             else
             {
