@@ -71,8 +71,11 @@ namespace Galdetor.Data.Functions
             }
 
             int lIndex = dataIndex;
-            // The number of groups is not checked against byteCount, so extra groups are written
-            // past the configured phases.
+            // The number of groups may not exceed the configured phases.
+            if (lPhaseGroups.Length * PHASE_BYTE_SIZE > byteCount)
+            {
+                throw new Exception("Malformed LTSPRG string");
+            }
             foreach (string lPhaseGroup in lPhaseGroups)
             {
                 string lPhaseData = lPhaseGroup.Trim('{', '}');
