@@ -108,9 +108,9 @@ namespace Galdetor.Framework
         public bool ConfirmToCloseWindowsWhileForcingDiscoveryBoiler()
         {
             bool IsConfirmed = true;
-            // Connection is only assigned by connection-state events or failures, so this throws
-            // if no such event has arrived yet.
-            if (Connection.State == ConnectionState.CONNECTED)
+            // Connection is only assigned by connection-state events or failures, so it is null
+            // until such an event has arrived.
+            if (Connection != null && Connection.State == ConnectionState.CONNECTED)
             {
                 LanguageDictionary dict = ApplicationExpert.Instance.LanguageDictionary;
                 string title = dict.GetText(DICTIONARY_TAG.TEXT_ARE_YOU_SURE);
