@@ -210,9 +210,12 @@ namespace Galdetor.Gui.Chart
                             }
                         }                   
                     }
-                    // Runs inside the build step, and ReloadConfiguration calls back here, but by
-                    // then the list is no longer empty unless no item had a valid group number.
-                    this.ReloadConfiguration();
+                    // Runs inside the build step, and ReloadConfiguration calls back here, so it
+                    // runs only when at least one item had a valid group number.
+                    if (this.allSamplePresentations.Count != 0)
+                    {
+                        this.ReloadConfiguration();
+                    }
                 }
             }
         }
