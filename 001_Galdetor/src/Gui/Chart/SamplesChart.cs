@@ -228,7 +228,7 @@ namespace Galdetor.Gui.Chart {
 		/// <param name="dataSource">Source of the sample data.</param>
 		private void StartSampling(DataSource? dataSource) {
 			// stop sampling if not properly configured...
-			if (false == modelCache.BoilerIdentifier.HasConfiguration) {
+			if (null == modelCache.BoilerIdentifier || false == modelCache.BoilerIdentifier.HasConfiguration) {
 				StopSampling();
 				return;
 			}
