@@ -130,6 +130,7 @@ namespace Galdetor.Gui.Component
                 {
                     applicationModel.CurrentDevice = boilerIdentifier.GetDefaultDevice(ModelIdentifier.SAMPLE);
                 }
+                Clear();
                 ReadBoilerStateModel();
                 return;
             }
