@@ -334,7 +334,8 @@ namespace Galdetor.Gui.Component
 			// offered.
 			foreach (SampleViewConfigurationItem item in legendSettingsView.GetOptionalItems())
 			{
-				if (((DeviceStateModel)deviceIdentifierBox.SelectedItem).DeviceIdentifier.ToString()
+				if (deviceIdentifierBox.SelectedItem != null
+					&& ((DeviceStateModel)deviceIdentifierBox.SelectedItem).DeviceIdentifier.ToString()
 					.Equals(item.DeviceIdentifier.ToString()))
 				{
 					comboBox.Items.Add(item);
