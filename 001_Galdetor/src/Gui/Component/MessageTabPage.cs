@@ -92,21 +92,21 @@ namespace Galdetor.Gui.Component
 				// The handler is detached while the text is rewritten, since assigning Text raises
 				// TextChanged again.
 				memoTextBox.TextChanged -= memoTextChanged;
-				ValidateMemoText();
-				// Assigning Text resets the caret, so it is put at the end, even after typing in
-				// the middle of the text.
-				memoTextBox.Select(memoTextBox.Text.Length, 0);
+				// Assigning Text resets the caret, so it is put back before the character it stood
+				// before, behind the line breaks inserted ahead of it.
+				memoTextBox.Select(ValidateMemoText(memoTextBox.SelectionStart), 0);
 				memoTextBox.TextChanged += memoTextChanged;
 			}
 		}
 
 		/// <summary>
 		/// Inserts a line break once a line reaches about 100 characters and more follow; existing
-		/// line breaks restart the count.
+		/// line breaks restart the count. Returns where the given caret position lies in the new text.
 		/// </summary>
-		private void ValidateMemoText()
+		private int ValidateMemoText(int caret)
 		{
 			StringBuilder validatedText = new StringBuilder();
+			int newCaret = -1;
 			int max = 100;
 			int count = 1;
 			bool byline = false;
@@ -125,6 +125,10 @@ namespace Galdetor.Gui.Component
 					byline = false;
 					count = 0;
 				}
+				if (caret-- == 0)
+				{
+					newCaret = validatedText.Length;
+				}
 				validatedText.Append(c);
 				count++;
 				if (count > max)
@@ -133,6 +137,7 @@ namespace Galdetor.Gui.Component
 				}
 			}
 			memoTextBox.Text = validatedText.ToString();
+			return newCaret < 0 ? validatedText.Length : newCaret;
 		}
 	}
 }
