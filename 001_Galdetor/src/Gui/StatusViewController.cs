@@ -68,7 +68,7 @@ namespace Galdetor.Gui
 				}
 				else
 				{
-					this.statusView.CloseView();
+					this.CloseStatusView();
 				}
 			}
 			else if (e.PropertyName.Equals("AbortStatusScreen"))
