@@ -38,7 +38,7 @@ namespace Galdetor.IO
                 DataFile returnDataFile = new DataFile(fileType);
 
                 // FileMode.Open throws if the file does not exist.
-                BinaryReader binaryReader = new BinaryReader(File.Open(filePath, FileMode.Open));
+                BinaryReader binaryReader = new BinaryReader(File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
                 try
                 {
                     protocolNumber = ReadProtocolNr(binaryReader);
@@ -302,7 +302,7 @@ namespace Galdetor.IO
             }
             catch (BinaryFileReadException e)
             {
-                throw e;
+                exception = e;
             }
             catch (Exception)
             {
