@@ -96,7 +96,7 @@ namespace Galdetor.IO
 		/// </summary>
 		public bool IsValid()
 		{
-			return (fileType.ModelIdentifier is EepromModelIdentifier ||
+			return (fileType != null && fileType.ModelIdentifier is EepromModelIdentifier ||
 				(fileType != null && boilerIdentifier != null && identificationModels != null && dataModels != null &&
 				 dataModels.Length > 0));
 		}
@@ -114,7 +114,7 @@ namespace Galdetor.IO
 				return true;
 			}
 			DataFile file = obj as DataFile;
-			if (file != null && boilerIdentifier.Equals(file.boilerIdentifier) && dataModels.Length == file.dataModels.Length) {
+			if (file != null && object.Equals(boilerIdentifier, file.boilerIdentifier) && dataModels != null && file.dataModels != null && dataModels.Length == file.dataModels.Length) {
 				for (int index = 0; index < DataModels.Length; index++) {
 					if (dataModels[index].ModelIdentifier != file.dataModels[index].ModelIdentifier ||
 					   dataModels[index].DeviceIdentifier != file.dataModels[index].DeviceIdentifier) {
