@@ -22,7 +22,16 @@ namespace Galdetor.IO
                 using (FileStream sourcefile = new FileStream(filePath, FileMode.Open))
                 {
                     fileData = new byte[sourcefile.Length];
-                    sourcefile.Read(fileData, 0, (Int32)sourcefile.Length);
+                    int offset = 0;
+                    while (offset < fileData.Length)
+                    {
+                        int read = sourcefile.Read(fileData, offset, fileData.Length - offset);
+                        if (read <= 0)
+                        {
+                            throw new EndOfStreamException();
+                        }
+                        offset += read;
+                    }
                 }
 
                 using (FileStream destinationfile = new FileStream(compressedFilePath, FileMode.Create))
