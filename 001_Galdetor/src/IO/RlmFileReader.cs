@@ -77,7 +77,7 @@ namespace Galdetor.IO
 						Array.Copy(buffer, readyBuffer, 24);
 						int bufferCopyLength = buffer.Length;
 						bufferCopyLength -= 24;
-						recievedMessage = messageFactory.CreateAnswerMessage(buffer);
+						recievedMessage = messageFactory.CreateAnswerMessage(readyBuffer);
 						// Steps back so that only 24 of the 64 bytes count as consumed. For
 						// example, the position moves back by 64 - 24 = 40 bytes, so the next read
 						// starts right after the 24-byte answer.
