@@ -62,9 +62,9 @@ namespace Galdetor.Model
 
             DataPrint dataPrint = obj as DataPrint;
 
-            // Both boiler identifiers and both data collection models must be set here, or this
-            // line throws NullReferenceException.
-            if (dataPrint != null && boilerIdentifier.Equals(dataPrint.boilerIdentifier) &&
+            // Prints whose boiler identifier or data collection models are not set are not equal.
+            if (dataPrint != null && boilerIdentifier != null && boilerIdentifier.Equals(dataPrint.boilerIdentifier) &&
+                  this.DataCollectionModel != null && dataPrint.DataCollectionModel != null &&
                   this.DataCollectionModel.ModelIdentifier.Equals(dataPrint.DataCollectionModel.ModelIdentifier))
             {
                 return true;
