@@ -37,6 +37,9 @@ namespace Galdetor.Update
 
         private static System.Net.Security.RemoteCertificateValidationCallback remoteCertificateValidationCallback;
 
+        // hosts that content is downloaded from by updaters
+        private static readonly List<string> updateHosts = new List<string>();
+
         /// <summary>
         /// Downloads the update content and copies it to the
         /// update target location.
@@ -122,7 +125,18 @@ namespace Galdetor.Update
         /// </remarks>
         private static bool ValidateRemoteCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors)
         {
-            if (certificate.Subject.Contains("CN=www.updateserver.example")
+            bool isUpdateHost = false;
+            HttpWebRequest request = sender as HttpWebRequest;
+            if (null != request && null != certificate)
+            {
+                lock (updateHosts)
+                {
+                    isUpdateHost = updateHosts.Contains(request.RequestUri.Host);
+                }
+            }
+
+            if (isUpdateHost
+                && "www.updateserver.example" == new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate).GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false)
                 && (policyErrors & ~System.Net.Security.SslPolicyErrors.RemoteCertificateNameMismatch) == System.Net.Security.SslPolicyErrors.None)
             {
                 // trusted update server certificate, only the host name may differ
@@ -154,6 +168,12 @@ namespace Galdetor.Update
             
             // always download new; no using the cache!
             webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
+
+            lock (updateHosts)
+            {
+                if (!updateHosts.Contains(fileUri.Host))
+                    updateHosts.Add(fileUri.Host);
+            }
 
             // get 'em!
             webClient.DownloadFile(fileUri, localFile);
