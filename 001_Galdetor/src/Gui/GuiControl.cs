@@ -646,9 +646,16 @@ namespace Galdetor.Gui
                 if (fileInfo != null)
                 {
                     cursorManager.WaitForItem(modelIdentifier.DataType);
-                    ApplicationModel applicationModel = modelCache.GetModel(ModelIdentifier.APPLICATION) as ApplicationModel;
-                    applicationControl.ExportDataFile(modelCache.GetDataCollectionModel(modelIdentifier, applicationModel.CurrentDevice), languageDictionary, fileInfo.FileName);
-                    cursorManager.WaitForItemFinished(modelIdentifier.DataType);
+                    try
+                    {
+                        ApplicationModel applicationModel = modelCache.GetModel(ModelIdentifier.APPLICATION) as ApplicationModel;
+                        applicationControl.ExportDataFile(modelCache.GetDataCollectionModel(modelIdentifier, applicationModel.CurrentDevice), languageDictionary, fileInfo.FileName);
+                    }
+                    finally
+                    {
+                        // A failed export goes on to the program's error message; the wait cursor ends either way.
+                        cursorManager.WaitForItemFinished(modelIdentifier.DataType);
+                    }
                 }
             }
         }

@@ -29,11 +29,12 @@ namespace Galdetor.Xml
 		{
 			XmlSerializerNamespaces xmlSerializerNamespaces = AddCustomNameSpace();
 
+			WorkBookRootElement workBookRootElement = CreateWorkBookElement(sampleFile, dataCollectionModel);
+
 			// FileMode.Create overwrites an existing workbook.
 			using (StreamWriter streamWriter = new StreamWriter(File.Open(fileName, FileMode.Create)))
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(WorkBookRootElement));
-				WorkBookRootElement workBookRootElement = CreateWorkBookElement(sampleFile, dataCollectionModel);
 				xmlSerializer.Serialize(streamWriter, workBookRootElement, xmlSerializerNamespaces);
 			}
 		}
@@ -57,19 +58,13 @@ namespace Galdetor.Xml
 			workBookRootElement.SetDocumentProperties(sampleFile.ApplicationModel);
 			workBookRootElement.SetStyles();
 
-			// Exceptions while building either sheet are swallowed, and the workbook is then
-			// written without worksheets.
-			try
-			{
-				workBookRootElement.Worksheet = new WorksheetElement[]
-												{
-													CreateHeaderWorksheet(sampleFile), 
-													CreateValuesWorksheet(dataCollectionModel, sampleFile.BoilerIdentifier)
-												};
-			}
-			catch
-			{
-			}
+			// Exceptions while building either sheet are passed on to the caller, and no
+			// workbook is written.
+			workBookRootElement.Worksheet = new WorksheetElement[]
+											{
+												CreateHeaderWorksheet(sampleFile), 
+												CreateValuesWorksheet(dataCollectionModel, sampleFile.BoilerIdentifier)
+											};
 
 			return workBookRootElement;
 		}
