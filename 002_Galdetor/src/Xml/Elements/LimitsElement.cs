@@ -66,9 +66,10 @@ namespace Galdetor.Xml.Elements
         }
 
         public LimitsElement(double minimumValue, double maximumValue)
+            : this()
         {
-            // The text ids keep their default 0 here, and 0 passes the "> -1" check, so this
-            // constructor writes min.nr and max.nr as 0.
+            // The text ids start at -1 from the default constructor, so this constructor does not
+            // write min.nr and max.nr.
             this.MinimumValue = minimumValue;
             this.MaximumValue = maximumValue;
         }
