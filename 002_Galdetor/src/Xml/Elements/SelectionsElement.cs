@@ -63,7 +63,7 @@ namespace Galdetor.Xml.Elements
                 if (this.id != null) {
                     if (this.id.Equals(selectionsElement.id)) {
                         if (this.selections != null) {
-                            if (UnorderedEqual(selections, selectionsElement.selections)) {
+                            if (selectionsElement.selections != null && UnorderedEqual(selections, selectionsElement.selections)) {
                                 return true;
                             }
                         }
@@ -80,9 +80,9 @@ namespace Galdetor.Xml.Elements
                             return true;
                         }
                         else {
-                            // With no id and different list references, throws if either
-                            // selections list is null.
-                            if (UnorderedEqual(selections, selectionsElement.selections)) {
+                            // With no id and different list references, a null
+                            // selections list equals no other list.
+                            if (this.selections != null && selectionsElement.selections != null && UnorderedEqual(selections, selectionsElement.selections)) {
                                 return true;
                             }
                         }
