@@ -571,9 +571,10 @@ namespace TrendingChart
             {
                 foreach (var coll in ViewModel.AnnotationCollections)
                 {
-                    // Clear removes every annotation from each chart, measure and calculation
-                    // lines included. It runs only when at least one event annotation exists.
-                    coll.Clear();
+                    // Only the event annotations are removed from each chart; measure and
+                    // calculation lines stay. It runs only when at least one event annotation exists.
+                    foreach (var annotation in eventAnnotations)
+                        coll.Remove(annotation);
                 }
                 eventAnnotations.Clear();
             }
