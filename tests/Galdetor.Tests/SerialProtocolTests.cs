@@ -75,6 +75,39 @@ namespace Galdetor.Tests
 			return Value(modelIdentifier, label);
 		}
 
+		/// <summary>
+		/// Reads 32 EEPROM bytes from 8 bytes into a block, as the EEPROM view does with a typed
+		/// start, and writes one changed byte back: the boiler gives whole blocks, so the rows are
+		/// keyed by the block's address, and the byte goes to its own address.
+		/// </summary>
+		private void EepromFromInsideABlock(int blockAddress, byte[] firstBytes)
+		{
+			EepromModelIdentifier eeprom = (EepromModelIdentifier)ModelIdentifier.EPROM;
+			int startIndex = eeprom.StartIndex, length = eeprom.Length;
+			DeviceIdentifier device = eeprom.Device;
+			eeprom.StartIndex = blockAddress + 8;
+			eeprom.Length = 32;
+			eeprom.Device = DeviceIdentifier.PSU;
+			try
+			{
+				DataModel rows = Rows(ModelIdentifier.EPROM);
+				Assert.Equal(blockAddress, rows.GetRowId(0));
+				Assert.Equal(firstBytes, rows.GetData(0).Take(firstBytes.Length));
+				rows.GetData(0)[8] = 99;
+				Assert.True(expert.ApplicationControl.SetBoilerData(ModelIdentifier.EPROM));
+				Assert.True(TestProgram.WaitFor(() => ModelCache.GetDataModel(ModelIdentifier.EPROM, DeviceIdentifier.PSU) != rows, 30000));
+				byte[] written = Rows(ModelIdentifier.EPROM).GetData(0);
+				Assert.Equal(firstBytes, written.Take(firstBytes.Length));
+				Assert.Equal(99, written[8]);
+			}
+			finally
+			{
+				eeprom.StartIndex = startIndex;
+				eeprom.Length = length;
+				eeprom.Device = device;
+			}
+		}
+
 		private static void WithStandIn(string protocol, Action steps)
 		{
 			StandInBoiler.Restart(protocol);
@@ -125,6 +158,8 @@ namespace Galdetor.Tests
 				Assert.Equal(new byte[] { 60, 71, 55 }, parameters.Take(3));
 				// the program closes the block with the XOR of the other 63 bytes
 				Assert.Equal(parameters.Take(63).Aggregate((x, y) => (byte)(x ^ y)), parameters[63]);
+
+				EepromFromInsideABlock(0x30, new byte[] { 60, 71, 55, 3 });
 			});
 		}
 
@@ -193,6 +228,8 @@ namespace Galdetor.Tests
 				Assert.Equal("2", Write(ModelIdentifier.DF_DU, "DU", "2"));
 				Assert.Equal("4", Value(ModelIdentifier.DF_DU, "DF"));
 				Assert.Equal(2, Read(ModelIdentifier.IDENTIFICATION)[3]);
+
+				EepromFromInsideABlock(0x140, new byte[] { 60, 71, 55, 3 });
 			});
 		}
 
