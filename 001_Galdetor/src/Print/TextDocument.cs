@@ -3,100 +3,53 @@ using System.Drawing.Printing;
 
 namespace Galdetor.Print
 {
-    /// <summary>
-    /// Represents text that shall be printed in a single cell.
-    /// </summary>
-    /// <seealso cref="TextLine"/>
-    public class TextCell
-    {
-        private string text;
-        private int columnNr;
+	/// <summary>
+	/// Holds the lines, column widths and font for a text print job; PageNumber and Offset are
+	/// settable so the printing code can track progress across pages.
+	/// </summary>
+	public class TextDocument : PrintDocument
+	{
+		private Font font;
+		private int pageNumber = 0;
+		private int offset;
+		private TextLine[] textLines;
+		private int[] columnSizes;
+		
+		public TextLine[] TextLines
+		{
+			get { return textLines; }
+		}
 
-        /// <summary>
-        /// Textual content of the cell
-        /// </summary>
-        public string Text
-        {
-            get { return text; }
-        }
+		public int PageNumber
+		{
+			get { return pageNumber; }
+			set { pageNumber = value; }
+		}
 
-        /// <summary>
-        /// Column number in which this cell is meant to be printed.
-        /// </summary>
-        public int Column
-        {
-            get { return columnNr; }
-        }
+		public int Offset
+		{
+			get { return offset; }
+			set { offset = value; }
+		}
 
-        /// <summary>
-        /// Creates a cell object.
-        /// </summary>
-        /// <param name="text">Textual content of the cell.</param>
-        /// <param name="columnNr">Zero-based column number in which this cell is meant to be printed.</param>
-        public TextCell(string text, int columnNr)
-        {
-            this.text = text;
-            this.columnNr = columnNr;
-        }
-    }
+		public Font Font
+		{
+			get { return font; }
+		}
 
-    /// <summary>
-    /// Represents a line of text to be printed, containing one or more TextCells.
-    /// </summary>
-    /// <seealso cref="TextCell"/>
-    public class TextLine
-    {
-        private TextCell[] textCells;
-
-        /// <summary>
-        /// An array of text cells to be printed on the same line.
-        /// </summary>
-        public TextCell[] TextCells
-        {
-            get { return textCells; }
-        }
-
-        /// <summary>
-        /// Creates a text line object.
-        /// </summary>
-        /// <param name="textCells">An array of TextCells to be printed on the same line.</param>
-        public TextLine(TextCell[] textCells)
-        {
-            this.textCells = textCells;
-        }
-
-        /// <summary>
-        /// Creates a text line object with a single cell
-        /// </summary>
-        /// <param name="text">Text to be printed.</param>
-        public TextLine(string text)
-        {
-            this.textCells = new TextCell[] { new TextCell(text, 0) };
-        }
-    }
-
-    /// <summary>
-    /// Represents a document containing image data to be printed.
-    /// </summary>
-    public class ViewDocument : PrintDocument
-    {
-        private Image viewImage;
-
-        /// <summary>
-        /// An image object containing the data to be printed.
-        /// </summary>
-        public Image ViewImage
-        {
-            get { return viewImage; }
-        }
-
-        /// <summary>
-        /// Creates a ViewDocument object.
-        /// </summary>
-        /// <param name="viewImage">An image object containing the data to be printed.</param>
-        public ViewDocument(Image viewImage)
-        {
-            this.viewImage = viewImage;
-        }
-    }
+		public int[] ColumnSizes
+		{
+			get { return columnSizes; }
+			set { columnSizes = value; }
+		}
+		
+		public TextDocument(TextLine[] textLines, int[] columnSizes)
+		{
+			this.textLines = textLines;
+			this.columnSizes = columnSizes;
+			// The font is fixed at construction and has no setter, so every page prints in the
+			// same 8-point face.
+			this.font = new Font("Arial", 8);
+		}
+	}
 }
