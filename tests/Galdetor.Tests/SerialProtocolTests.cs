@@ -61,17 +61,25 @@ namespace Galdetor.Tests
 		}
 
 		/// <summary>
-		/// Changes one item of the model read last, writes the model as the window's send button
-		/// does, waits until the program has read it back, and gives the value read back.
+		/// Writes the changed model as the window's send button does, waits until the program has
+		/// read it back, and gives the model read again.
+		/// </summary>
+		private DataModel Send(ModelIdentifier modelIdentifier, DataModel changed)
+		{
+			Assert.True(expert.ApplicationControl.SetBoilerData(modelIdentifier));
+			Assert.True(TestProgram.WaitFor(() => ModelCache.GetDataModel(modelIdentifier, DeviceIdentifier.PSU) != null
+				&& ModelCache.GetDataModel(modelIdentifier, DeviceIdentifier.PSU) != changed, 30000));
+			return Rows(modelIdentifier);
+		}
+
+		/// <summary>
+		/// Changes one item of the model read last, sends it, and gives the value read back.
 		/// </summary>
 		private string Write(ModelIdentifier modelIdentifier, string label, string value)
 		{
 			DataCollectionItem item = Item(modelIdentifier, label);
 			item.SetValueText(item.RowId, value);
-			Assert.True(expert.ApplicationControl.SetBoilerData(modelIdentifier));
-			Assert.True(TestProgram.WaitFor(() => ModelCache.GetDataModel(modelIdentifier, DeviceIdentifier.PSU) != null
-				&& ModelCache.GetDataModel(modelIdentifier, DeviceIdentifier.PSU) != item.DataModel, 30000));
-			Read(modelIdentifier);
+			Send(modelIdentifier, item.DataModel);
 			return Value(modelIdentifier, label);
 		}
 
@@ -94,9 +102,7 @@ namespace Galdetor.Tests
 				Assert.Equal(blockAddress, rows.GetRowId(0));
 				Assert.Equal(firstBytes, rows.GetData(0).Take(firstBytes.Length));
 				rows.GetData(0)[8] = 99;
-				Assert.True(expert.ApplicationControl.SetBoilerData(ModelIdentifier.EPROM));
-				Assert.True(TestProgram.WaitFor(() => ModelCache.GetDataModel(ModelIdentifier.EPROM, DeviceIdentifier.PSU) != rows, 30000));
-				byte[] written = Rows(ModelIdentifier.EPROM).GetData(0);
+				byte[] written = Send(ModelIdentifier.EPROM, rows).GetData(0);
 				Assert.Equal(firstBytes, written.Take(firstBytes.Length));
 				Assert.Equal(99, written[8]);
 			}
