@@ -81,6 +81,19 @@ namespace Galdetor.Tests
 					DataModel[] loaded = TestProgram.ModelCache.GetDataModels(ModelIdentifier.SAMPLE);
 					Assert.Equal(recorded.Select(Rows), loaded.Select(Rows));
 					AssertHoldsTheSamplesOfTheBoiler(loaded, DateTime.MinValue);
+
+					// a RENDALIXConnect2 log is put on one timeline as it opens: a point just
+					// before a sample, within the interval, keeps the sample before it
+					string samples = Path.Combine(folder, "connect.smp");
+					File.WriteAllText(samples, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<datafile type=\"sample\">\n  <header>\n"
+						+ "    <property name=\"application.name\" value=\"RENDALIXConnect2\" />\n    <property name=\"file.type\" value=\"smp\" />\n"
+						+ "    <property name=\"boiler.type\" value=\"3.11.10.2\" />\n    <property name=\"boiler.name\" value=\"Stand-in boiler (MCBA)\" />\n  </header>\n"
+						+ "  <datamodel type=\"identification\" device=\"PSU:0\" interval=\"1000\"><data id=\"0\">00030A0200</data></datamodel>\n"
+						+ "  <datamodel type=\"sample\" device=\"PSU:0\" interval=\"1000\">"
+						+ "<data id=\"2026-12-18T10:00:00.000\">2D</data><data id=\"2026-12-18T10:00:01.000\">2E</data><data id=\"2026-12-18T10:00:02.500\">2F</data></datamodel>\n</datafile>\n");
+					DateTime first = new DateTime(2026, 12, 18, 10, 0, 0);
+					Assert.Equal(new[] { first, first.AddSeconds(1), first.AddSeconds(2) }.Select(time => time.ToFileTime() + ": " + (time.Second == 0 ? "2D" : "2E")),
+						Rows(ReadLog(samples).Single()).Split('\n'));
 				}
 				finally
 				{

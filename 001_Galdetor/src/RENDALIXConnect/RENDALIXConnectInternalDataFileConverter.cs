@@ -179,10 +179,9 @@ namespace Galdetor.RENDALIXConnect
                             // now < dataDate                            
                             double elapsedTime = (dataDate - date).TotalMilliseconds;
 
-                            // This check also needs date > dataDate, which this branch already
-                            // excludes, so it is never true and a gap always becomes a null
-                            // sample.
-                            if (0 < elapsedTime && dataModels[inputDataModelIndex].SamplingInterval > elapsedTime && date > dataDate)
+                            // A next sample within the device's interval keeps the previous
+                            // data on this point; before the first sample it is a null sample.
+                            if (0 < elapsedTime && dataModels[inputDataModelIndex].SamplingInterval > elapsedTime && 0 < inputIndex)
                             {
                                 if (0 < inputIndex)
                                 {
