@@ -1,4 +1,5 @@
 using System.Linq;
+using Galdetor.Communication.Gateway;
 using Galdetor.Data;
 using Galdetor.Framework;
 using Galdetor.Model;
@@ -113,6 +114,13 @@ namespace Galdetor.Tests
 
 				Assert.Equal(new byte[] { 2, 7, 66, 2 }, Read(ModelIdentifier.IDENTIFICATION).GetData(0).Take(4));
 				Assert.Equal("123456789", Item(ModelIdentifier.IDENTIFICATION, "SERIAL_NUMBER").GetValueText(0));
+				// a bus whose discover answer lists a slave before the master (PSU protocol: the
+				// master's dF and dU in bytes 16 and 17)
+				IBoilerIdentifier bus = new GatewayDataFactory(null).CreateBoilerIdentifier(expert.BoilerIdentifierBuilder, "{\"data\":{\"common\":{\"protocol.nr\":2},\"devices\":{"
+					+ "\"1\":{\"boilercode\":7,\"parameter.nr\":2,\"serial.number\":2,\"name\":\"slave\",\"dF\":1,\"dU\":1},"
+					+ "\"0\":{\"boilercode\":7,\"parameter.nr\":2,\"serial.number\":1,\"name\":\"master\",\"dF\":5,\"dU\":6,\"manufacturer.nr\":11}}}}", 0);
+				Assert.NotNull(bus);
+				Assert.Equal(new byte[] { 5, 6 }, bus.IdentificationDataModel.GetData(0L).Skip(16));
 				Read(ModelIdentifier.PARAMETER);
 				Assert.Equal("80", Item(ModelIdentifier.PARAMETER, "P_FLOW_MAX").GetValueText(0));
 				Assert.Equal("60", Item(ModelIdentifier.PARAMETER, "P_DHW_SETPOINT").GetValueText(0));

@@ -156,8 +156,8 @@ namespace Galdetor.Communication.Gateway
             ushort parameterNumber = 0;     // Needed to construct the default device right now
             int mfrIdentifier = 0;
 
-            // Get the data model, the master device creates it.
-            foreach (String addressKey in listDevices.Keys)
+            // Get the data model, the master device creates it, so the master is visited first.
+            foreach (String addressKey in listDevices.Keys.OrderBy(key => !this.IsMaster(key, protocolNumber)))
             {
                 Dictionary<string, object> jsonDataModel = listDevices[addressKey] as Dictionary<string, object>;
 
@@ -196,9 +196,8 @@ namespace Galdetor.Communication.Gateway
                     // value lands in its own slot in the identification
                     // packet.
                     byte[] identData = this.CreateDiscoveryData(protocolNumber, bC, pN, Convert.ToByte(addressKey), sN, dF, dU, userLevel, name);
-                    // Devices are visited in dictionary order, so a slave listed before the master
-                    // finds dataModel still null. The NullReferenceException that follows is
-                    // caught below and treated as "no master found".
+                    // Without a master dataModel is still null. The NullReferenceException that
+                    // follows is caught below and treated as "no master found".
                     dataModel.AddData(Convert.ToByte(addressKey), identData);
                 }
                 catch (NullReferenceException e)
