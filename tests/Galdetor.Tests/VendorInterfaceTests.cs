@@ -48,9 +48,10 @@ namespace Galdetor.Tests
 		}
 
 		/// <summary>
-		/// Changes a parameter as the parameters view does, writes it and reads the parameters back.
+		/// Changes a parameter as the parameters view does, writes it and reads the parameters back;
+		/// the parameter then shows the value, or the text given as shown.
 		/// </summary>
-		private void WriteParameter(string label, string value)
+		private void WriteParameter(string label, string value, string shown = null)
 		{
 			DataCollectionItem item = Item(ModelIdentifier.PARAMETER, label);
 			item.SetValueText(item.RowId, value);
@@ -58,7 +59,7 @@ namespace Galdetor.Tests
 			Assert.True(TestProgram.WaitFor(() => ModelCache.GetDataModel(ModelIdentifier.PARAMETER, expert.ApplicationModel.CurrentDevice) != null
 				&& ModelCache.GetDataModel(ModelIdentifier.PARAMETER, expert.ApplicationModel.CurrentDevice) != item.DataModel));
 			Read(ModelIdentifier.PARAMETER);
-			Assert.Equal(value, Item(ModelIdentifier.PARAMETER, label).GetValueText(item.RowId));
+			Assert.Equal(shown ?? value, Item(ModelIdentifier.PARAMETER, label).GetValueText(item.RowId));
 		}
 
 		[Fact]
@@ -91,6 +92,9 @@ namespace Galdetor.Tests
 				WriteParameter("P_DHW_SETPOINT", written);
 				Assert.Equal("75", Item(ModelIdentifier.PARAMETER, "P_FLOW_MAX").GetValueText(0));
 				WriteParameter("P_DHW_SETPOINT", "55");
+				// a two-byte parameter typed with a fraction is written as the nearest whole value
+				WriteParameter("P_PUMP_POSTRUN", "180.6", "181");
+				WriteParameter("P_PUMP_POSTRUN", "180");
 			});
 		}
 

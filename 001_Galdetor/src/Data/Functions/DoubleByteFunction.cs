@@ -38,9 +38,9 @@ namespace Galdetor.Data.Functions
 
         public override void SetValue(byte[] data, int dataIndex, double value)
         {
-            // The low two bytes of the Int32 hold the raw value, signed or unsigned. Rounding to 4
-            // decimals still leaves the fraction to be cut off by the cast.
-            byte[] lBytes = BitConverter.GetBytes((Int32)Math.Round(((value - addValue) / multiplyValue), 4));
+            // The low two bytes of the Int32 hold the raw value, signed or unsigned, rounded to
+            // the nearest whole raw value.
+            byte[] lBytes = BitConverter.GetBytes((Int32)Math.Round(((value - addValue) / multiplyValue), 0));
             data[dataIndex + byteOffsets[0]] = lBytes[0];
             data[dataIndex + byteOffsets[1]] = lBytes[1];
         }

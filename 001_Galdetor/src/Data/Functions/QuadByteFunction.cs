@@ -46,12 +46,12 @@ namespace Galdetor.Data.Functions
             byte[] lByteValues = null;
             if (signed)
             {
-                // The value is scaled back to the raw value; the fraction is cut off.
-                lByteValues = BitConverter.GetBytes((Int32)((value - addValue) / multiplyValue));
+                // The value is scaled back to the raw value, rounded to the nearest whole one.
+                lByteValues = BitConverter.GetBytes((Int32)Math.Round((value - addValue) / multiplyValue, 0));
             }
             else
             {
-                lByteValues = BitConverter.GetBytes((UInt32)((value - addValue) / multiplyValue));
+                lByteValues = BitConverter.GetBytes((UInt32)Math.Round((value - addValue) / multiplyValue, 0));
             }
             data[dataIndex + 0] = lByteValues[byteOffsets[0]];
             data[dataIndex + 1] = lByteValues[byteOffsets[1]];
