@@ -22,9 +22,6 @@ namespace Galdetor.Xml.Elements
 		private int unitNumber = -1;
 		private String unitText;
 
-        /// <summary>
-        /// The struct name is not copied by Clone.
-        /// </summary>
         private String structName;
 
 		public PresentationElement() {
@@ -206,6 +203,7 @@ namespace Galdetor.Xml.Elements
 			if (this.unitText != null) {
 				result.unitText = (String) this.unitText.Clone();
 			}
+			result.structName = this.structName;
 			return result;
 		}        
 	}
