@@ -188,8 +188,8 @@ namespace Galdetor.IO
 		
 		private void SaveAndClose()
 		{
-			// Requires fileInfo to be set, so this must not be reached after Stop has cleared it.
-			bool compress = fileInfo.FileType.Equals(FileType.CompressedSampleFileType);
+			// Without file info (saving switched off, or after Stop) there is no file to save.
+			bool compress = fileInfo != null && fileInfo.FileType.Equals(FileType.CompressedSampleFileType);
 		    // Compressed files are always saved again here, because compression happens only at
 		    // close.
 		    if (sampleFileParser != null && streamFilePath != null && (!isDataWritten || compress))
